@@ -1,0 +1,31 @@
+using Geometry;
+
+namespace Core
+{
+    ///////////////////////////////////////
+    /// <summary>
+    /// 呼び出し先のリスト
+    /// </summary>
+    public class CallList : KeyedStore<CallEntry>
+    {
+
+        public void ReadCalls(IValueReader f, IDeviceContext u)
+        {
+            // Clears existing calls first, so reading replaces the list instead of adding to it.
+            this.Clear();
+
+            int n = f.ReadShort();
+            FileFormat.WriteChunkHeader("Call Count", n);
+            for (int i = 0; i < n; i++)
+            {
+                int id = f.ReadShort();
+                FileFormat.WriteChunkHeader("Call ID", id);
+
+                CallEntry cs = new CallEntry();
+                // Only the entry's block is read from the stream.
+                cs.Block.Read(f, u);
+                this.SetAt(id, cs);
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.IO;
+
+namespace Core
+{
+	internal class FileFormat
+	{
+		/// <summary>
+		/// The reader compares these values against the first two ints of a project file.
+		/// </summary>
+		internal const int HeaderMagic = 6386288;
+		internal const int VersionStamp = 20090130;
+		internal const EffectType DefaultChunkKind = EffectType.Stream;
+
+		/// <summary>
+		/// These helpers have empty bodies.
+		/// </summary>
+		internal static void SkipChunkData(BinaryReader reader)
+		{
+		}
+
+		internal static void WriteChunkHeader(string name, int size)
+		{
+		}
+	}
+}

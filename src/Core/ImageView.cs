@@ -1,0 +1,154 @@
+namespace Core
+{
+    using Geometry;
+    using System;
+
+    public class ImageView : ElementInstance
+    {
+        private Project project;
+        private ImageObject image;
+        private SceneNode node;
+        private FlagsValue playState;
+        private StringValue clipName;
+
+        public override Element Element
+        {
+            get { return this.image; }
+        }
+
+        public Project CurrentProject
+        {
+            get { return this.project; }
+        }
+
+        internal ImageView(SceneNode node, ImageObject image)
+        {
+            this.node = node;
+            this.image = image;
+            this.playState = (FlagsValue) NodeFactory.Instance.Create(EffectType.PlayState);
+            this.clipName = (StringValue) NodeFactory.Instance.Create(EffectType.ClipName);
+            this.node.Slots.Clear();
+            this.node.Slots.Set(EffectType.PlayState, this.playState);
+            this.node.Slots.Set(EffectType.ClipName, this.clipName);
+        }
+
+        private void Draw(ITransform transform, Color32 color)
+        {
+            if (this.project == null)
+            {
+                return;
+            }
+            SceneLayer timeline = this.project.Timeline;
+            if (timeline.CurrentFrame == -1)
+            {
+                return;
+            }
+            this.image.DrawTexture(this.node.ElementId, transform, color);
+            if (timeline.RootNode != null)
+            {
+                timeline.ApplyOffset(transform);
+                timeline.ApplyDefaultStyle();
+            }
+        }
+
+        internal override void Update()
+        {
+            this.Draw(this.node.Transform, this.node.Slots.Color);
+        }
+
+        internal override void Refresh()
+        {
+            if (this.project == null)
+            {
+                return;
+            }
+            this.project.Timeline.Position = 0f;
+            this.project.Timeline.Advance();
+        }
+
+        internal void Sync()
+        {
+            if (this.project == null)
+            {
+                return;
+            }
+            if (this.project.Timeline.CurrentFrame == -1)
+            {
+                return;
+            }
+            this.project.Timeline.UpdateAll();
+        }
+
+        internal override void Animate(float elapsed)
+        {
+            Sequencer playEvent = this.node.Slots.Get(EffectType.PlayState);
+            ComponentInstance source;
+            if (playEvent.EventFired)
+            {
+                switch (this.playState.Flags)
+                {
+                    case LoopState.Loaded:
+                        if (this.project == null)
+                        {
+                            source = this.image.Source;
+                            source.Request(this.image.Context);
+                        }
+                        break;
+
+                    case LoopState.Unloaded:
+                        source = this.image.Source;
+                        source.Unload();
+                        if (this.project != null)
+                        {
+                            this.project.Reset();
+                            this.project = null;
+                        }
+                        break;
+                }
+            }
+            if (this.project == null)
+            {
+                source = this.image.Source;
+                if (source.IsReady)
+                {
+                    this.project = source.Model.Clone();
+                    this.project.Parent = this.image.Context;
+                }
+                else
+                {
+                    return;
+                }
+            }
+            bool clipChanged = false;
+            Sequencer clipEvent = this.node.Slots.Get(EffectType.ClipName);
+            if (clipEvent != null)
+            {
+                clipChanged |= clipEvent.EventFired;
+            }
+            SceneLayer timeline = this.project.Timeline;
+            timeline.TintColor = this.node.Slots.Color;
+            if (clipChanged)
+            {
+                NamedPageStore clips = this.project.Instruments;
+                int index = clips.IndexOfName(this.clipName.Value);
+                timeline.SelectClip(index);
+                clips.CurrentIndex = index;
+                timeline.Position = 0f;
+                timeline.Advance();
+                return;
+            }
+            this.CurrentProject.FlushQueue();
+            timeline.Shift(this.node.Transform, elapsed);
+        }
+
+        public override Vector22 GetPosition()
+        {
+            ComponentInstance source = this.image.Source;
+            if (source != null)
+            {
+                return source.Model.Song.Size;
+            }
+            return ImageObject.DefaultSize;
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Geometry;
+
+namespace Core
+{
+	/// <summary>
+	/// Something that can be drawn into a slot with a transform and color.
+	/// </summary>
+	public interface IPoseTarget
+	{
+		Vector22 Position { get; }
+		void Draw(int slot, ITransform transform, Color32 color);
+	}
+
+	public interface IEffectHost
+	{
+		int Start(string name, float volume, LoadOptions options);
+		void Stop();
+		IPoseTarget GetTarget(int index, char key);
+		void Reset();
+		void Update();
+		void Release();
+	}
+
+	public interface IStateStore
+	{
+		int Read(string key, int defaultValue);
+		void Write(string key, int value, int flags);
+	}
+
+	/// <summary>
+	/// Hands out pooled transforms during a scoped draw.
+	/// </summary>
+	public interface IDrawable
+	{
+		ITransform GetTransform();
+	}
+
+	public interface IBatch
+	{
+		void Add(Vector22 point);
+		void Remove(Vector22 point);
+		void Dispose();
+	}
+
+	internal interface IVisitor
+	{
+		void Visit(Target target);
+	}
+
+	internal interface IBindingProvider
+	{
+		IBlendable GetBinding(EffectType type);
+	}
+
+	public interface ILogger
+	{
+		void Log(string message);
+	}
+}

@@ -1,0 +1,76 @@
+using Geometry;
+
+namespace Core
+{
+    ///////////////////////////////////
+    internal class LinkedControl : ElementInstance
+    {
+        private SceneNode imageInfo;
+        private TreeNode dheBase;
+
+        public SceneNode Scene
+        {
+            get
+            {
+                return imageInfo;
+            }
+            private set
+            {
+                imageInfo = value;
+            }
+        }
+
+        private TreeNode Node
+        {
+            get
+            {
+                return dheBase;
+            }
+            set
+            {
+                this.dheBase = value;
+            }
+        }
+
+        public override Element Element
+        {
+            get
+            {
+                return this.Node;
+            }
+        }
+
+        public override Vector22 GetPosition()
+        {
+            return this.Node.Position;
+        }
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        internal LinkedControl(SceneNode ii, TreeNode h)
+        {
+            this.Scene = ii;
+            this.Node = h;
+            // Constructing a link empties the slots of the scene it is given, so any slots set up
+            // beforehand are lost.
+            this.Scene.Slots.Clear();
+        }
+
+        /// <summary>
+        /// Refresh, Update and Animate do nothing here; the position always comes straight from the
+        /// node.
+        /// </summary>
+        internal override void Refresh()
+        {
+        }
+
+        internal override void Update()
+        {
+        }
+
+        internal override void Animate(float delta)
+        {
+        }
+    }
+}

@@ -1,0 +1,647 @@
+using System;
+
+namespace Core
+{
+    /// <summary>
+    /// Per-node runtime instance of a ParticleEffect. Live particles sit in a doubly linked list
+    /// from head to tail; idle ones sit in a free list, so no particle is allocated after
+    /// construction.
+    /// </summary>
+    internal class ParticleEmitter : ElementInstance
+    {
+        public override Element Element
+        {
+            get
+            {
+                return this.effect;
+            }
+        }
+
+        public override Geometry.Vector22 GetPosition()
+        {
+            return this.effect.Position;
+        }
+
+        /// <summary>
+        /// The free list is used as a stack. Previous is cleared so a pooled particle never points
+        /// back into the live list.
+        /// </summary>
+        private void PushFree(ParticleEmitter.Particle particle)
+        {
+            particle.Next = this.freeList;
+            if (this.freeList != null)
+            {
+                this.freeList.Previous = particle;
+            }
+            this.freeList = particle;
+            particle.Previous = null;
+        }
+
+        /// <summary>
+        /// Returns null when the pool is empty, which caps live particles at MaxParticles.
+        /// </summary>
+        private ParticleEmitter.Particle PopFree()
+        {
+            ParticleEmitter.Particle particle = this.freeList;
+            if (particle != null)
+            {
+                this.freeList = particle.Next;
+                if (this.freeList != null)
+                {
+                    this.freeList.Previous = null;
+                }
+                particle.Next = null;
+            }
+            return particle;
+        }
+
+        /// <summary>
+        /// Spawn may still reject the particle, so it is only popped once Spawn succeeds; a
+        /// rejected particle stays in the pool.
+        /// </summary>
+        private ParticleEmitter.Particle PeekFree()
+        {
+            return this.freeList;
+        }
+
+        /// <summary>
+        /// Drops every list and builds a new pool of count particles. With count zero or less, the
+        /// emitter never shows anything.
+        /// </summary>
+        private void AllocatePool(int count)
+        {
+            this.head = null;
+            this.tail = null;
+            this.freeList = null;
+            for (int index = 0; index < count; index++)
+            {
+                this.PushFree(new ParticleEmitter.Particle(this));
+            }
+        }
+
+        /// <summary>
+        /// Live particles go back to the pool rather than being discarded, so the pool size stays
+        /// at its construction value.
+        /// </summary>
+        private void ReleaseAll()
+        {
+            while (this.head != null)
+            {
+                ParticleEmitter.Particle particle = this.head;
+                this.head = particle.Next;
+                particle.Next = null;
+                particle.Previous = null;
+                this.PushFree(particle);
+            }
+            this.tail = null;
+        }
+
+        /// <summary>
+        /// The pool is sized from MaxParticles once, here. Later changes to MaxParticles do not
+        /// resize it.
+        /// </summary>
+        internal ParticleEmitter(SceneNode node, ParticleEffect effect)
+        {
+            this.AllocatePool(effect.Settings.MaxParticles);
+            this.node = node;
+            this.effect = effect;
+            this.accumulator = 0f;
+            this.emitterSettings = (EmitterSettings)NodeFactory.Instance.Create(EffectType.CIRequiredList);
+            this.pointState = (PointState)NodeFactory.Instance.Create(EffectType.CIGeometryList);
+            // The node's slots are cleared before the emitter settings and point state are stored,
+            // so older slot contents are gone.
+            this.node.Slots.Clear();
+            this.node.Slots.Set(EffectType.CIRequiredList, this.emitterSettings);
+            this.node.Slots.Set(EffectType.CIGeometryList, this.pointState);
+        }
+
+        /// <summary>
+        /// Restores the runtime modes to their defaults and stops emission until the next trigger
+        /// event.
+        /// </summary>
+        internal override void Refresh()
+        {
+            this.ReleaseAll();
+            this.accumulator = 0f;
+            this.emitting = false;
+            this.angleMode = SurfaceKind.kPartileMotionWorldSpace;
+            this.scaleWithNode = false;
+            this.sortMode = SpaceKind.kParticleSpawnPosition_TopDown;
+            this.emitShape = TargetKind.kParticleSpawnDir_Random;
+        }
+
+        /// <summary>
+        /// Drawing is skipped while AutoPlay is on.
+        /// </summary>
+        internal override void Update()
+        {
+            if (SessionController.Instance.AutoPlay)
+            {
+                return;
+            }
+            MatrixPool.Instance.Scoped(new Action<IDrawable>(this.Draw));
+        }
+
+        /// <summary>
+        /// Ages live particles, recycles the expired ones, applies a fired trigger event, then
+        /// spawns new particles from the time that has built up.
+        /// </summary>
+        internal override void Animate(float delta)
+        {
+            ParticleEmitter.Particle particle = this.head;
+            while (particle != null)
+            {
+                // Next is read before Advance because Unlink clears the particle's links.
+                ParticleEmitter.Particle next = particle.Next;
+                if (!particle.Advance(delta))
+                {
+                    // Head and tail are moved before Unlink, while Previous and Next are still
+                    // set.
+                    if (particle == this.tail)
+                    {
+                        this.tail = particle.Previous;
+                    }
+                    if (particle == this.head)
+                    {
+                        this.head = particle.Next;
+                    }
+                    particle.Unlink();
+                    this.PushFree(particle);
+                }
+                particle = next;
+            }
+            Sequencer trigger = this.node.Slots.Get(EffectType.CIRequiredList);
+            // Reset mode sets this to false so that only one spawn pass runs per event; see the
+            // end of this method.
+            bool keepEmitting = true;
+            // Mode and setting changes take effect only on a frame where the trigger event fired.
+            if (trigger != null && trigger.EventFired)
+            {
+                switch (this.emitterSettings.EmitMode)
+                {
+                case EffectKind.kParticleEmisiionContinuosMode_Disable:
+                    this.emitting = true;
+                    keepEmitting = true;
+                    break;
+                case EffectKind.kParticleEmisiionContinuosMode_Reset:
+                    this.emitting = true;
+                    keepEmitting = false;
+                    break;
+                case EffectKind.kParticleEmisiionContinuosMode_Stop:
+                    this.emitting = false;
+                    this.accumulator = 0f;
+                    break;
+                }
+                // A kUnknown setting leaves the current runtime value as it is.
+                if (this.emitterSettings.AngleModeSetting != SurfaceKind.kUnknown)
+                {
+                    this.angleMode = this.emitterSettings.AngleModeSetting;
+                }
+                if (this.emitterSettings.SortMode != SpaceKind.kUnknown)
+                {
+                    this.sortMode = this.emitterSettings.SortMode;
+                }
+                if (this.emitterSettings.EmitShapeSetting != TargetKind.kUnknown)
+                {
+                    this.emitShape = this.emitterSettings.EmitShapeSetting;
+                }
+                switch (this.emitterSettings.LoopMode)
+                {
+                case ShapeKind.kParticleMotionWorldLocal_Enable:
+                    this.scaleWithNode = true;
+                    break;
+                case ShapeKind.kParticleMotionWorldLocal_Disable:
+                    this.scaleWithNode = false;
+                    break;
+                }
+            }
+            // A SpawnRate of zero or less disables spawning, which also avoids dividing by zero
+            // when the interval is computed.
+            if (this.emitting && this.emitterSettings.SpawnRate > 0f)
+            {
+                this.accumulator += delta;
+                float frameTime = SessionController.Instance.CurrentProject.Song.FrameTime;
+                // Reset mode replaces the accumulated time with exactly one frame, so every event
+                // gives the same burst of about SpawnRate particles. For example, SpawnRate 4
+                // gives an interval of frameTime/4 and four spawns.
+                if (this.emitterSettings.EmitMode == EffectKind.kParticleEmisiionContinuosMode_Reset)
+                {
+                    this.accumulator = frameTime;
+                }
+                Geometry.Vector22 current = this.node.Slots.Position;
+                Geometry.Vector22 previous = this.node.Slots.Previous.Position;
+                float total = this.accumulator;
+                // SpawnRate counts particles per frame. For example, a frameTime of 1/30 and a
+                // rate of 3 give an interval of 1/90.
+                float interval = frameTime / (float)this.emitterSettings.SpawnRate;
+                while (this.accumulator >= interval)
+                {
+                    // Overshoot is how long ago this particle would have spawned within the
+                    // accumulated time. Spawn ages the particle by this amount, so spawns spread
+                    // out over the frame.
+                    float overshoot = this.accumulator - interval;
+                    Geometry.Vector22 shift = previous;
+                    shift.Subtract(current);
+                    // Moves the spawn point back along the node's path in proportion to how far
+                    // back in time the particle spawned. The newest particle, with overshoot 0,
+                    // sits at the current position.
+                    shift.Scale(-(overshoot / total));
+                    particle = this.PeekFree();
+                    if (particle != null && particle.Spawn(this.random, overshoot, shift))
+                    {
+                        particle = this.PopFree();
+                        // With an empty list, the particle becomes both head and tail.
+                        if (this.tail == null)
+                        {
+                            this.head = this.tail = particle;
+                        }
+                        else if (this.sortMode == SpaceKind.kParticleSpawnPosition_TopDown)
+                        {
+                            this.tail.InsertAfter(particle);
+                            this.tail = particle;
+                        }
+                        else
+                        {
+                            particle.Next = this.head;
+                            this.head.Previous = particle;
+                            this.head = particle;
+                            particle.Previous = null;
+                        }
+                    }
+                    this.accumulator -= interval;
+                }
+                // In Reset mode this turns emission off after one pass.
+                this.emitting = keepEmitting;
+            }
+        }
+
+        /// <summary>
+        /// Draws in list order, so sortMode decides which particles end up on top.
+        /// </summary>
+        private void Draw(IDrawable drawable)
+        {
+            Geometry.ITransform transform = drawable.GetTransform();
+            for (ParticleEmitter.Particle particle = this.head; particle != null; particle = particle.Next)
+            {
+                transform.CopyFrom(particle.Matrix);
+                // The particle's matrix is in node space; the node's world transform is appended
+                // after it.
+                transform.Append(this.node.Slots.WorldTransform);
+                Geometry.Color32 color = particle.Color;
+                color.Modulate(this.node.Parent.Slots.Color);
+                this.effect.Emit(this.node.ElementId, transform, color);
+            }
+        }
+
+        private ParticleEffect effect;
+
+        private SceneNode node;
+
+        private ParticleEmitter.Particle head;
+
+        private ParticleEmitter.Particle tail;
+
+        private ParticleEmitter.Particle freeList;
+
+        private bool emitting;
+
+        private bool scaleWithNode;
+
+        /// <summary>
+        /// Seeded from the current millisecond, so two emitters created in the same millisecond
+        /// produce the same sequence.
+        /// </summary>
+        private System.Random random = new System.Random(System.DateTime.Now.Millisecond);
+
+        private SurfaceKind angleMode;
+
+        private SpaceKind sortMode;
+
+        private TargetKind emitShape;
+
+        private EmitterSettings emitterSettings;
+
+        private PointState pointState;
+
+        private float accumulator;
+
+        /// <summary>
+        /// One pooled particle. Its path, tint and random traits are fixed at Spawn; its look is
+        /// recomputed on every Advance.
+        /// </summary>
+        internal class Particle
+        {
+            public ParticleEmitter.Particle Previous
+            {
+                get
+                {
+                    return this.previous;
+                }
+
+                set
+                {
+                    this.previous = value;
+                }
+            }
+
+            public ParticleEmitter.Particle Next
+            {
+                get
+                {
+                    return this.next;
+                }
+
+                set
+                {
+                    this.next = value;
+                }
+            }
+
+            public Geometry.Color32 Color
+            {
+                get
+                {
+                    return this.color;
+                }
+
+                private set
+                {
+                    this.color = value;
+                }
+            }
+
+            public Geometry.ITransform Matrix
+            {
+                get
+                {
+                    return this.matrix;
+                }
+
+                private set
+                {
+                    this.matrix = value;
+                }
+            }
+
+            public Particle(ParticleEmitter owner)
+            {
+                this.owner = owner;
+                this.Matrix = SessionController.Instance.Factory.CreateTransform();
+            }
+
+            /// <summary>
+            /// Returns false if the particle would already have expired after elapsedTime. The
+            /// caller then leaves it in the pool.
+            /// </summary>
+            public bool Spawn(System.Random random, float elapsedTime, Geometry.Vector22 shift)
+            {
+                ParticleSettings settings = this.owner.effect.Settings;
+                int minLifetime = settings.MinLifetime;
+                int maxLifetime = settings.MaxLifetime;
+                // Lifetime is a whole number of frames converted to time. Random.Next excludes its
+                // upper bound, so the min 10 / max 13 defaults give 10 to 12 frames. When the
+                // bounds are equal, it is always exactly that number of frames.
+                this.lifetime = ((maxLifetime >= minLifetime) ? random.Next(minLifetime, maxLifetime) : random.Next(maxLifetime, minLifetime)) * SessionController.Instance.CurrentProject.Song.FrameTime;
+                if (elapsedTime >= this.lifetime)
+                {
+                    return false;
+                }
+                // The starting rotation is uniform in [-RotationRange, RotationRange] degrees.
+                this.rotation = (float)random.NextDouble() * settings.RotationRange * 2f - settings.RotationRange;
+                // Size is uniform between 1 and ScaleRange. ScaleRange 1 always gives 1, and
+                // values below 1 shrink the particle.
+                float size = (float)random.NextDouble() * (settings.ScaleRange - 1f) + 1f;
+                this.scale.Set(size, size);
+                SceneNode node = this.owner.node;
+                Geometry.ITransform transform = node.Transform;
+                Geometry.Vector22 center = transform.Transform(Geometry.Vector22.Zero);
+                Geometry.Vector22 axisX = transform.Transform(new Geometry.Vector22(1f, 0f));
+                Geometry.Vector22 axisY = transform.Transform(new Geometry.Vector22(0f, 1f));
+                // This is the node's rotation angle. It is used both for local-space rotation and
+                // for turning the start velocity.
+                float nodeAngle = GeometryUtil.AngleBetween(center, axisX);
+                Geometry.Vector22 origin = node.Instance.GetPosition();
+                this.tint = node.Slots.Color;
+                if (this.owner.scaleWithNode)
+                {
+                    // The node's axis lengths give its scale, which is multiplied into the
+                    // particle size.
+                    this.scale.X = this.scale.X * (float)GeometryUtil.Distance(center, axisX);
+                    this.scale.Y = this.scale.Y * (float)GeometryUtil.Distance(center, axisY);
+                }
+                this.alignToPath = false;
+                switch (this.owner.angleMode)
+                {
+                case SurfaceKind.kPartileMotionLocalSpace:
+                    this.rotation += nodeAngle;
+                    break;
+                case SurfaceKind.kPartileMotionWorldSpace_Draw:
+                    this.alignToPath = true;
+                    break;
+                }
+                // Builds the spawn area as the node's local transform, shifted by the emitter
+                // origin and the negated start pivot. A point from the unit square is then mapped
+                // through it: random for Random, its centre (0.5, 0.5) for Center.
+                MatrixPool.Instance.Scoped(delegate (IDrawable drawable)
+                {
+                    Geometry.ITransform translation = drawable.GetTransform();
+                    Geometry.ITransform scaling = drawable.GetTransform();
+                    Geometry.ITransform local = drawable.GetTransform();
+                    node.ResetTransform(local);
+                    translation.Move(origin);
+                    Geometry.Vector22 pivot = this.EvaluateDirection(settings, 0f);
+                    pivot.Scale(-1f);
+                    scaling.Scale(pivot);
+                    local.Detach(scaling);
+                    local.Append(translation);
+                    switch (this.owner.emitShape)
+                    {
+                    case TargetKind.kParticleSpawnDir_Random:
+                        // Any other emit shape leaves offset at its previous value.
+                        this.offset = local.Transform(new Geometry.Vector22((float)random.NextDouble(), (float)random.NextDouble()));
+                        break;
+                    case TargetKind.kParticleSpawnDir_Center:
+                        this.offset = local.Transform(new Geometry.Vector22(0.5f, 0.5f));
+                        break;
+                    }
+                });
+                this.offset.Add(shift);
+                float angleOffset = 0f;
+                // Scales the vector by a random factor between 1 and the third argument, then
+                // rotates it by a random angle within ± the second argument in degrees, plus
+                // angleOffset.
+                Geometry.TernaryFunction<Geometry.Vector22, float, float, Geometry.Vector22> randomizeVelocity = delegate (Geometry.Vector22 velocity, float spread, float variance)
+                {
+                    velocity.Scale((variance - 1f) * (float)random.NextDouble() + 1f);
+                    double angle = spread * 2f * (float)random.NextDouble() - spread;
+                    angle = angle * 3.1415926535897931 / 180.0 + (double)angleOffset;
+                    float sin = (float)Math.Sin(angle);
+                    float cos = (float)Math.Cos(angle);
+                    return new Geometry.Vector22(velocity.X * cos - velocity.Y * sin, velocity.X * sin + velocity.Y * cos);
+                };
+                EmitterSettings emitterSettings = this.owner.emitterSettings;
+                angleOffset = nodeAngle;
+                // The argument order is opposite to the parameter names: SpeedVariance goes in as
+                // the spread and SpreadAngle as the variance.
+                this.startPosition = randomizeVelocity(emitterSettings.BaseVelocity, emitterSettings.SpeedVariance, emitterSettings.SpreadAngle);
+                // Only the start vector follows the node's rotation; the target vector is in world
+                // orientation.
+                angleOffset = 0f;
+                this.endPosition = randomizeVelocity(emitterSettings.TargetVelocity, emitterSettings.TargetSpeedVariance, emitterSettings.TargetSpread);
+                this.age = 0f;
+                // Age starts at 0 and Advance adds elapsedTime, so the first visual matches the
+                // particle's offset in the frame.
+                return this.Advance(elapsedTime);
+            }
+
+            /// <summary>
+            /// Linear lerp from Start to End, weighted by the curve value at the given progress.
+            /// </summary>
+            private Geometry.Vector22 EvaluateDirection(ParticleSettings settings, float progress)
+            {
+                ParticleSettings.CurveTrack<Geometry.Vector22> curve = settings.DirectionCurve;
+                Geometry.Vector22 value = curve.End;
+                value.Subtract(curve.Start);
+                value.Scale(CurvePoint.Evaluate(progress, curve.Keys));
+                value.Add(curve.Start);
+                return value;
+            }
+
+            private void UpdateVisual(float progress, Geometry.Vector22 position)
+            {
+                ParticleSettings settings = this.owner.effect.Settings;
+                ParticleSettings.CurveTrack<Geometry.Vector22> velocityCurve = settings.VelocityCurve;
+                Geometry.Vector22 size = velocityCurve.End;
+                size.Subtract(velocityCurve.Start);
+                size.Scale(CurvePoint.Evaluate(progress, velocityCurve.Keys));
+                size.Add(velocityCurve.Start);
+                size.Multiply(this.scale);
+                Geometry.Vector22 pivot = this.EvaluateDirection(settings, progress);
+                ParticleSettings.CurveTrack<Geometry.Color32> colorCurve = settings.ColorCurve;
+                Geometry.Color32 from = colorCurve.Start;
+                Geometry.Color32 to = colorCurve.End;
+                float weight = CurvePoint.Evaluate(progress, colorCurve.Keys);
+                // Per-channel lerp in int. A negative difference truncates toward zero before the
+                // start channel is added back.
+                Geometry.Color32 color = new Geometry.Color32((byte)((int)((to.Red - from.Red) * weight) + from.Red), (byte)((int)((to.Green - from.Green) * weight) + from.Green), (byte)((int)((to.Blue - from.Blue) * weight) + from.Blue), (byte)((int)((to.Alpha - from.Alpha) * weight) + from.Alpha));
+                color.Modulate(this.tint);
+                this.Color = color;
+                float angle = 0f;
+                if (this.alignToPath)
+                {
+                    // Aligns to the path by looking half a frame ahead along the motion.
+                    Geometry.Vector22 ahead = this.PositionAt(this.age + SessionController.Instance.CurrentProject.Song.FrameTime * 0.5f);
+                    angle = GeometryUtil.AngleBetween(position, ahead);
+                }
+                else
+                {
+                    ParticleSettings.CurveTrack<float> rotationCurve = settings.RotationCurve;
+                    angle = (rotationCurve.End - rotationCurve.Start) * CurvePoint.Evaluate(progress, rotationCurve.Keys) + rotationCurve.Start;
+                    // Degrees are reduced mod 360 and then converted to radians. The aligned
+                    // branch already gives a value from AngleBetween.
+                    angle = (angle + this.rotation) % 360f;
+                    angle = angle / 180f * 3.1415927f;
+                }
+                GeometryUtil.QueueStroke(this.Matrix, pivot, size, angle, position);
+            }
+
+            /// <summary>
+            /// Displacement eases with the square of the normalized time, clamped to [0,1]. For
+            /// factor f the result is f·S + f²·E plus offset; at f = 1 that is S + E + offset.
+            /// </summary>
+            private Geometry.Vector22 PositionAt(float time)
+            {
+                float factor = Math.Min(1f, Math.Max(0f, time / this.lifetime));
+                Geometry.Vector22 start = this.startPosition;
+                start.Scale(factor);
+                Geometry.Vector22 end = this.endPosition;
+                end.Scale(factor);
+                end.Add(this.startPosition);
+                Geometry.Vector22 position = end;
+                position.Subtract(start);
+                position.Scale(factor);
+                position.Add(start);
+                position.Add(this.offset);
+                return position;
+            }
+
+            /// <summary>
+            /// Returns false once age reaches lifetime, and the visual is then left as it was.
+            /// Because a lifetime of 0 fails immediately, progress is never divided by zero.
+            /// </summary>
+            public bool Advance(float delta)
+            {
+                this.age += delta;
+                if (this.age >= this.lifetime)
+                {
+                    return false;
+                }
+                Geometry.Vector22 position = this.PositionAt(this.age);
+                float progress = this.age / this.lifetime;
+                this.UpdateVisual(progress, position);
+                return true;
+            }
+
+            /// <summary>
+            /// Links the given particle right after this one. Updating the list's tail is up to the
+            /// caller.
+            /// </summary>
+            public void InsertAfter(ParticleEmitter.Particle particle)
+            {
+                particle.Next = this.Next;
+                particle.Previous = this;
+                if (this.Next != null)
+                {
+                    this.Next.Previous = particle;
+                }
+                this.Next = particle;
+            }
+
+            /// <summary>
+            /// Unlinking does not touch the owner's head or tail; the caller has to move them
+            /// first.
+            /// </summary>
+            public void Unlink()
+            {
+                if (this.Previous != null)
+                {
+                    this.Previous.Next = this.Next;
+                }
+                if (this.Next != null)
+                {
+                    this.Next.Previous = this.Previous;
+                }
+                this.Next = null;
+                this.Previous = null;
+            }
+
+            private Geometry.Color32 tint;
+
+            private float lifetime;
+
+            private float age;
+
+            private ParticleEmitter owner;
+
+            public Geometry.Vector22 startPosition;
+
+            public Geometry.Vector22 endPosition;
+
+            public Geometry.Vector22 offset;
+
+            private float rotation;
+
+            private Geometry.Vector22 scale;
+
+            private bool alignToPath;
+
+            private ParticleEmitter.Particle previous;
+
+            private ParticleEmitter.Particle next;
+
+            private Geometry.Color32 color;
+
+            private Geometry.ITransform matrix;
+        }
+    }
+}

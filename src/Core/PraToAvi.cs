@@ -1,0 +1,415 @@
+namespace Core
+{
+    /// <summary>
+    /// Each member holds exactly one bit so members can be combined with | and tested with &amp;;
+    /// no member is zero, so an empty set prints as the number 0.
+    /// </summary>
+    [System.Flags]
+    public enum ChannelFlags
+    {
+        Bit0 = 0x1,
+        Bit1 = 0x2,
+        Bit2 = 0x4,
+        Bit3 = 0x8,
+        Bit4 = 0x10,
+        Bit5 = 0x20,
+        Bit6 = 0x40,
+        Bit7 = 0x80,
+        Bit8 = 0x100,
+        Bit9 = 0x200,
+        Bit10 = 0x400,
+        Bit11 = 0x800,
+        Bit12 = 0x1000,
+        Bit13 = 0x2000,
+        Bit14 = 0x4000,
+        Bit15 = 0x8000,
+        Bit16 = 0x10000,
+        Bit17 = 0x20000,
+        Bit18 = 0x40000,
+        Bit19 = 0x80000,
+        Bit20 = 0x100000,
+        Bit21 = 0x200000,
+        Bit22 = 0x400000,
+        Bit23 = 0x800000,
+        Bit24 = 0x1000000,
+        Bit25 = 0x2000000,
+        Bit26 = 0x4000000,
+        Bit27 = 0x8000000,
+        Bit28 = 0x10000000,
+        Bit29 = 0x20000000,
+        Bit30 = 0x40000000,
+        /// <summary>
+        /// The cast through unchecked is needed because 0x80000000 exceeds int.MaxValue; as a
+        /// signed value this flag is negative, so checks should test (Flags &amp; Bit31) != 0
+        /// rather than Flags &gt; 0.
+        /// </summary>
+        Bit31 = unchecked((int)0x80000000),
+    }
+    public interface IChannelState
+    {
+        void Refresh();
+        ChannelFlags Flags { get; }
+        Geometry.Vector22 Position { get; }
+        bool IsActive { get; }
+    }
+    internal enum PlaybackState
+    {
+        Idle,
+        /// <summary>
+        /// Idle stays 0, so a default-initialized field reads as Idle. The values after Playing
+        /// continue from 2: Paused is 3, Stopping 4 and Faded 5, and nothing uses 1.
+        /// </summary>
+        Playing = 0x2,
+        Paused,
+        Stopping,
+        Faded,
+    }
+    public enum BufferKind
+    {
+        Unknown,
+        Primary,
+        Secondary,
+        Stream,
+        Static,
+        Streaming,
+        Mono,
+        Stereo,
+        Surround,
+        Reverb,
+        Filtered,
+        Custom,
+    }
+    public enum SampleFormat
+    {
+        Pcm8,
+        Pcm16,
+        Pcm24,
+        Float32,
+    }
+    public enum ChannelMode
+    {
+        Mono,
+        Stereo,
+        Quad,
+    }
+    public interface IBufferSettings
+    {
+        int Volume { get; set; }
+        ChannelMode Channels { get; set; }
+        SampleFormat Format { get; set; }
+        void Apply();
+    }
+    public interface IBufferWriter
+    {
+        void Write(TextureBase @this);
+        void Open(int iNum);
+        void Flush();
+        void Mix(int index, Geometry.Vector22 camera);
+        void Load(int index, Geometry.Vector22 camera);
+        void WriteSamples(short[] arWaveData);
+        void Copy(int index, Geometry.ITransform qTargetBoneRot, Geometry.Color32 vecNewModelWorldPos, Geometry.ITransform qNewModelRot);
+        void Stop();
+    }
+    public interface IValueReader
+    {
+        bool IsReady();
+        byte ReadByte();
+        short ReadShort();
+        int ReadInt();
+        float ReadFloat();
+        string ReadString();
+        /// <summary>
+        /// The struct constraint limits Read to value types, so strings go through ReadString
+        /// instead.
+        /// </summary>
+        T0 Read<T0>() where T0 : struct;
+    }
+    public enum EffectType
+    {
+        None,
+        Reverb,
+        Chorus,
+        Flanger,
+        Echo,
+        Distortion,
+        Compressor,
+        Gargle,
+        ParamEq,
+        WavesReverb,
+        Pitch,
+        Tempo,
+        Delay,
+        RingMod,
+        Vocoder,
+        Limiter,
+        Expander,
+        Gate,
+        Tremolo,
+        Phaser,
+        Panning,
+        Widening,
+        Bass,
+        Treble,
+        Presence,
+        Air,
+        Mastering,
+    }
+    public interface IBlob
+    {
+        bool IsEmpty { get; }
+        byte[] Data { get; }
+        void Release();
+        void Reset();
+    }
+    public enum Direction
+    {
+        Forward,
+        Backward,
+        Both,
+    }
+    public interface IDeviceContext
+    {
+        SceneNode Primary { get; }
+        VariableList Listener { get; }
+        CallList Spatial { get; }
+        Project Owner { get; }
+    }
+    public interface IEffectPass
+    {
+        void Apply(Geometry.Vector22 qModelRot);
+        void Update(int iFrame, Geometry.ITransform qModelRot, Geometry.Color32 vecModelPos);
+        void Dispose();
+    }
+    public interface IAudioLink
+    {
+        /// <summary>
+        /// Clone returns a new link that can be connected to a different reader and context.
+        /// </summary>
+        IAudioLink Clone();
+        void Connect(IValueReader inStream, IDeviceContext pmd);
+    }
+    public enum ResultCode2
+    {
+        /// <summary>
+        /// Codes start at 0x1F40 (8000) and count up, so Pending is 8001 and Timeout is 8004. A
+        /// default or zeroed ResultCode2 is 0, which matches none of these and in particular is not
+        /// Success.
+        /// </summary>
+        Success = 0x1F40,
+        Pending,
+        Warning,
+        Failure,
+        Timeout,
+    }
+    public enum ProfileLevel
+    {
+        Off,
+        Minimal,
+        Basic,
+        Standard,
+        Enhanced,
+        Advanced,
+        Expert,
+        Extreme,
+        Ultra,
+        Max,
+        Custom1,
+        Custom2,
+        Custom3,
+    }
+    public interface IInterpolator
+    {
+        /// <summary>
+        /// fX is evaluated against the two curve points given, so their order matters to the
+        /// result.
+        /// </summary>
+        float Evaluate(float fX, CurvePoint pusFace1, CurvePoint pusFace2);
+        void Apply(IValueReader inStream);
+    }
+    public enum RenderMode
+    {
+        Default,
+        Direct,
+        Buffered,
+        Streamed,
+        Offline,
+        Realtime,
+        Hardware,
+        Software,
+        Auto,
+        Sync,
+        Async,
+        Deferred,
+        Batch,
+    }
+    public interface IAudioEngine
+    {
+        Geometry.ITransform GetTransform();
+        IBlob ReadData(Project txt, string name);
+        IEffectPass CreatePass(int index);
+        IBatch CreateBatch(int index);
+        IAudioCursor CreateCursor(int index, ReadOnlyResource face);
+        IEffectHost CreateSource(int index);
+        /// <summary>
+        /// The parameters are positional and unnamed, so callers must keep the order count, kind,
+        /// then the two trailing ints.
+        /// </summary>
+        IBufferWriter CreateWriter(int p0, FlagKind p1, int p2, int p3);
+        TextureBase OpenFile(Project txt, string name, Geometry.IntPoint vecCharScale);
+        ReadOnlyResource ReadText(Project txt, string name);
+        void SetView(Geometry.ITransform qCamRot, Geometry.Vector22 vecCamPos);
+        void Initialize();
+        void SetName(string sWorkPath);
+        void Shutdown();
+    }
+    public interface IAudioCursor
+    {
+        void Seek(int iFrame);
+        void Skip(int iFrame);
+        void SetVolume(int iIndex, float fValue, bool bForce);
+        void SetVolume(int iIndex1, float fValue1, float fValue2, bool bForce);
+        void Reset();
+        void Attach(Geometry.ITransform facePlatformRot, int faceID, int blendFrame);
+        void Dispose();
+    }
+    public interface IHasResource
+    {
+        TextureBase Resource { get; }
+    }
+    /// <summary>
+    /// None must stay 0 so that (options &amp; Preload) == 0 means the flag is absent; Preload and
+    /// Cache are separate bits and may be set together as 0x3.
+    /// </summary>
+    [System.Flags]
+    public enum LoadOptions
+    {
+        None = 0,
+        Preload = 0x1,
+        Cache = 0x2,
+    }
+    public enum ErrorLevel
+    {
+        None,
+        Info,
+        Warning,
+        Error,
+        Critical,
+        Fatal,
+        Debug,
+    }
+    public enum SpeakerSide
+    {
+        Left,
+        Right,
+        Center,
+    }
+    public enum Mixdown
+    {
+        Mono,
+        Stereo,
+        Quad,
+        Surround,
+    }
+    public enum InterpolationMode
+    {
+        Nearest,
+        Linear,
+        Cubic,
+    }
+    public enum SamplingMode
+    {
+        Low,
+        Medium,
+        High,
+    }
+    public interface IBlendable
+    {
+        void Assign(IBlendable pOther);
+        void Merge(IBlendable pOther);
+        /// <summary>
+        /// Blend takes two sources and one weight, so which source the weight favours is up to each
+        /// implementation.
+        /// </summary>
+        void Blend(IBlendable pOther1, IBlendable pOther2, float arg1);
+        void Apply(IValueReader inStream);
+        /// <summary>
+        /// Duplicate returns a separate IBlendable, so later Assign or Merge calls on it do not go
+        /// through this one.
+        /// </summary>
+        IBlendable Duplicate();
+    }
+    public enum LoopState
+    {
+        Off,
+        On,
+    }
+    public enum Mode
+    {
+        Normal, Fast, Precise, Reverse,
+    }
+    public enum Filter
+    {
+        Lowpass, Highpass, Bandpass, Notch,
+    }
+    public enum Reflection2
+    { None, Wall, Floor, Ceiling, Corner }
+    public enum WrapMode
+    {
+        Clamp, Repeat, Mirror, Border,
+    }
+    public enum Toggle
+    {
+        Disabled,
+        Enabled,
+    }
+    public enum Falloff
+    {
+        Linear, Inverse, Exponential, Custom,
+    }
+}
+
+namespace Rendering
+{
+    /// <summary>
+    /// The handler gets the buffer id with the DirectSound buffer and returns a bool that tells the
+    /// caller the outcome; the meaning of true depends on the caller.
+    /// </summary>
+    public delegate bool BufferCallback(int iBufferID, Microsoft.DirectX.DirectSound.Buffer inBuffer);
+}
+
+namespace Geometry
+{
+    /// <summary>
+    /// These delegates are the shapes for two and three argument functions, so call sites can pass
+    /// lambdas without declaring their own delegate types.
+    /// </summary>
+    public delegate TResult BinaryFunction<T1, T2, TResult>(T1 arg1, T2 arg2);
+    public delegate TResult TernaryFunction<T1, T2, T3, TResult>(T1 arg1, T2 arg2, T3 arg3);
+
+    public interface ITransform
+    {
+        void Move(Vector22 vec);
+        void Move(float f1, float f2);
+        void Scale(Vector22 vec);
+        void Scale(float f1, float f2);
+        void Rotate(float f);
+        void Offset(Vector22 vec);
+        void Offset(float f1, float f2);
+        void Attach(ITransform value);
+        void Detach(ITransform value);
+        Vector22 Transform(Vector22 value);
+        void Combine(ITransform value);
+        void Reset();
+        void Commit();
+    }
+
+    /// <summary>
+    /// Continuation takes nothing and returns nothing and is meant to run a step later; the
+    /// consumers below return nothing and take one to three values.
+    /// </summary>
+    public delegate void Continuation();
+    public delegate void Consumer<T>(T arg);
+    public delegate void PairConsumer<T1, T2>(T1 arg1, T2 arg2);
+    public delegate void TripleConsumer<T1, T2, T3>(T1 arg1, T2 arg2, T3 arg3);
+    public delegate TResult Projection<TArg, TResult>(TArg arg);
+}

@@ -1,0 +1,142 @@
+using Geometry;
+using System;
+
+namespace Core
+{
+	/// <summary>
+	/// A named resource that loads asynchronously through the engine. Its state moves from Unloaded
+	/// to Loading to Loaded to Ready or Failed.
+	/// </summary>
+	public abstract class StreamingResource : IDisposable
+	{
+		private IBlob mBlob;
+		private string mName;
+		private StateKind mState;
+		private bool mKeepAlive;
+
+		public abstract Direction Kind
+		{
+			get;
+		}
+
+		public abstract ResultKind Parse(byte[] data);
+
+		public abstract void Dispose();
+
+		protected StreamingResource(string name)
+		{
+			Name = name;
+			State = StateKind.Unloaded;
+		}
+
+		public string Name
+		{
+			get { return mName; }
+			private set { mName = value; }
+		}
+
+		public StateKind State
+		{
+			get { return mState; }
+			protected set { mState = value; }
+		}
+
+		public bool KeepAlive
+		{
+			get { return mKeepAlive; }
+			set { mKeepAlive = value; }
+		}
+
+		public bool IsReady
+		{
+			get { return State == StateKind.Ready; }
+		}
+
+		public virtual void Load(Project project)
+		{
+			if (IsReady) return;
+
+			// 불러오기 전이거나 실패한 경우에만 다시 요청합니다.
+			if (State != StateKind.Unloaded && State != StateKind.Failed) return;
+
+			IAudioEngine engine = SessionController.Instance.Factory;
+			mBlob = engine.BeginLoad(project, Name);
+			State = StateKind.Loading;
+		}
+
+		public virtual void Update()
+		{
+			switch (State)
+			{
+			case StateKind.Loading:
+				// The blob is polled each update. Parsing starts on the next Update after the data
+				// arrives.
+				mBlob.Release();
+				if (!mBlob.IsEmpty) return;
+				State = StateKind.Loaded;
+				return;
+			case StateKind.Loaded:
+				break;
+			default:
+				return;
+			}
+
+			Consumer<StateKind> finish = new Consumer<StateKind>(FinishLoading);
+			// A Pending result leaves the state Loaded, so the same blob is parsed again on the
+			// next Update.
+			switch (Parse(mBlob.Data))
+			{
+			case ResultKind.Success:
+				finish(StateKind.Ready);
+				break;
+			case ResultKind.Failed:
+				finish(StateKind.Failed);
+				break;
+			}
+		}
+
+		internal virtual void Unload()
+		{
+			if (mBlob != null)
+			{
+				mBlob.Reset();
+				mBlob = null;
+			}
+
+			if (IsReady)
+			{
+				// Dispose runs only for Ready resources. Failed ones never had their parsed data
+				// built.
+				Dispose();
+			}
+
+			State = StateKind.Unloaded;
+		}
+
+		public void ApplyData(byte[] data)
+		{
+			// This bypasses the blob: the caller supplies the bytes and the engine is not asked.
+			if (IsReady) return;
+
+			switch (Parse(data))
+			{
+			case ResultKind.Success:
+				State = StateKind.Ready;
+				break;
+			case ResultKind.Failed:
+				State = StateKind.Failed;
+				break;
+			case ResultKind.Pending:
+				State = StateKind.Loaded;
+				break;
+			}
+		}
+
+		private void FinishLoading(StateKind state)
+		{
+			mBlob.Reset();
+			mBlob = null;
+			State = state;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using Geometry;
+
+namespace Core
+{
+    ///////////////////////////////////
+    /// <summary>
+    /// 変数テンプレートの辞書
+    /// </summary>
+    public class StringMapSettings : StringMap
+    {
+
+    }
+}

@@ -1,0 +1,49 @@
+namespace Core
+{
+	/// <summary>
+	/// Holds text that does not interpolate; Blend leaves the value unchanged.
+	/// </summary>
+	public class StringValue : IBlendable
+	{
+		private string	values;
+		public string Value
+		{
+			get { return this.values; }
+			set { this.values = value; }
+		}
+
+		public StringValue():this("")
+		{
+		}
+		public StringValue(string value)
+		{
+			this.Value = value;
+		}
+
+		public IBlendable Duplicate()
+		{
+			return new StringValue(this.Value);
+		}
+		public void Assign(IBlendable b)
+		{
+			this.Value = ((StringValue)b).Value;
+		}
+
+		/// <summary>
+		/// Copies from the argument into this instance, the same as Assign.
+		/// </summary>
+		public void CopyTo(IBlendable value)
+		{
+			Assign(value);
+		}
+
+		public void Apply(IValueReader collectionPackage)
+		{
+			this.Value = collectionPackage.ReadString();
+		}
+
+		public void Blend(IBlendable source1, IBlendable source2, float progress)
+		{
+		}
+	};
+}

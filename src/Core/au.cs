@@ -1,0 +1,715 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.DirectX.Direct3D;
+using Core;
+using Geometry;
+
+namespace Core
+{
+	//
+	//==========================================================================
+	//	オブジェクト(アニメ付き)
+	//==========================================================================
+	//
+
+	public class GridTile : Element, IHasResource
+	{
+		/// <summary>
+		/// Nine cells in row-major order (index = row * 3 + column). UpdateCells and QueueRender
+		/// walk them in this same order, so the two loops must stay in step.
+		/// </summary>
+		private Cell[] cells = new Cell[ 9 ];
+		/// <summary>
+		/// Set by any geometry change. UpdateCells rebuilds the cells only while it is true.
+		/// </summary>
+		private bool dirty;
+
+		private Vector22 size = new Vector22( 10, 10 );
+		private Vector22 origin = Vector22.Zero;
+		public Vector22 start = Vector22.Zero;
+		public Vector22 end = Vector22.Zero;
+		private int targetId = -1;
+		private TextureBase target;
+		private Color32 color = Color32.White;
+
+		public Vector22 Size
+		{
+			get { return size; }
+			set { size = value; dirty = true; }
+		}
+		public Vector22 Origin
+		{
+			get { return origin; }
+			set { origin = value; dirty = true; }
+		}
+		public Vector22 Start
+		{
+			get { return start; }
+			set { start = value; dirty = true; }
+		}
+		public Vector22 End
+		{
+			get { return end; }
+			set { end = value; dirty = true; }
+		}
+		/// <summary>
+		/// Splits the tile into columns and rows at start and end, clamped into 0..Size. Each part
+		/// has an extent and a texture origin: origin, then origin plus low or high divided by the
+		/// texture size. Size 100x100, start 10,10, end 90,90 give extents 10, 80, 10 per axis.
+		/// </summary>
+		private void UpdateCells()
+		{
+			if( !dirty ) return;
+
+			var textureSize = new Vector22( Target.Size ); // アニメの大きさ(分割済み)
+			var low = new Vector22( System.Math.Max( 0, start.X ), System.Math.Max( 0, start.Y ) );
+			var high = new Vector22( System.Math.Min( Size.X, end.X ), System.Math.Min( Size.Y, end.Y ) );
+
+			var offsets = new Vector22[] {
+				origin,
+				low,
+				high };
+			offsets[ 1 ].Divide( textureSize ); offsets[ 1 ].Add( origin );
+			offsets[ 2 ].Divide( textureSize ); offsets[ 2 ].Add( origin );
+			var extents = new Vector22[] {
+				low,
+				high,
+				Size }; extents[ 1 ].Subtract( low ); extents[ 2 ].Subtract( high );
+
+			var cellIndex = 0;
+			for( int row = 0; row < 3; row++ )
+			{
+				for( int column = 0; column < 3; column++ )
+				{
+					var cell = cells[ cellIndex ]; cellIndex++;
+					// A cell with zero or negative area is disabled, for example the first column
+					// when start is 0. QueueRender skips it too.
+					if( extents[ column ].X * extents[ row ].Y <= 0 )
+					{
+						cell.IsEnabled = false;
+						continue;
+					}
+
+					// 描く必要あり
+					cell.IsEnabled = true;
+					cell.Batch.SetTexture( Target );
+					cell.Batch.Add( new Vector22( extents[ column ].X, extents[ row ].Y ) );
+					cell.Batch.SetOrigin( new Vector22( offsets[ column ].X, offsets[ row ].Y ) );
+				}
+			}
+
+			dirty = false;
+		}
+		public int TargetId
+		{
+			get { return targetId; }
+			// Clearing the cached target makes the next Target read look it up again.
+			set { targetId = value; target = null; if( targetId == -1 ) dirty = true; }
+		}
+		public TextureBase Target
+		{
+			get
+			{
+				if( target == null && targetId != -1 )
+				{
+					target = Context.Effects.Get( targetId ) as TextureBase;
+					// A texture that is not ready is dropped, so the lookup repeats on every read
+					// until it is. Setting dirty makes the cells pick up the new target.
+					if( target != null && target.IsReady == false ) target = null;
+					dirty = true;
+				}
+				return target;
+			}
+		}
+		public Color32 Color
+		{
+			get { return color; }
+			set { color = value; }
+		}
+
+		internal override void Initialize( int index, Project project )
+		{
+			base.Initialize( index, project );
+
+			for( var i = 0; i < cells.Length; i++ )
+			{
+				// Releases batches from an earlier Initialize before replacing them.
+				if( cells[ i ] != null ) cells[ i ].Release();
+				cells[ i ] = new Cell( index );
+			}
+
+			// Forces the first render to build the cells.
+			dirty = true;
+		}
+
+		public GridTile() { }
+
+		public override BufferKind Kind { get { return BufferKind.action; } }
+		public override ElementInstance CreateInstance( SceneNode node )
+		{
+			return new GridTileInstance( node, this );
+		}
+
+		public void QueueRender( int index, ITransform transform, Color32 tint, Vector22 offset, Vector22 extent )
+		{
+			UpdateCells();
+			// The caller's tint is combined with the tile's own Color before drawing.
+			tint.Modulate( Color );
+
+			MatrixPool.Instance.Scoped( delegate( IDrawable drawable )
+			{
+				ITransform world = drawable.GetTransform();
+				ITransform scaling = drawable.GetTransform();
+				ITransform uv = drawable.GetTransform();
+				uv.Offset( extent );
+				var low = new Vector22( System.Math.Max( 0, start.X ), System.Math.Max( 0, start.Y ) );
+				var high = new Vector22( System.Math.Min( Size.X, end.X ), System.Math.Min( Size.Y, end.Y ) );
+
+				// Size 100, low 10, high 90 and offset 2 give, per axis, lowSize 5, highSize 5,
+				// highStart 95, middle (100 - 10) / 80 = 1.125 and unit 0.5.
+				var lowSize = low;			lowSize.Divide( offset );
+				var highSize = Size;		highSize.Subtract( high ); highSize.Divide( offset );
+				var highStart = Size;		highStart.Subtract( highSize );
+
+				var positions = new [] { Vector22.Zero, lowSize, highStart };
+
+				var edges = lowSize;		edges.Add( highSize );
+				var span = high;			span.Subtract( low );
+				// Scale for the middle part: what is left of Size after both edges, divided by the
+				// source span. A zero span disables the middle cells, so the result is then
+				// unused.
+				var middle = Size;			middle.Subtract( edges ); middle.Divide( span );
+				var unit = Vector22.One;	unit.Divide( offset );
+
+				var scales = new [] { unit, middle, unit };
+
+				var cellIndex = 0;
+				Vector22 scale = default( Vector22 ), position = default( Vector22 );
+				int row, column;
+				Cell cell;
+				for( row = 0; row < 3; row++ )
+				for( column = 0; column < 3; column++ )
+				{
+					cell = cells[ cellIndex ]; cellIndex++;
+					if( cell.IsEnabled == false ) continue;
+
+					// The column picks X and the row picks Y, for both scale and position, the
+					// same way as the extents in UpdateCells.
+					scale.X = scales[ column ].X;	scale.Y = scales[ row ].Y;	scaling.Move( scale );
+					position.X = positions[ column ].X;	position.Y = positions[ row ].Y;		world.Scale( position );
+					world.Multiply( scaling );
+					world.Detach( transform );
+					cell.Batch.Draw( index, world, tint, uv );
+				}
+			} );
+		}
+
+		internal override void Reset()
+		{
+			base.Reset();
+
+			var cellList = cells;
+			// Release leaves Batch null, so releasing the same cell again does nothing.
+			Array.ForEach( cellList, ( cell ) => cell.Release() );
+		}
+
+		// 読込
+		internal override void Read( IValueReader reader, Project project )
+		{
+			base.Read( reader, project );
+
+			// Order must match the stored data: size, origin, start, end, a short target id, then
+			// the color. These fields are set directly, without the setters' dirty flag.
+			size = ReaderExtensions.ReadVector2( reader );
+			origin = ReaderExtensions.ReadVector2( reader );
+			start = ReaderExtensions.ReadVector2( reader );
+			end = ReaderExtensions.ReadVector2( reader );
+			// Goes through the property so any cached target is cleared.
+			TargetId = reader.ReadShort();
+			Color = ReaderExtensions.ReadColor( reader ); // アニメ色
+		}
+
+		private class Cell
+		{
+			private bool isEnabled;
+			private IBatch batch;
+
+			public bool IsEnabled
+			{
+				get { return isEnabled; }
+				set { isEnabled = value; }
+			}
+			internal IBatch Batch
+			{
+				get { return batch; }
+				set { batch = value; }
+			}
+
+			/// <summary>
+			/// A new cell starts enabled with its own batch from the factory.
+			/// </summary>
+			internal Cell( int index )
+			{
+				IsEnabled = true;
+				Batch = SessionController.Instance.Factory.CreateBatch( index );
+			}
+
+			internal void Release()
+			{
+				if( Batch != null )
+				{
+					Batch.Dispose();
+					Batch = null;
+				}
+			}
+		}
+	}
+
+	public class TreeNode : Element
+	{
+		int depth;
+		public int Depth { get { return depth; } private set { depth = value; } }
+
+		ObjectNode layer;
+		public ObjectNode Layer { get { return layer; } set { layer = value; } }
+
+		TreeNode parent;
+		public TreeNode Parent { get { return parent; } private set { parent = value; } }
+
+		List<TreeNode> children;
+		public List<TreeNode> Children { get { return children; } private set { children = value; } }
+
+		Vector22 position;
+		public Vector22 Position { get { return position; } set { position = value; } }
+
+		Vector22 extent; // サイズ
+		public Vector22 Extent { get { return extent; } private set { extent = value; } }
+
+		// --- ---
+
+		public override BufferKind Kind { get { return BufferKind.win; } }
+
+		public void AddChild( TreeNode child ) // 子追加
+		{
+			// The child takes this node's current Layer. A later change to this node's Layer is
+			// not passed on.
+			Children.Add( child ); child.Parent = this; child.Layer = Layer;
+		}
+
+		public TreeNode()
+		{
+			Children = new List<TreeNode>();
+		}
+
+		internal override void Initialize( int index, Project project )
+		{
+			base.Initialize( index, project );
+		}
+
+		public override ElementInstance CreateInstance( SceneNode node ) { return new LinkedControl( node, this ); }
+
+		public void Render( int offset, ITransform transform, Color32 color )
+		{
+		}
+
+
+		// 読込
+		internal override void Read( IValueReader reader, Project project )
+		{
+			base.Read( reader, project );
+
+			// Stored order: depth as int, then position, then extent.
+			Depth = reader.ReadInt();
+			Position = ReaderExtensions.ReadVector2( reader );
+			Extent = ReaderExtensions.ReadVector2( reader );
+		}
+	}
+
+	public class GridTile2 : Element, IHasResource
+	{
+		/// <summary>
+		/// Vertices are (X + 1) * (Y + 1) in row-major order, with six indices per cell. A GridSize
+		/// change takes effect only when CreateMesh runs again.
+		/// </summary>
+		private short[] indices;
+		private TextureBase target;
+		private bool targetDirty;
+		IBufferWriter mesh;
+		private Vector22 scale;
+		private IntPoint gridSize = new IntPoint( 10, 10 );
+		private Color32 color = Color32.White;
+		private Vector22 extent;
+		private Vector22 curve = Vector22.Zero;
+
+		int targetId = -1;
+		internal IBufferWriter Mesh { get { return mesh; } private set { mesh = value; } }
+
+		public override BufferKind Kind { get { return BufferKind.mesh; } }
+		public Vector22 Scale { get { return scale; } set { scale = value; } }
+		public IntPoint GridSize { get { return gridSize; } set { gridSize = value; } }
+		public Color32 Color { get { return color; } set { color = value; } }
+		public Vector22 Extent { get { return extent; } set { extent = value; } }
+		public Vector22 Curve { get { return curve; } set { curve = value; } }
+		public int TargetId { get { return targetId; } set { targetId = value; targetDirty = true; } }
+		public TextureBase Target { get { RefreshTarget( -1 ); return target; } } // アニメ
+
+		/// <summary>
+		/// Returns true only when the target was resolved and pushed into the mesh. A target that
+		/// is not ready keeps targetDirty set, so every later call retries.
+		/// </summary>
+		private bool RefreshTarget( int index )
+		{
+			if( !targetDirty ) return false;
+
+			if( targetId == -1 ) target = null;
+			else
+			{
+				target = Context.Effects.Get( targetId ) as TextureBase;
+				if( target != null && target.IsReady == false )
+				{
+					target = null;
+					return false;
+				}
+			}
+			// Vertices are rebuilt because they are divided by the texture size.
+			if( Mesh != null )
+			{
+				Mesh.Write( target );
+				BuildVertices( index );
+			}
+			targetDirty = false;
+			return true;
+		}
+
+		private void BuildIndices()
+		{ // 面のインデックス
+			// Two triangles of three indices per cell, so a 2x1 grid gives 12.
+			int count = GridSize.X * GridSize.Y * 2 * 3;
+			if( indices == null || indices.Length != count ) indices = new short[ count ];
+			var list = indices;
+
+			// Vertices per row. For a 2x1 grid the first cell yields 0,1,3 and 3,1,4.
+			int stride = GridSize.X + 1;
+			int position = 0;
+			for( int row = 0; row < GridSize.Y; row++ )
+			{
+				int rowStart = row * stride;
+				for( int column = 0; column < GridSize.X; column++ )
+				{
+					// Indices are shorts, so (X + 1) * (Y + 1) must stay at or below 32768, or the
+					// cast wraps.
+					list[ position ] = (short)(rowStart + column);
+					list[ position + 1 ] = (short)(list[ position ] + 1);
+					list[ position + 2 ] = (short)(list[ position ] + stride);
+					list[ position + 3 ] = list[ position + 2 ];
+					list[ position + 4 ] = list[ position + 1 ];
+					list[ position + 5 ] = (short)(list[ position + 2 ] + 1);
+					position += 6;
+				}
+			}
+		}
+
+		/// <summary>
+		/// GridSize must be at least 1 on each axis, or u and v divide by zero.
+		/// </summary>
+		private void BuildVertices( int index ) // ポリ
+		{
+			var writer = Mesh; writer.Lock( index );
+			int columns = GridSize.X; int rows = GridSize.Y;
+			IntPoint textureSize = target.Size;
+			Vector22 size = new Vector22( textureSize.X, textureSize.Y );
+
+			int vertex = 0;
+			for( int row = 0; row <= rows; row++ ) // 縦
+			{
+				float v = (float)row / (float)rows;
+				float bendY = Curve.Y + 1f;
+				// v becomes (1 - b) * v² + b * v with b = Curve.Y + 1. The ends stay at 0 and 1,
+				// and Curve 0 keeps rows even. Curve.Y 0.5 moves v 0.5 to 0.625.
+				v *= ( 1f - bendY ) * v + bendY;
+				var left = GeometryUtil.ComputeScaledCubicControls( new Vector22( 0, 0 ), Vector22.Zero, new Vector22( 0, Extent.Y ), Vector22.Zero, v, 3f );
+				var right = GeometryUtil.ComputeScaledCubicControls( new Vector22( Extent.X, 0 ), Vector22.Zero, Extent, Vector22.Zero, v, 3f );
+				for( int column = 0; column <= columns; column++ ) // 横
+				{
+					float u = (float)column / (float)columns;
+					float bendX = Curve.X + 1f;
+					u *= ( 1f - bendX ) * u + bendX;
+					var point = GeometryUtil.ComputeScaledCubicControls( left, Vector22.Zero, right, Vector22.Zero, u, 3f );
+					// The point is divided by the texture size and shifted by Scale before Load
+					// stores it.
+					point.Divide( size );
+					point.Add( Scale );
+					Mesh.Load( vertex, point );
+					vertex++;
+				}
+			}
+
+			writer.Unlock();
+		}
+
+		private void CreateMesh()
+		{ // ポリ生成
+			// Stops the old buffers before replacing them on re-initialization.
+			if( Mesh != null ) Mesh.Stop();
+			Mesh = SessionController.Instance.Factory.CreateWriter( Index, FlagKind.Default, ( GridSize.X + 1 ) * ( GridSize.Y + 1 ), GridSize.X * GridSize.Y * 2 * 3 );
+			// Mesh is assigned before Target is read, so a pending target refresh already writes
+			// the texture and vertices into this new mesh.
+			Mesh.Write( Target );
+			BuildIndices();
+			Mesh.SetIndices( indices );
+		}
+
+		// 読込
+		internal override void Read( IValueReader reader, Project project )
+		{
+			base.Read( reader, project );
+			// Stored order: short target id, scale, columns and rows as ints, color, extent,
+			// curve.
+			TargetId = reader.ReadShort();
+			Scale = ReaderExtensions.ReadVector2( reader );
+			int columns = reader.ReadInt();
+			int rows = reader.ReadInt();
+			GridSize = new IntPoint( columns, rows );
+			Color = ReaderExtensions.ReadColor( reader ); // 色
+			Extent = ReaderExtensions.ReadVector2( reader );
+			Curve = ReaderExtensions.ReadVector2( reader );
+		}
+
+		internal override void Initialize( int index, Project project )
+		{
+			base.Initialize( index, project );
+
+			CreateMesh();
+		}
+
+		public override ElementInstance CreateInstance( SceneNode node ) { return new BezierSurfaceRenderer( node, this ); }
+
+		public void Draw( int index, ITransform transform, Color32 tint, ITransform uv )
+		{
+			// Picks up a texture that became ready since the last frame, before copying.
+			RefreshTarget( index );
+			tint.Modulate( Color );
+			Mesh.Copy( index, transform, tint, uv );
+		}
+	}
+
+	//==========================================================================
+	//	資源ファイルホルダ
+	//==========================================================================
+
+	/// <summary>画像管理機</summary>
+	public class ResourceCache : KeyedStore<StreamingResource>
+	{
+		private static BinaryFunction<int, StreamingResource, bool> disposeEntry;
+
+		/// <summary>画像探す</summary>
+		/// <param name="name">探したい画像名</param>
+		/// <returns>画像</returns>
+		public StreamingResource FindByName( string name )
+		{
+			// Stays null when no entry has this name.
+			StreamingResource found = null;
+			AllMatch( delegate( int id, StreamingResource resource )
+			{
+				if( resource.Name == name ) { found = resource; return false; }
+				else return true;
+			} );
+			return found;
+		}
+
+		/// <summary>画像作り</summary>
+		/// <param name="project">立ち上げ状態</param>
+		/// <param name="fileName">画像ファイル名</param>
+		/// <param name="id">資源id</param>
+		/// <param name="kind">どうやって探す</param>
+		/// <param name="cellSize">探し方が矩形なら矩形</param>
+		/// <returns>作った画像</returns>
+		public StreamingResource GetOrCreate( Project project, string fileName, int id, Direction kind, IntPoint cellSize, bool keepAlive )
+		{
+			// An id already cached is returned as is, and the file name, kind, cell size and
+			// keepAlive are then ignored.
+			StreamingResource resource = Get( id );
+			if( resource != null ) return resource;
+			IAudioEngine engine = SessionController.Instance.Factory;
+			switch( kind )
+			{
+			case Direction.Divided: resource = engine.OpenFile( project, fileName, cellSize ); break;
+			case Direction.Bitmap: resource = engine.ReadText( project, fileName ); resource.ApplyData( null ); break;
+			case Direction.Xml: resource = new ComponentInstance( fileName ); break;
+			}
+			resource.KeepAlive = keepAlive;
+			SetAt( id, resource );
+			return resource;
+		}
+
+		internal void ReleaseAll()
+		{
+			// The delegate is built once and shared by all caches.
+			if( disposeEntry == null ) disposeEntry = delegate( int id, StreamingResource resource ) { resource.Dispose(); return true; };
+			AllMatch( disposeEntry );
+
+			base.Clear();
+		}
+
+		/// <summary>画像解放</summary>
+		public void Remove( int id )
+		{
+			StreamingResource resource = Get( id );
+			// An unknown id is a no-op. The resource is disposed before its entry is removed.
+			if( resource == null ) return;
+			resource.Dispose();
+			base.RemoveAt( id );
+		}
+
+		internal void Deserialize( IValueReader reader, Project project )
+		{
+			// Stored per entry: short id, keep-alive flag, kind, two shorts of cell size only for
+			// Divided, then the file name. A repeated id keeps the first entry.
+			int count = reader.ReadShort();
+			FileFormat.WriteChunkHeader( "ResourceCount", count );
+			for( int i = 0; i < count; i++ )
+			{
+				int id = reader.ReadShort();
+				bool keepAlive = reader.IsReady();
+				Direction kind = reader.Read<Direction>();
+				IntPoint cellSize = IntPoint.Zero;
+				if( kind == Direction.Divided )
+				{
+					cellSize.X = reader.ReadShort();
+					cellSize.Y = reader.ReadShort();
+				}
+				string fileName = reader.ReadString();
+				GetOrCreate( project, fileName, id, kind, cellSize, keepAlive );
+			}
+		}
+	}
+
+	/// <summary>数値類天国</summary>
+	public class ReaderExtensions
+	{
+		/// <summary>Enumの最大値取得</summary>
+		/// <typeparam name="t">Enum型</typeparam>
+		/// <returns>Enumの最大値</returns>
+		internal static int MaxEnumValue<t>() where t:struct
+		{
+			// Starts at 0, so an enum with no positive value yields 0.
+			int max = 0;
+			t[] values = EnumValues<t>.GetValues();
+			foreach( var value in values )
+			{
+				// Unboxing to int requires t to be an enum whose underlying type is int.
+				int number = (int)System.Enum.Parse( value.GetType(), value.ToString() );
+				max = System.Math.Max( max, number );
+			}
+			return max;
+		}
+
+		/// <summary>浮動小数点数2次元ベクトル読込</summary>
+		/// <param name="reader">読込だい</param>
+		/// <returns>Vector22</returns>
+		public static Vector22 ReadVector2( IValueReader reader ) {
+			float x = reader.ReadFloat(), y = reader.ReadFloat();
+			return new Vector22( x, y );
+		}
+		/// <summary>色読込</summary>
+		/// <param name="reader">読込だい</param>
+		/// <returns>Color32</returns>
+		public static Color32 ReadColor( IValueReader reader ) {
+			// The four bytes go to Color32 in the order they are stored.
+			byte first = reader.ReadByte(), second = reader.ReadByte(), third = reader.ReadByte(), fourth = reader.ReadByte();
+			return new Color32( first, second, third, fourth );
+		}
+	}
+} // namespace Core
+
+// --- ---
+
+namespace Rendering
+{
+	// オブジェクト本体
+	public class VertexBatch : IBufferWriter
+	{
+		private Texture texture;
+		private Material material;
+		private CustomVertex.PositionTextured[] vertices;
+
+		private FlagKind usage;
+		public FlagKind Usage { get { return usage; } private set { usage = value; } }
+		private IndexBuffer indexBuffer;
+		public IndexBuffer IndexBuffer { get { return indexBuffer; } private set { indexBuffer = value; } }
+		private int indexCount;
+		public int IndexCount { get { return indexCount; } private set { indexCount = value; } }
+		private VertexBuffer vertexBuffer;
+		public VertexBuffer VertexBuffer { get { return vertexBuffer; } private set { vertexBuffer = value; } }
+		private int vertexCount; // 点数
+		public int VertexCount { get { return vertexCount; } private set { vertexCount = value; } }
+
+		public VertexBatch( FlagKind kind, int vertices, int indices )
+		{
+			Usage = kind;
+			// The last argument selects 16-bit indices, so the buffer holds two bytes per index.
+			IndexBuffer = new IndexBuffer( RenderingPlatform.Direct3DDevice, indices * 2, Microsoft.DirectX.Direct3D.Usage.None, Pool.Managed, true );
+			VertexCount = vertices;
+			VertexBuffer = new VertexBuffer( typeof(CustomVertex.PositionTextured), vertices, RenderingPlatform.Direct3DDevice, Microsoft.DirectX.Direct3D.Usage.None, CustomVertex.PositionTextured.Format, Pool.Managed );
+		}
+
+		/// <summary>
+		/// Mix and Load write into the array returned by Lock, so call them only between Lock and
+		/// Unlock.
+		/// </summary>
+		public void Mix( int index, Vector22 position ) {
+			vertices[ index ].X = position.X;
+			vertices[ index ].Y = position.Y;
+			vertices[ index ].Z = 0;
+		}
+		public void Load( int index, Vector22 uv ) {
+			vertices[ index ].Tu = uv.X;
+			vertices[ index ].Tv = uv.Y;
+		}
+
+		public void Lock( int index ) {
+			vertices = (CustomVertex.PositionTextured[])VertexBuffer.Lock( 0, LockFlags.None );
+		}
+		public void Unlock( )
+		{
+			VertexBuffer.Unlock();
+		}
+
+		public void SetIndices( short[] list )
+		{
+			// Without Default usage no indices are written and IndexCount stays 0, so Copy draws
+			// no triangles.
+			if( Usage != FlagKind.Default ) return; // 書き込み不可
+			IndexBuffer.SetData( list, 0, LockFlags.None );
+			// Kept as a triangle count for DrawIndexedPrimitives: 12 indices give 4 triangles.
+			IndexCount = list.Length / 3;
+		}
+
+		// 画像設定 nullで画無し
+		void IBufferWriter.Write( TextureBase image ) {
+			// A null image leaves the device with no texture when drawing.
+			texture = image == null ? null : ( (TextureAsset)image ).Texture;
+		}
+		public void Copy( int index, ITransform transform, Color32 color, ITransform uv )
+		{
+			var device = RenderingPlatform.Direct3DDevice;
+			device.SetTexture( 0, texture );
+			device.Transform.Texture0 = ((TransformMatrix)uv).Matrix;
+			device.Transform.World = ((TransformMatrix)transform).Matrix;
+			// The color sets both the diffuse and ambient of the material.
+			material.Diffuse = material.Ambient = System.Drawing.Color.FromArgb( color.ArgbValue );
+			device.Material = material;
+			device.SetStreamSource( 0, VertexBuffer, 0 ); // 頂点
+			device.VertexFormat = CustomVertex.PositionTextured.Format;
+			device.Indices = IndexBuffer;
+			device.DrawIndexedPrimitives( PrimitiveType.TriangleList, 0, 0, VertexCount, 0, IndexCount );
+		}
+
+		public void Stop()
+		{
+			// The batch cannot draw after this.
+			IndexBuffer.Dispose();
+			VertexBuffer.Dispose();
+		}
+	}
+} // namespace Rendering

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using Core;
+
+namespace Rendering {
+    /**
+     * 
+     * Асинхронно считывает звуковой буфер из файла.
+     * 
+     */
+    internal class FileChunkReader : IBlob {
+        private System.IO.FileStream stream;
+		private byte[] buffer;
+		private bool loaded;
+		
+        /// <summary>
+        /// Reads the whole file in one asynchronous call into a buffer the size of the file.
+        /// </summary>
+        internal FileChunkReader(string fileName) {
+			_ = SessionController.Instance.CurrentProject;
+            stream = File.Open(fileName, FileMode.Open, FileAccess.Read);
+            buffer = new byte[stream.Length];
+			stream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(OnReadCompleted), null);
+		}
+
+
+
+        /// <summary>
+        /// Runs on a thread-pool thread. EndRead is not called, and loaded is a plain field set
+        /// from that thread.
+        /// </summary>
+        private void OnReadCompleted(IAsyncResult ar) {
+			if(stream != null) stream.Close();
+			loaded = true;
+		}
+		
+		public bool IsLoaded {get {return(loaded);}}
+		/// <summary>
+		/// Returns null until the read completes, so callers must check IsLoaded first.
+		/// </summary>
+		public byte[] Data3 {get {return(loaded ? buffer : null);}}
+		
+		public void Release() {}
+		
+		public void Reset() {if(stream != null) stream.Close(); loaded = false;}
+    }
+}

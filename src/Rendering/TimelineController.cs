@@ -1,0 +1,69 @@
+using System;
+using Core;
+using Graphics;
+using Geometry;
+
+namespace Rendering {
+    /// <summary>
+    /// Plays one sound resource through a player from the main form's sound system.
+    /// </summary>
+    public class TimelineController : IAudioCursor, IDisposable {
+        private AudioPlayer player;              // Sound buffer.
+        private bool paused;
+		
+		public bool IsPaused {get {return(paused);} private set {paused = value;}}
+        /// <summary>
+        /// Returns player.IsPlaying as it stands.
+        /// </summary>
+        public bool IsFinished {
+			get {
+				return( player.IsPlaying);
+			}
+		}
+
+        
+        public TimelineController(ReadOnlyResource cs) {
+            player = Program.MainForm.Sound.CreatePlayer();
+            player.Open(cs.Name);
+        }
+
+        
+        /// <summary>
+        /// Scales the integer by 0.001, so 500 gives a pan of 0.5.
+        /// </summary>
+        public void SetPan(int corner) {
+            player.Pan = 0.001f * corner;
+        }
+        
+        /// <summary>
+        /// Sets the volume with the same 0.001 scale, so 1000 gives 1.0.
+        /// </summary>
+        public void Skip(int corner) {
+            player.Volume = 0.001f * corner;
+        }
+
+        
+        /// <summary>
+        /// Both overloads ignore their first argument and pass the rest to Start.
+        /// </summary>
+        public void SetVolume(int arg1, float arg2, bool arg3) {
+            player.Start(arg2, arg3);
+        }
+        public void SetVolume(int arg1, float arg2, float arg3, bool arg4) {
+            player.Start(arg2, arg3, arg4);
+        }
+        
+        public void Reset() {
+            player.Stop();
+        }
+        
+        /// <summary>
+        /// Rendering and disposal do nothing; the player is never released here.
+        /// </summary>
+        public void Render(ITransform res, int arg1, int arg2) {
+        }
+        
+        public void Dispose() {
+        }
+    }
+}
