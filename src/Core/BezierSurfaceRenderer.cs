@@ -27,7 +27,7 @@ namespace Core {
         internal BezierSurfaceRenderer(SceneNode player, GridTile2 type) {
             node = player;
             tile = type;
-            transform = SessionController.Instance.Factory.CreateTransform();
+            transform = SessionController.Instance.Factory.GetTransform();
             transform.Commit();
 
             NodeFactory dg = NodeFactory.Instance;
@@ -67,11 +67,11 @@ namespace Core {
             IBufferWriter eff = tile.Mesh;
             
             if(eff != null) {
-                eff.Begin(node.ElementId);
+                eff.Lock(node.ElementId);
                 
                 VectorKeyframe[] points = pathPoints;
-                int pcount1 = tile.GridSize.Columns;
-                int pcount2 = tile.GridSize.Rows;
+                int pcount1 = tile.GridSize.X;
+                int pcount2 = tile.GridSize.Y;
                 int fullcount = 0;
                 
                 for(int i = 0; i <= pcount2; ++i) {
@@ -104,7 +104,7 @@ namespace Core {
                     }
                 }
                 
-                eff.End();
+                eff.Unlock();
             }
 
             // Draws even when the tile has no mesh, using whatever vertex data it already holds.

@@ -24,18 +24,18 @@ namespace Core
 		// カレント条件が条件を満たすかどうかを返す
 		// @return	true：合致	false：不合致
 
-		public override bool Evaluate(IDeviceContext temp)
+		public override bool Execute(IDeviceContext temp)
 		{
 			// A disabled command or one with no block always counts as met.
 			if (!this.Enabled) return true;
 			if (this.Value == null) return true;
-			return this.Value.Condition.Evaluate(temp);
+			return this.Value.Condition.Execute(temp);
 		}
 
-		public override void GetInstance(IValueReader collectionPackage, IDeviceContext temp)
+		public override void Read(IValueReader collectionPackage, IDeviceContext temp)
 		{
 			int index = collectionPackage.ReadShort();
-			this.Value = temp.Spatial.GetItem(index);
+			this.Value = temp.Spatial.Get(index);
 		}
 
 		public override Command Clone()

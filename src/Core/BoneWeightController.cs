@@ -32,7 +32,7 @@ namespace Core
 
 		public override Vector22 GetPosition()
 		{
-			return this.mainPic.Size;
+			return this.mainPic.TextureSize;
 		}
 
 		private ITransform[] indexedMatrix = new ITransform[1];
@@ -40,13 +40,13 @@ namespace Core
 		{
 			if(tmpTrans == null)
 			{
-				tmpTrans = SessionController.Instance.Factory.CreateTransform();
+				tmpTrans = SessionController.Instance.Factory.GetTransform();
 				tmpTrans.Commit();
 			}
 			this.WeightTable = weightTable;
 			this.node = node;
 			this.mainPic = mainPic;
-			this.node.Slots.Clear();
+			this.node.Slots.ClearExtraSlots();
 		}
 
 		internal override void Refresh()
@@ -74,7 +74,7 @@ namespace Core
 
 		internal override void Update()
 		{
-			this.DrawImpl(this.node.Transform, this.node.Slots.Color);
+			this.DrawImpl(this.node.Transform, this.node.Slots.Blend);
 		}
 
 		internal override void Animate(float moveTime)
@@ -118,12 +118,12 @@ namespace Core
 					}
 					else
 					{
-						matrix.Multiply(pra.Bones[i].Transform);
+						matrix.PreMultiply(pra.Bones[i].Transform);
 					}
 					pra.indexedMatrix[i] = matrix;
 				}
 
-				pra.WeightTable.Begin(pra.node.ElementId);
+				pra.WeightTable.Lock(pra.node.ElementId);
 
 				for (int index = 0; index < this.count; index++)
 				{
@@ -160,7 +160,7 @@ namespace Core
 					}
 					pra.WeightTable.Mix(index, alpha);
 				}
-				pra.WeightTable.End();
+				pra.WeightTable.Unlock();
 			}
 		}
 	}

@@ -6,7 +6,7 @@ namespace Core
     /// <summary>
     /// 呼び出し先のリスト
     /// </summary>
-    public class CallList : KeyedStore<CallEntry>
+    public class CallList : KeyedStore<BlockEntry>
     {
 
         public void ReadCalls(IValueReader f, IDeviceContext u)
@@ -21,9 +21,9 @@ namespace Core
                 int id = f.ReadShort();
                 FileFormat.WriteChunkHeader("Call ID", id);
 
-                CallEntry cs = new CallEntry();
+                BlockEntry cs = new BlockEntry();
                 // Only the entry's block is read from the stream.
-                cs.Block.Read(f, u);
+                cs.Condition.Read(f, u);
                 this.SetAt(id, cs);
             }
         }

@@ -19,7 +19,7 @@ namespace Core
 			Layer = 0;
 			BackColor = new Color32(0x00, 0x00, 0x00, 0xff);
 			FrameSize = new Vector22(200, 200);
-			Zoom = 100;
+			FrameDuration = 100;
 			ScaleMode = ResourceKind.NearNebour;
 
 			ShowFrame = true;
@@ -42,7 +42,7 @@ namespace Core
 			BackColor = ReaderExtensions.ReadColor(reader);
 			FrameSize = ReaderExtensions.ReadVector2(reader);
 			Layer = reader.ReadInt();
-			Zoom = reader.ReadFloat();
+			FrameDuration = reader.ReadFloat();
 			ScaleMode = reader.Read<ResourceKind>();
 			// Each flag is one IsReady call, read in this exact sequence after ScaleMode.
 			ShowFrame = reader.IsReady();
@@ -59,7 +59,7 @@ namespace Core
 
 		public int Layer { get; set; }
 		public Vector22 FrameSize { get; set; }
-		public float Zoom { get; set; }
+		public float FrameDuration { get; set; }
 		public ResourceKind ScaleMode { get; set; }
 		public bool ShowFrame { get; set; }
 		public bool Paused { get; set; }

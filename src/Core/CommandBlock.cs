@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Geometry;
 
 namespace Core
 {
@@ -15,13 +16,13 @@ namespace Core
         /// <summary>
         /// Condition that decides whether this block runs or falls through to Next.
         /// </summary>
-        private VariableCondition variables;
+        private ConditionList variables;
 
         //親のブロック
         private CommandBlock parent2;
         private List<Command> commands = new List<Command>();
 
-        public VariableCondition Variables
+        public ConditionList Variables
         {
             get
             {
@@ -81,7 +82,7 @@ namespace Core
         public CommandBlock()
         {
             Next = null;
-            Variables = new VariableCondition();
+            Variables = new ConditionList();
         }
 
         /// <summary>
@@ -92,7 +93,7 @@ namespace Core
         {
             // The whole Next chain is copied recursively before the commands are cloned.
             this.Next = p.Next == null ? null : new CommandBlock(p.Next);
-            this.Variables = new VariableCondition(p.Variables);
+            this.Variables = new ConditionList(p.Variables);
             // Each command is cloned and then re-parented to this copy by AddCommand.
             foreach (Command dd in p.Commands)
             {
@@ -132,7 +133,7 @@ namespace Core
             // callback returns false.
             if (cs(this) == false)
                 return false;
-            foreach (ActionNode node in this.Variables.Actions)
+            foreach (ActionNode node in this.Variables.Conditions)
             {
                 if (!cs(node))
                 {
@@ -195,7 +196,7 @@ namespace Core
         {
             // Works as an if/else chain: if this block is enabled and its condition passes, it
             // runs; otherwise control falls through to Next. Always returns true.
-            if ((this.Enabled == true) && (this.Variables.Check(n) == true))
+            if ((this.Enabled == true) && (this.Variables.Evaluate(n) == true))
             {
                 this.Run(n);
             }
@@ -252,7 +253,7 @@ namespace Core
             }
 
             //条件
-            this.Variables.Read(f, u);
+            this.Variables.GetInstance(f, u);
 
             //参照先
             CommandBlock nextBlock = null;

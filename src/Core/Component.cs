@@ -43,7 +43,7 @@ namespace Core
 			// replaced.
 			if ( fill != null ) fill.Dispose();
 
-			fill = SessionController.Instance.Factory.CreatePass( base.Index );
+			fill = SessionController.Instance.Factory.CreateEffectPass( base.Index );
 
 			// The pass has just been recreated, so the stored size is applied again here.
 			fill.Apply( size );
@@ -60,7 +60,7 @@ namespace Core
 		{
 			ch.Modulate( Fill );
 
-			fill.Draw( i, p, ch );
+			fill.Render( i, p, ch );
 		}
 
 		internal override void Read( IValueReader src, Project rc )
@@ -99,7 +99,7 @@ namespace Core
 			set
 			{
 				end = value;
-				batch.SetEnd( end );
+				batch.SetOffset( end );
 			}
 		}
 		public int TargetIndex
@@ -167,7 +167,7 @@ namespace Core
 			// texture current at this point.
 			batch.SetTexture( Target );
 			batch.Add( start );
-			batch.SetEnd( end );
+			batch.SetOffset( end );
 		}
 
 		public override BufferKind Kind { get { return BufferKind.glyph; } }

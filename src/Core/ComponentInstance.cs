@@ -76,7 +76,7 @@ namespace Core
             bool failed = false;
             ForEachDependency(resource =>
             {
-                resource.Load();
+                resource.EnsureLoaded();
                 if (!resource.IsReady)
                 {
                     isLoaded = false;

@@ -48,7 +48,7 @@ namespace Core
 			foreach (CommandGroup cur in condList)
 			{
 				// Disabled entries are skipped, not treated as failures.
-				if(cur.Enabled && !cur.Evaluate(temp))
+				if(cur.Enabled && !cur.Execute(temp))
 				{
 					return false;
 				}
@@ -78,7 +78,7 @@ namespace Core
 
 				ActionNode cond = TriggerBuilder.CreateNode(kind, temp);
 
-				cond.GetInstance(collectionPackage, temp);
+				cond.Read(collectionPackage, temp);
 
 				AddCondition(cond);
 			}

@@ -12,7 +12,7 @@ namespace Core
         public void Visit(Target target)
         {
             // Sets the interval to the song tempo divided by the factor; a factor of 2 halves it.
-            target.Interval = target.Project.Song.Tempo / factor;
+            target.FrameDuration = target.Project.Song.FrameDuration / factor;
         }
     }
 }

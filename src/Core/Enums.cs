@@ -7,108 +7,108 @@ namespace Core
 	public enum AnimationMode
 	{
 		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
+		Linear = 1,
+		monospace = 2,
 	}
 
 	public enum BlendMode
 	{
 		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
+		Alpha = 1,
+		on = 2,
 	}
 
 	public enum LoopMode
 	{
 		Option1 = 0,
-		Option2 = 1,
+		Auto = 1,
 		Option3 = 2,
 		Option4 = 3,
 	}
 
 	public enum PlayMode
 	{
-		Option1 = 0,
-		Option2 = 1,
+		straight = 0,
+		curve = 1,
 	}
 
 	public enum EffectKind
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
-		Option4 = 3,
+		kUnknown = 0,
+		kParticleEmisiionContinuosMode_Disable = 1,
+		kParticleEmisiionContinuosMode_Reset = 2,
+		kParticleEmisiionContinuosMode_Stop = 3,
 	}
 
 	public enum TargetKind
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
+		kUnknown = 0,
+		kParticleSpawnDir_Random = 1,
+		kParticleSpawnDir_Center = 2,
 	}
 
 	public enum ShapeKind
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
+		kUnknown = 0,
+		kParticleMotionWorldLocal_Disable = 1,
+		kParticleMotionWorldLocal_Enable = 2,
 	}
 
 	public enum SurfaceKind
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
-		Option4 = 3,
+		kUnknown = 0,
+		kPartileMotionWorldSpace = 1,
+		kPartileMotionLocalSpace = 2,
+		kPartileMotionWorldSpace_Draw = 3,
 	}
 
 	public enum SpaceKind
 	{
-		Option1 = 0,
-		Option2 = 1,
+		kUnknown = 0,
+		kParticleSpawnPosition_TopDown = 1,
 		Option3 = 2,
 	}
 
 	public enum ChannelKind
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
+		Local = 0,
+		Global = 1,
+		Missing = 2,
 	}
 
 	public enum ConditionType
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
-		Option4 = 3,
-		Option5 = 4,
-		Option6 = 5,
-		Option7 = 6,
-		Option8 = 7,
-		Option9 = 8,
-		Option10 = 9,
-		Option11 = 10,
-		Option12 = 11,
-		Option13 = 12,
-		Option14 = 13,
-		Option15 = 14,
+		MainMode = 0,
+		MainOrOverlayMode = 1,
+		BackgroundMode = 2,
+		Overlap = 3,
+		InsidePoint = 4,
+		OutsidePoint = 5,
+		FlagSet = 6,
+		FlagClear = 7,
+		Compare = 8,
+		ChannelOn = 9,
+		ChannelReady = 10,
+		ChannelOff = 11,
+		Signaled = 12,
+		EngineActive = 13,
+		None = 14,
 		Option16 = 15,
 	}
 
 	public enum ValueType
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
-		Option4 = 3,
-		Option5 = 4,
-		Option6 = 5,
-		Option7 = 6,
-		Option8 = 7,
-		Option9 = 8,
-		Option10 = 9,
-		Option11 = 10,
+		Signal = 0,
+		Block = 1,
+		Unblock = 2,
+		SignalTarget = 3,
+		SetFlag = 4,
+		ClearFlag = 5,
+		ResetFlags = 6,
+		Calculate = 7,
+		PrintType = 8,
+		PrintVariable = 9,
+		None = 10,
 		Option12 = 11,
 		Option13 = 12,
 		Option14 = 13,
@@ -117,32 +117,32 @@ namespace Core
 	public enum RenderPass
 	{
 		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
-		Option4 = 3,
+		Halt = 1,
+		LoopStart = 2,
+		LoopEnd = 3,
 	}
 
 	public enum CullMode
 	{
 		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
+		On = 1,
+		Off = 2,
 	}
 
 	public enum StateKind
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
-		Option4 = 3,
-		Option5 = 4,
+		Unloaded = 0,
+		Loading = 1,
+		Loaded = 2,
+		Ready = 3,
+		Failed = 4,
 	}
 
 	public enum ResultKind
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
+		Success = 0,
+		Failed = 1,
+		Pending = 2,
 	}
 
 	public enum ParameterKind
@@ -157,15 +157,18 @@ namespace Core
 		Option8 = 7,
 		Option9 = 8,
 		Option10 = 9,
-		Option11 = 10,
-		Option12 = 11,
+		comma = 10,
+		minus = 11,
 	}
 
 	public enum LayerKind
 	{
-		Option1 = 0,
-		Option2 = 1,
-		Option3 = 2,
+		None = 0,
+		Accept = 1,
+		Reject = 2,
+		Main = Accept,
+		Overlay = Reject,
+		Background = None,
 	}
 
 	/// <summary>
@@ -175,17 +178,29 @@ namespace Core
 	{
 		Unicode = 0,
 		ShiftJis = 1,
+		None = 2,
+		LightEffect_1 = 3,
 	}
 
 	public enum ResourceKind
 	{
-		Option1 = 0,
+		NearNebour = 0,
 		Option2 = 1,
 		Option3 = 2,
 	}
 
 	public enum FlagKind
 	{
-		Option1 = 0,
+		Default = 0,
+	}
+
+	public enum SortKind
+	{
+		Linear = 0,
+		Ease = 1,
+		Step = 2,
+		Wave = 3,
+		None = 4,
+		bls_Linear = Linear,
 	}
 }

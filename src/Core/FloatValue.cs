@@ -26,7 +26,7 @@ namespace Core
 			this.Value = ((FloatValue)b).Value;
 		}
 
-		public void CopyTo(IBlendable value)
+		public void Merge(IBlendable value)
 		{
 			Assign(value);
 		}

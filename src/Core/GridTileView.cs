@@ -24,13 +24,13 @@ namespace Core
 			this.node = node;
 			this.tile = tile;
 			// Only the Offset slot remains registered on the node.
-			this.node.Slots.Clear();
-			this.node.Slots.Register(EffectType.Offset, this.offset);
+			this.node.Slots.ClearExtraSlots();
+			this.node.Slots.SetSlot(EffectType.Offset, this.offset);
 		}
 
 		internal override void Update()
 		{
-			this.tile.QueueRender(this.node.ElementId, this.node.Transform, this.node.Slots.Color, this.node.Slots.Anchor.Point, this.offset.Point);
+			this.tile.QueueRender(this.node.ElementId, this.node.Transform, this.node.Slots.Blend, this.node.Slots.AnchorX.Point, this.offset.Point);
 		}
 
 		internal override void Animate(float moveTime)

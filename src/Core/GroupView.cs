@@ -22,8 +22,8 @@ namespace Core
 			this.target = new Target();
 			this.target.Project = ((Element)group).Context;
 			this.segmentValue = (IntAndRefValue)NodeFactory.Instance.Create(EffectType.Segment);
-			this.node.Slots.Clear();
-			this.node.Slots.Register(EffectType.Segment, this.segmentValue);
+			this.node.Slots.ClearExtraSlots();
+			this.node.Slots.SetSlot(EffectType.Segment, this.segmentValue);
 		}
 
 		public override Vector22 GetPosition()
@@ -33,7 +33,7 @@ namespace Core
 
 		internal override void Update()
 		{
-			this.group.QueueDraw(this.node.ElementId, this.node.Transform, this.node.Slots.Color, this.target.Page, this.target.Frame);
+			this.group.QueueDraw(this.node.ElementId, this.node.Transform, this.node.Slots.Blend, this.target.Page, this.target.Frame);
 		}
 
 		internal override void Refresh()
@@ -44,7 +44,7 @@ namespace Core
 
 		internal override void Animate(float moveTime)
 		{
-			Sequencer trigger = this.node.Slots.GetSequencer(EffectType.Segment);
+			Sequencer trigger = this.node.Slots.GetSlot(EffectType.Segment);
 			SequenceDriver track = this.group.Track;
 			if (trigger != null && trigger.EventFired)
 			{

@@ -62,14 +62,14 @@ namespace Core
 				ComponentInstance i = Source;
 				if ( i == null ) return;
 				CaptureSettings settings = i.Model.Song;
-				pass = SessionController.Instance.Factory.CreatePass( base.Index );
+				pass = SessionController.Instance.Factory.CreateEffectPass( base.Index );
 				pass.Apply( settings.FrameSize );
 				// Tint is overwritten with the source's back colour when the pass is built, so a
 				// tint read from project data lasts only until the first successful draw.
 				Tint = settings.BackColor;
 			}
 			color.Modulate( this.Tint );
-			pass.Draw( index, transform, color );
+			pass.Render( index, transform, color );
 		}
 
 		internal override void Reset() { }
@@ -158,7 +158,7 @@ namespace Core
 			// Initialize may repeat; the previous pass is disposed first.
 			if ( Handle != null ) Handle.Dispose();
 
-			Handle = SessionController.Instance.Factory.CreatePass( base.Index );
+			Handle = SessionController.Instance.Factory.CreateEffectPass( base.Index );
 
 			Handle.Apply( Vector22.One );
 		}
@@ -186,7 +186,7 @@ namespace Core
 					ITransform transform = drawable.GetTransform();
 					transform.Move( current.Extent );
 					transform.Detach( path );
-					Handle.Draw( index, transform, tint );
+					Handle.Render( index, transform, tint );
 					// The track receives the caller's colour, not the tint.
 					current.Origin = color;
 					current.EmitAt( index, path, color, depth, count );

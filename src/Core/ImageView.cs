@@ -27,9 +27,9 @@ namespace Core
             this.image = image;
             this.playState = (FlagsValue) NodeFactory.Instance.Create(EffectType.PlayState);
             this.clipName = (StringValue) NodeFactory.Instance.Create(EffectType.ClipName);
-            this.node.Slots.Clear();
-            this.node.Slots.Set(EffectType.PlayState, this.playState);
-            this.node.Slots.Set(EffectType.ClipName, this.clipName);
+            this.node.Slots.ClearExtraSlots();
+            this.node.Slots.SetSlot(EffectType.PlayState, this.playState);
+            this.node.Slots.SetSlot(EffectType.ClipName, this.clipName);
         }
 
         private void Draw(ITransform transform, Color32 color)
@@ -53,7 +53,7 @@ namespace Core
 
         internal override void Update()
         {
-            this.Draw(this.node.Transform, this.node.Slots.Color);
+            this.Draw(this.node.Transform, this.node.Slots.Blend);
         }
 
         internal override void Refresh()
@@ -81,7 +81,7 @@ namespace Core
 
         internal override void Animate(float elapsed)
         {
-            Sequencer playEvent = this.node.Slots.Get(EffectType.PlayState);
+            Sequencer playEvent = this.node.Slots.GetSlot(EffectType.PlayState);
             ComponentInstance source;
             if (playEvent.EventFired)
             {
@@ -91,7 +91,7 @@ namespace Core
                         if (this.project == null)
                         {
                             source = this.image.Source;
-                            source.Request(this.image.Context);
+                            source.Load(this.image.Context);
                         }
                         break;
 
@@ -120,13 +120,13 @@ namespace Core
                 }
             }
             bool clipChanged = false;
-            Sequencer clipEvent = this.node.Slots.Get(EffectType.ClipName);
+            Sequencer clipEvent = this.node.Slots.GetSlot(EffectType.ClipName);
             if (clipEvent != null)
             {
                 clipChanged |= clipEvent.EventFired;
             }
             SceneLayer timeline = this.project.Timeline;
-            timeline.TintColor = this.node.Slots.Color;
+            timeline.TintColor = this.node.Slots.Blend;
             if (clipChanged)
             {
                 NamedPageStore clips = this.project.Instruments;
@@ -146,7 +146,7 @@ namespace Core
             ComponentInstance source = this.image.Source;
             if (source != null)
             {
-                return source.Model.Song.Size;
+                return source.Model.Song.FrameSize;
             }
             return ImageObject.DefaultSize;
         }

@@ -29,7 +29,7 @@ namespace Core
 			this.Value = kx.Value;
 		}
 
-		public void CopyTo(IBlendable value)
+		public void Merge(IBlendable value)
 		{
 			Assign(value);
 		}

@@ -19,7 +19,7 @@ namespace Core {
             Value = ((IntValue2) arg).Value;
         }
         
-        public void CopyFrom(IBlendable arg) {
+        public void Merge(IBlendable arg) {
             Assign(arg);
         }
         

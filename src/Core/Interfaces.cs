@@ -7,7 +7,7 @@ namespace Core
 	/// </summary>
 	public interface IPoseTarget
 	{
-		Vector22 Position { get; }
+		Vector22 Size { get; }
 		void Draw(int slot, ITransform transform, Color32 color);
 	}
 
@@ -15,7 +15,7 @@ namespace Core
 	{
 		int Start(string name, float volume, LoadOptions options);
 		void Stop();
-		IPoseTarget GetTarget(int index, char key);
+		IPoseTarget CreateGlyph(int index, char key);
 		void Reset();
 		void Update();
 		void Release();
@@ -38,7 +38,10 @@ namespace Core
 	public interface IBatch
 	{
 		void Add(Vector22 point);
-		void Remove(Vector22 point);
+		void SetOffset(Vector22 point);
+		void SetTexture(TextureBase source);
+		void Draw(int layer, ITransform transform, Color32 color);
+		void Draw(int layer, ITransform transform, Color32 color, ITransform textureTransform);
 		void Dispose();
 	}
 

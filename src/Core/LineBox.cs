@@ -77,7 +77,7 @@ namespace Core
                 float x = 0f;
                 foreach (GlyphRun glyph in glyphs)
                 {
-                    Vector22 glyphSize = glyph.Glyph.Position;
+                    Vector22 glyphSize = glyph.Glyph.Size;
                     transform.Scale(x, startX - (float)glyphSize.Y);
                     transform.Detach(colorRef);
                     glyph.Draw(index, transform, color);
@@ -99,7 +99,7 @@ namespace Core
 
         private void Extend(GlyphRun glyph)
         {
-            Vector22 glyphSize = glyph.Glyph.Position;
+            Vector22 glyphSize = glyph.Glyph.Size;
             // Width accumulates and height takes the maximum. With size (10,12) and a glyph of
             // (5,14), the size becomes (15,14).
             glyphSize.X = glyphSize.X + Size.X;

@@ -21,12 +21,12 @@ namespace Core
 		{
 			this.node = node;
 			this.line = line;
-			this.node.Slots.Clear();
+			this.node.Slots.ClearExtraSlots();
 		}
 
 		internal override void Update()
 		{
-			this.line.DrawShape(this.node.ElementId, this.node.Transform, this.node.Slots.Color);
+			this.line.DrawShape(this.node.ElementId, this.node.Transform, this.node.Slots.Blend);
 		}
 
 		internal override void Animate(float moveTime)

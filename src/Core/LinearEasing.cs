@@ -5,7 +5,7 @@ namespace Core
 	/// </summary>
 	public class LinearEasing : IInterpolator
 	{
-		public float Evaluate( float time, CurvePoint from, CurvePoint to ) {
+		public float Interpolate( float time, CurvePoint from, CurvePoint to ) {
 			var start = from.Time; // 前の枠
 			var position = ( time - start ) / ( to.Time - start ); // 線形位置
 			// Steps: from.Value until time reaches to.Time, then to.Value.

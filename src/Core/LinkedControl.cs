@@ -54,7 +54,7 @@ namespace Core
             this.Node = h;
             // Constructing a link empties the slots of the scene it is given, so any slots set up
             // beforehand are lost.
-            this.Scene.Slots.Clear();
+            this.Scene.Slots.ClearExtraSlots();
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Core
         public void Visit(Target target)
         {
             // Sets the rate to the song tempo times the factor; a factor of 2 doubles it.
-            target.Rate = target.Project.Song.Tempo * factor;
+            target.FrameDuration = target.Project.Song.FrameDuration * factor;
         }
     }
 }

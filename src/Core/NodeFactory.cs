@@ -32,7 +32,7 @@ namespace Core
                     break;
 
                 case EffectType.Playback:
-                    node = new PlaybackSetting(0f, 0, default(LoopMode));
+                    node = new SpeedSetting(0f, 0, default(LoopMode));
                     break;
 
                 case EffectType.Scale:
@@ -119,7 +119,7 @@ namespace Core
 
                 default:
                     provider = this as IBindingProvider;
-                    node = provider.CreateNode(type);
+                    node = provider.GetBinding(type);
                     break;
             }
             return node;

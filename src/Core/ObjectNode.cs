@@ -13,7 +13,7 @@ namespace Core
         private TextureBase target;
         private ObjectNode.TreeRecord treeRoot;
         private TreeNode data2;
-        private MeshVertex[] faces;
+        private VertexWeight[] faces;
         private short[] indices;
         private List<byte[]> buffers;
         private Color32 bounds;
@@ -26,7 +26,7 @@ namespace Core
             set { this.data2 = value; }
         }
 
-        public MeshVertex[] Faces
+        public VertexWeight[] Faces
         {
             get { return this.faces; }
             private set { this.faces = value; }
@@ -144,12 +144,12 @@ namespace Core
         public override ElementInstance CreateInstance(SceneNode node)
         {
             IBufferWriter current = this.writer;
-            current.Begin(node.ElementId);
+            current.Lock(node.ElementId);
             for (int i = 0; i < this.Faces.Length; i++)
             {
-                current.Load(i, this.Faces[i].TexCoord);
+                current.Load(i, this.Faces[i].ScheduledPos);
             }
-            current.End();
+            current.Unlock();
             return new BoneWeightController(node, this, this.writer);
         }
 
@@ -228,7 +228,7 @@ namespace Core
                 byte xSize = reader.ReadByte();
                 byte ySize = reader.ReadByte();
                 byte bufferIndexSize = reader.ReadByte();
-                List<MeshVertex> vertices = new List<MeshVertex>();
+                List<VertexWeight> vertices = new List<VertexWeight>();
                 for (int i = 0; i < vertexCount; i++)
                 {
                     int x = this.ReadSized(reader, xSize);
@@ -241,7 +241,7 @@ namespace Core
                     Vector22 position = new Vector22((float) x, (float) y);
                     Vector22 texCoord = position;
                     texCoord.Divide(extent);
-                    MeshVertex vertex = new MeshVertex(position, texCoord, this.Buffers[bufferIndex]);
+                    VertexWeight vertex = new VertexWeight(position, texCoord, this.Buffers[bufferIndex]);
                     vertices.Add(vertex);
                 }
                 this.Faces = vertices.ToArray();
@@ -319,14 +319,14 @@ namespace Core
             this.writer.Write(this.Target);
             this.writer.SetIndices(this.Indices);
             IBufferWriter current = this.writer;
-            current.Begin(-1);
+            current.Lock(-1);
             for (int i = 0; i < this.Faces.Length; i++)
             {
-                MeshVertex vertex = this.Faces[i];
-                current.Mix(i, vertex.Position);
-                current.Load(i, vertex.TexCoord);
+                VertexWeight vertex = this.Faces[i];
+                current.Mix(i, vertex.Pos);
+                current.Load(i, vertex.ScheduledPos);
             }
-            current.End();
+            current.Unlock();
         }
 
         public void Visit(SceneNode node)

@@ -155,7 +155,7 @@ namespace Core
             }
             else
             {
-                this.material = (base.Context.Effects.Find(this.materialIndex) as TextureBase);
+                this.material = (base.Context.Effects.Get(this.materialIndex) as TextureBase);
                 if (this.material != null && !this.material.IsReady)
                 {
                     this.material = null;

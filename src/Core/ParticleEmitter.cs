@@ -110,9 +110,9 @@ namespace Core
             this.pointState = (PointState)NodeFactory.Instance.Create(EffectType.CIGeometryList);
             // The node's slots are cleared before the emitter settings and point state are stored,
             // so older slot contents are gone.
-            this.node.Slots.Clear();
-            this.node.Slots.Set(EffectType.CIRequiredList, this.emitterSettings);
-            this.node.Slots.Set(EffectType.CIGeometryList, this.pointState);
+            this.node.Slots.ClearExtraSlots();
+            this.node.Slots.SetSlot(EffectType.CIRequiredList, this.emitterSettings);
+            this.node.Slots.SetSlot(EffectType.CIGeometryList, this.pointState);
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace Core
                 }
                 particle = next;
             }
-            Sequencer trigger = this.node.Slots.Get(EffectType.CIRequiredList);
+            Sequencer trigger = this.node.Slots.GetSlot(EffectType.CIRequiredList);
             // Reset mode sets this to false so that only one spawn pass runs per event; see the
             // end of this method.
             bool keepEmitting = true;
@@ -220,7 +220,7 @@ namespace Core
             if (this.emitting && this.emitterSettings.SpawnRate > 0f)
             {
                 this.accumulator += delta;
-                float frameTime = SessionController.Instance.CurrentProject.Song.FrameTime;
+                float frameTime = SessionController.Instance.CurrentProject.Song.FrameDuration;
                 // Reset mode replaces the accumulated time with exactly one frame, so every event
                 // gives the same burst of about SpawnRate particles. For example, SpawnRate 4
                 // gives an interval of frameTime/4 and four spawns.
@@ -228,8 +228,8 @@ namespace Core
                 {
                     this.accumulator = frameTime;
                 }
-                Geometry.Vector22 current = this.node.Slots.Position;
-                Geometry.Vector22 previous = this.node.Slots.Previous.Position;
+                Geometry.Vector22 current = this.node.Slots.Metrics.Point;
+                Geometry.Vector22 previous = this.node.Slots.Origin2;
                 float total = this.accumulator;
                 // SpawnRate counts particles per frame. For example, a frameTime of 1/30 and a
                 // rate of 3 give an interval of 1/90.
@@ -286,9 +286,9 @@ namespace Core
                 transform.CopyFrom(particle.Matrix);
                 // The particle's matrix is in node space; the node's world transform is appended
                 // after it.
-                transform.Append(this.node.Slots.WorldTransform);
+                transform.PreMultiply(this.node.Slots.LocalTransform);
                 Geometry.Color32 color = particle.Color;
-                color.Modulate(this.node.Parent.Slots.Color);
+                color.Modulate(this.node.Parent.Slots.Blend);
                 this.effect.Emit(this.node.ElementId, transform, color);
             }
         }
@@ -386,7 +386,7 @@ namespace Core
             public Particle(ParticleEmitter owner)
             {
                 this.owner = owner;
-                this.Matrix = SessionController.Instance.Factory.CreateTransform();
+                this.Matrix = SessionController.Instance.Factory.GetTransform();
             }
 
             /// <summary>
@@ -401,7 +401,7 @@ namespace Core
                 // Lifetime is a whole number of frames converted to time. Random.Next excludes its
                 // upper bound, so the min 10 / max 13 defaults give 10 to 12 frames. When the
                 // bounds are equal, it is always exactly that number of frames.
-                this.lifetime = ((maxLifetime >= minLifetime) ? random.Next(minLifetime, maxLifetime) : random.Next(maxLifetime, minLifetime)) * SessionController.Instance.CurrentProject.Song.FrameTime;
+                this.lifetime = ((maxLifetime >= minLifetime) ? random.Next(minLifetime, maxLifetime) : random.Next(maxLifetime, minLifetime)) * SessionController.Instance.CurrentProject.Song.FrameDuration;
                 if (elapsedTime >= this.lifetime)
                 {
                     return false;
@@ -421,7 +421,7 @@ namespace Core
                 // for turning the start velocity.
                 float nodeAngle = GeometryUtil.AngleBetween(center, axisX);
                 Geometry.Vector22 origin = node.Instance.GetPosition();
-                this.tint = node.Slots.Color;
+                this.tint = node.Slots.Blend;
                 if (this.owner.scaleWithNode)
                 {
                     // The node's axis lengths give its scale, which is multiplied into the
@@ -453,7 +453,7 @@ namespace Core
                     pivot.Scale(-1f);
                     scaling.Scale(pivot);
                     local.Detach(scaling);
-                    local.Append(translation);
+                    local.PreMultiply(translation);
                     switch (this.owner.emitShape)
                     {
                     case TargetKind.kParticleSpawnDir_Random:
@@ -530,7 +530,7 @@ namespace Core
                 if (this.alignToPath)
                 {
                     // Aligns to the path by looking half a frame ahead along the motion.
-                    Geometry.Vector22 ahead = this.PositionAt(this.age + SessionController.Instance.CurrentProject.Song.FrameTime * 0.5f);
+                    Geometry.Vector22 ahead = this.PositionAt(this.age + SessionController.Instance.CurrentProject.Song.FrameDuration * 0.5f);
                     angle = GeometryUtil.AngleBetween(position, ahead);
                 }
                 else

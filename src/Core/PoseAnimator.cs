@@ -45,7 +45,7 @@ namespace Core
 			this.node = node;
 			this.baseObject = baseObject;
 
-			this.offsetTransform = SessionController.Instance.Factory.CreateTransform();
+			this.offsetTransform = SessionController.Instance.Factory.GetTransform();
 
 			this.patternIndex = (IntValue2)NodeFactory.Instance.Create(EffectType.Pattern);
 			this.patternData = (DataNode)NodeFactory.Instance.Create(EffectType.PatternData);
@@ -53,11 +53,11 @@ namespace Core
 			this.offset = (PointState)NodeFactory.Instance.Create(EffectType.Offset);
 
 			// Clearing first leaves only these four slots on the node.
-			this.node.Slots.Clear();
-			this.node.Slots.Register(EffectType.Pattern, this.patternIndex);
-			this.node.Slots.Register(EffectType.PatternData, this.patternData);
-			this.node.Slots.Register(EffectType.Tiling, this.tiling);
-			this.node.Slots.Register(EffectType.Offset, this.offset);
+			this.node.Slots.ClearExtraSlots();
+			this.node.Slots.SetSlot(EffectType.Pattern, this.patternIndex);
+			this.node.Slots.SetSlot(EffectType.PatternData, this.patternData);
+			this.node.Slots.SetSlot(EffectType.Tiling, this.tiling);
+			this.node.Slots.SetSlot(EffectType.Offset, this.offset);
 		}
 
 		internal override void Refresh()
@@ -86,19 +86,19 @@ namespace Core
 
 		internal override void Update()
 		{
-			this.DrawTiles(this.node.Transform, this.node.Slots.Color);
+			this.DrawTiles(this.node.Transform, this.node.Slots.Blend);
 		}
 
 		internal override void Animate(float moveTime)
 		{
-			Sequencer trigger = this.node.Slots.GetSequencer(EffectType.Pattern);
+			Sequencer trigger = this.node.Slots.GetSlot(EffectType.Pattern);
 			if (trigger.EventFired)
 			{
 				// An index of -1 returns drawing to the base object.
 				int index = this.patternIndex.Value;
 				this.overrideObject = index == -1
 					? null
-					: ((Element)this.baseObject).Context.Sequencer.GetItem(index) as ControlObject;
+					: ((Element)this.baseObject).Context.Sequencer.Get(index) as ControlObject;
 			}
 
 			this.offsetTransform.Offset(this.offset.Point);

@@ -54,59 +54,76 @@ namespace Core
     }
     internal enum PlaybackState
     {
-        Idle,
+        List,
         /// <summary>
-        /// Idle stays 0, so a default-initialized field reads as Idle. The values after Playing
-        /// continue from 2: Paused is 3, Stopping 4 and Faded 5, and nothing uses 1.
+        /// List stays 0, so a default-initialized field reads as List. The values after Reference
+        /// continue from 2: None is 3, Stopping 4 and Faded 5, and nothing uses 1.
         /// </summary>
-        Playing = 0x2,
-        Paused,
+        Reference = 0x2,
+        None,
         Stopping,
         Faded,
     }
     public enum BufferKind
     {
-        Unknown,
-        Primary,
-        Secondary,
-        Stream,
-        Static,
-        Streaming,
-        Mono,
-        Stereo,
-        Surround,
-        Reverb,
-        Filtered,
-        Custom,
+        Line,
+        Control,
+        Image,
+        Symbol,
+        Group,
+        SlotTable,
+        GridTile,
+        Object,
+        Tree,
+        GridTile2,
+        Particle,
+        None,
+        color = Line,
+        glyph = Control,
+        image = Image,
+        effect = Symbol,
+        text = Group,
+        sequence = SlotTable,
+        action = GridTile,
+        Mesh = Object,
+        win = Tree,
+        Bone = Tree,
+        mesh = GridTile2,
+        CIParticleEmitter = Particle,
     }
     public enum SampleFormat
     {
-        Pcm8,
-        Pcm16,
-        Pcm24,
-        Float32,
+        Additive,
+        Opaque,
+        Normal,
+        Invert,
+        Point = Normal,
+        Linear = Additive,
     }
     public enum ChannelMode
     {
-        Mono,
-        Stereo,
-        Quad,
+        None,
+        Marker,
+        Overlay,
+        Off = None,
+        On = Marker,
+        ReadOnly = Overlay,
     }
     public interface IBufferSettings
     {
-        int Volume { get; set; }
-        ChannelMode Channels { get; set; }
-        SampleFormat Format { get; set; }
+        int AlphaReference { get; set; }
+        ChannelMode AlphaTestMode { get; set; }
+        SampleFormat BlendStage { get; set; }
         void Apply();
     }
     public interface IBufferWriter
     {
         void Write(TextureBase @this);
-        void Open(int iNum);
-        void Flush();
+        void Lock(int iNum);
+        void Unlock();
         void Mix(int index, Geometry.Vector22 camera);
         void Load(int index, Geometry.Vector22 camera);
-        void WriteSamples(short[] arWaveData);
+        void SetIndices(short[] arWaveData);
         void Copy(int index, Geometry.ITransform qTargetBoneRot, Geometry.Color32 vecNewModelWorldPos, Geometry.ITransform qNewModelRot);
         void Stop();
     }
@@ -126,46 +143,78 @@ namespace Core
     }
     public enum EffectType
     {
-        None,
-        Reverb,
-        Chorus,
-        Flanger,
-        Echo,
-        Distortion,
-        Compressor,
-        Gargle,
-        ParamEq,
-        WavesReverb,
-        Pitch,
-        Tempo,
-        Delay,
-        RingMod,
-        Vocoder,
-        Limiter,
-        Expander,
-        Gate,
-        Tremolo,
-        Phaser,
-        Panning,
-        Widening,
-        Bass,
-        Treble,
-        Presence,
-        Air,
-        Mastering,
+        Priority,
+        Status,
+        Metrics,
+        Speed,
+        AnchorX,
+        AnchorY,
+        Repeat,
+        Motion,
+        Branch,
+        Offset,
+        Counter,
+        Data,
+        Flip,
+        Reference,
+        Duration,
+        ClipName,
+        PlayState,
+        Index,
+        Order,
+        Composite,
+        Mode,
+        Anchor,
+        Skew,
+        Pivot,
+        Extent,
+        Emitter,
+        Stream,
+        Integer = Priority,
+        Triple = Status,
+        Playback = Speed,
+        Scale = AnchorX,
+        Curve = Metrics,
+        Position = AnchorY,
+        Color = Motion,
+        Opacity = Repeat,
+        Owner = Branch,
+        Hit = Data,
+        Mirror = Flip,
+        Pattern = Counter,
+        Cost = Counter,
+        PatternData = Data,
+        StartTime = Data,
+        Tiling = Flip,
+        Segment = Reference,
+        NumberValue = Order,
+        NumberStyle = Composite,
+        FaceStart = Duration,
+        FaceCount = Index,
+        DrawMode = Mode,
+        Progress = Offset,
+        CIGeometryList = Offset,
+        CIRequiredList = Emitter,
+        PathPoint0 = Anchor,
+        PathPoint1 = Skew,
+        PathPoint2 = Pivot,
+        PathPoint3 = Extent,
     }
     public interface IBlob
     {
-        bool IsEmpty { get; }
-        byte[] Data { get; }
+        bool IsLoaded { get; }
+        byte[] Data3 { get; }
         void Release();
         void Reset();
     }
     public enum Direction
     {
-        Forward,
-        Backward,
-        Both,
+        Divided,
+        Bitmap,
+        Xml,
+        Texture = Divided,
+        Input = Bitmap,
+        Component = Xml,
     }
     public interface IDeviceContext
     {
@@ -177,7 +226,7 @@ namespace Core
     public interface IEffectPass
     {
         void Apply(Geometry.Vector22 qModelRot);
-        void Update(int iFrame, Geometry.ITransform qModelRot, Geometry.Color32 vecModelPos);
+        void Render(int iFrame, Geometry.ITransform qModelRot, Geometry.Color32 vecModelPos);
         void Dispose();
     }
     public interface IAudioLink
@@ -203,10 +252,10 @@ namespace Core
     }
     public enum ProfileLevel
     {
-        Off,
-        Minimal,
-        Basic,
-        Standard,
+        Flag,
+        Integer,
+        Numeric,
+        String,
         Enhanced,
         Advanced,
         Expert,
@@ -216,6 +265,7 @@ namespace Core
         Custom1,
         Custom2,
         Custom3,
+        Int = Integer,
     }
     public interface IInterpolator
     {
@@ -223,30 +273,30 @@ namespace Core
         /// fX is evaluated against the two curve points given, so their order matters to the
         /// result.
         /// </summary>
-        float Evaluate(float fX, CurvePoint pusFace1, CurvePoint pusFace2);
+        float Interpolate(float fX, CurvePoint pusFace1, CurvePoint pusFace2);
         void Apply(IValueReader inStream);
     }
     public enum RenderMode
     {
-        Default,
-        Direct,
-        Buffered,
-        Streamed,
-        Offline,
-        Realtime,
-        Hardware,
-        Software,
-        Auto,
-        Sync,
-        Async,
-        Deferred,
+        Greater,
+        Less,
+        Equal,
+        NotEqual,
+        GreaterOrEqual,
+        LessOrEqual,
+        Add,
+        Subtract,
+        Assign,
+        Multiply,
+        Divide,
+        Modulo,
         Batch,
     }
     public interface IAudioEngine
     {
         Geometry.ITransform GetTransform();
-        IBlob ReadData(Project txt, string name);
-        IEffectPass CreatePass(int index);
+        IBlob OpenBlob(Project txt, string name);
+        IEffectPass CreateEffectPass(int index);
         IBatch CreateBatch(int index);
         IAudioCursor CreateCursor(int index, ReadOnlyResource face);
         IEffectHost CreateSource(int index);
@@ -257,24 +307,24 @@ namespace Core
         IBufferWriter CreateWriter(int p0, FlagKind p1, int p2, int p3);
         TextureBase OpenFile(Project txt, string name, Geometry.IntPoint vecCharScale);
         ReadOnlyResource ReadText(Project txt, string name);
-        void SetView(Geometry.ITransform qCamRot, Geometry.Vector22 vecCamPos);
-        void Initialize();
+        void EndScene(Geometry.ITransform qCamRot, Geometry.Vector22 vecCamPos);
+        void ClearDepth();
         void SetName(string sWorkPath);
         void Shutdown();
     }
     public interface IAudioCursor
     {
-        void Seek(int iFrame);
+        void SetPan(int iFrame);
         void Skip(int iFrame);
         void SetVolume(int iIndex, float fValue, bool bForce);
         void SetVolume(int iIndex1, float fValue1, float fValue2, bool bForce);
         void Reset();
-        void Attach(Geometry.ITransform facePlatformRot, int faceID, int blendFrame);
+        void Render(Geometry.ITransform facePlatformRot, int faceID, int blendFrame);
         void Dispose();
     }
     public interface IHasResource
     {
-        TextureBase Resource { get; }
+        TextureBase Target { get; }
     }
     /// <summary>
     /// None must stay 0 so that (options &amp; Preload) == 0 means the flag is absent; Preload and
@@ -289,31 +339,31 @@ namespace Core
     }
     public enum ErrorLevel
     {
-        None,
-        Info,
-        Warning,
-        Error,
-        Critical,
+        NewSegment,
+        HeaderText,
+        DivideTempo,
+        MultiplyTempo,
+        SelectInstrument,
         Fatal,
         Debug,
     }
     public enum SpeakerSide
     {
-        Left,
-        Right,
+        Number,
+        Text,
         Center,
     }
     public enum Mixdown
     {
-        Mono,
-        Stereo,
-        Quad,
-        Surround,
+        Style,
+        Color,
+        Text,
+        Value,
     }
     public enum InterpolationMode
     {
         Nearest,
-        Linear,
+        Pixel,
         Cubic,
     }
     public enum SamplingMode
@@ -340,22 +390,22 @@ namespace Core
     }
     public enum LoopState
     {
-        Off,
-        On,
+        Loaded,
+        Unloaded,
     }
     public enum Mode
     {
-        Normal, Fast, Precise, Reverse,
+        None, Right, Left, Dead,
     }
     public enum Filter
     {
-        Lowpass, Highpass, Bandpass, Notch,
+        None, Linear, Point, Notch,
     }
     public enum Reflection2
-    { None, Wall, Floor, Ceiling, Corner }
+    { None, Marker, Overlay, Highlight, Corner }
     public enum WrapMode
     {
-        Clamp, Repeat, Mirror, Border,
+        Inherit, Disabled, Mirror, Border,
     }
     public enum Toggle
     {
@@ -364,7 +414,9 @@ namespace Core
     }
     public enum Falloff
     {
-        Linear, Inverse, Exponential, Custom,
+        Start, Middle, Exponential, Custom,
+        start = Start,
+        left = Middle,
     }
 }
 
@@ -395,10 +447,10 @@ namespace Geometry
         void Rotate(float f);
         void Offset(Vector22 vec);
         void Offset(float f1, float f2);
-        void Attach(ITransform value);
+        void CopyFrom(ITransform value);
         void Detach(ITransform value);
         Vector22 Transform(Vector22 value);
-        void Combine(ITransform value);
+        void PreMultiply(ITransform value);
         void Reset();
         void Commit();
     }

@@ -143,7 +143,7 @@ namespace Core
 			Timeline = new SceneLayer(this);
 			if (other.Timeline.RootNode != null)
 			{
-				Timeline.RootNode = other.Timeline.RootNode.CloneTo(null, this);
+				Timeline.RootNode = other.Timeline.RootNode.CloneTree(null, this);
 			}
 			Song = other.Song;
 			Sequencer = other.Sequencer;

@@ -10,6 +10,10 @@ namespace Core
         private Project root;
         private CommandBlock propertyIndex;
         private VariableList linkIndex;
+        SceneNode IDeviceContext.Primary { get { return Scene; } }
+        VariableList IDeviceContext.Listener { get { return LinkIndex; } }
+        CallList IDeviceContext.Spatial { get { return ObjectIndex; } }
+        Project IDeviceContext.Owner { get { return Root; } }
 
         public SceneNode Scene
         {
@@ -62,7 +66,7 @@ namespace Core
         public void SetRoot(Project root)
         {
             this.Root = root;
-            this.PropertyIndex.Bind(this);
+            this.PropertyIndex.Execute(this);
         }
 
         public SceneGraph CreateChild(SceneNode scene, Project root)
@@ -87,7 +91,7 @@ namespace Core
                     return true;
                 }
                 group.AllCommands(delegate (CommandItem item) {
-                    switch (item.Level)
+                    switch (item.Kind)
                     {
                         case ProfileLevel.Flag:
                             FlagItem flagItem = (FlagItem) item;
@@ -115,7 +119,7 @@ namespace Core
         {
             this.LinkIndex.ReadVariables(reader);
             this.ObjectIndex.ReadCalls(reader, this);
-            this.PropertyIndex.ReadCommands(reader, this);
+            this.PropertyIndex.Read(reader, this);
         }
     }
 }

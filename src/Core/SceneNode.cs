@@ -46,7 +46,7 @@ namespace Core
 			if ( element.Kind != BufferKind.Control ) {
 				return false;
 			}
-			TextureBase grid = ((IHasResource)element).Resource;
+			TextureBase grid = ((IHasResource)element).Target;
 			if ( grid == null ) {
 				return false;
 			}
@@ -103,7 +103,7 @@ namespace Core
 				// negative, because % keeps the sign.
 				pixel.X = pixel.X % grid.Size.X;
 				pixel.Y = pixel.Y % grid.Size.Y;
-				result = grid.IsSolidAt(pixel);
+				result = grid.IsLoaded(pixel);
 			});
 			return result;
 		}
@@ -138,15 +138,15 @@ namespace Core
 					// before the move by Level and Order.
 					scale.Scale(size);
 					shift.Move((float)mirror.Level, (float)mirror.Order);
-					target.Append(scale);
-					target.Append(shift);
+					target.PreMultiply(scale);
+					target.PreMultiply(shift);
 				}
 				// Tree elements add their extent as a final scale after any mirroring.
 				if ( Instance.Element.Kind == BufferKind.Tree ) {
 					TreeNode tree = (TreeNode)Instance.Element;
 					ITransform extent = drawable.GetTransform();
 					extent.Scale(tree.Extent);
-					target.Append(extent);
+					target.PreMultiply(extent);
 				}
 			});
 		}
@@ -205,7 +205,7 @@ namespace Core
 				// Status is read again after Update instead of reusing the earlier value, so a
 				// change made during Update is seen here.
 				if ( Slots.Status.Second == Reflection2.Highlight ) {
-					SessionController.Instance.Factory.Refresh();
+					SessionController.Instance.Factory.ClearDepth();
 				}
 			}
 		}
@@ -215,7 +215,7 @@ namespace Core
 			ITransform transform = drawable.GetTransform();
 			Vector22 size = Instance.GetPosition();
 			ResetTransform(transform);
-			SessionController.Instance.Factory.DrawOutline(transform, size);
+			SessionController.Instance.Factory.EndScene(transform, size);
 		}
 		#endregion
 
@@ -409,7 +409,7 @@ namespace Core
 			// element index, hidden flag, effect flag, animations, optional effect data, then
 			// children.
 			FileFormat.WriteChunkHeader("ElemID", ElementId);
-			Label = project.Song.HasLabels ? properties.ReadString() : string.Empty;
+			Label = project.Song.ShowFrame ? properties.ReadString() : string.Empty;
 			int elementIndex = properties.ReadShort();
 			Element element = project.Sequencer.Get(elementIndex);
 			Instance = element == null ? null : element.CreateInstance(this);
@@ -707,7 +707,7 @@ namespace Core
 		{
 			ParentTransform = parentTransform;
 			LocalTransform.CopyFrom(parentTransform);
-			LocalTransform.Append(BaseTransform);
+			LocalTransform.PreMultiply(BaseTransform);
 		}
 
 		internal void Merge(NodeSlots parent)
@@ -776,9 +776,9 @@ namespace Core
 				channels = ChannelMode.Marker;
 				// In Marker mode the Repeat value drives the settings volume.
 				int volume = Repeat.Value;
-				if ( settings.Volume != volume )
+				if ( settings.AlphaReference != volume )
 				{
-					settings.Volume = volume;
+					settings.AlphaReference = volume;
 					volumeChanged = true;
 				}
 				break;
@@ -791,10 +791,10 @@ namespace Core
 			}
 			// Settings are reapplied only when format, channels or volume actually changed, which
 			// avoids redundant Apply calls every frame.
-			if ( settings.Format != format || settings.Channels != channels || volumeChanged )
+			if ( settings.BlendStage != format || settings.AlphaTestMode != channels || volumeChanged )
 			{
-				settings.Format = format;
-				settings.Channels = channels;
+				settings.BlendStage = format;
+				settings.AlphaTestMode = channels;
 				settings.Apply();
 			}
 		}

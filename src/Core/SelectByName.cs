@@ -14,8 +14,8 @@ namespace Core
             Project project = target.Project;
             // The instrument is looked up by name, and the index found is selected on the
             // timeline.
-            int index = project.Instruments.Find(name);
-            project.Timeline.Select(index);
+            int index = project.Instruments.IndexOfName(name);
+            project.Timeline.SelectClip(index);
         }
     }
 }

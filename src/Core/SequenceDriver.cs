@@ -100,7 +100,7 @@ namespace Core {
 
         public SequenceDriver(Element window) {
             Owner = window;
-            Stepper = SessionController.Instance.Factory.CreateEffectHost(0);
+            Stepper = SessionController.Instance.Factory.CreateSource(0);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Core {
             GlyphRun npt = new GlyphRun(br, coord);
             pendingVisitors.ForEach(delegate(IVisitor qet) { npt.AddChild(qet); });
             pendingVisitors.Clear();
-            CurrentSegment().LastBox().Add(npt);
+            CurrentSegment().LastBox().AddGlyph(npt);
         }
 
         internal void QueueCallback(IVisitor qet) {
@@ -151,7 +151,7 @@ namespace Core {
             segments.Clear();
             pendingVisitors.Clear();
             Stepper.Stop();
-            modifiers.ForEach(delegate(TrackModifier di) {di.ApplyTo(this);});
+            modifiers.ForEach(delegate(TrackModifier di) {di.Execute(this);});
             Stepper.Reset();
             Extent = Vector22.Zero;
             segments.ForEach(delegate(LineLayout rt) {

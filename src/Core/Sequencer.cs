@@ -129,8 +129,8 @@ namespace Core
 					break;
 				}
 
-				Target.CopyFrom(current.Channel);
-				m_snapshot.CopyFrom(current.Channel);
+				Target.Merge(current.Channel);
+				m_snapshot.Merge(current.Channel);
 
 				m_elapsed -= span;
 				m_skippedElapsed = m_elapsed;

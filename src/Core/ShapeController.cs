@@ -28,14 +28,14 @@ namespace Core
             style = (CompositeValue)NodeFactory.Instance.Create(EffectType.NumberStyle);
             // The node's slots are cleared so that it holds only this controller's number and
             // style.
-            this.node.Slots.Clear();
-            this.node.Slots.Set(EffectType.NumberValue, number);
-            this.node.Slots.Set(EffectType.NumberStyle, style);
+            this.node.Slots.ClearExtraSlots();
+            this.node.Slots.SetSlot(EffectType.NumberValue, number);
+            this.node.Slots.SetSlot(EffectType.NumberStyle, style);
         }
 
         internal override void Update()
         {
-            element.DrawNumber(node.ElementId, node.Transform, node.Slots.Color, number.Value, style);
+            element.DrawNumber(node.ElementId, node.Transform, node.Slots.Blend, number.Value, style);
         }
 
         internal override void Animate(float time)

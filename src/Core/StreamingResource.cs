@@ -13,6 +13,7 @@ namespace Core
 		private string mName;
 		private StateKind mState;
 		private bool mKeepAlive;
+		private Project mProject;
 
 		public abstract Direction Kind
 		{
@@ -60,8 +61,26 @@ namespace Core
 			if (State != StateKind.Unloaded && State != StateKind.Failed) return;
 
 			IAudioEngine engine = SessionController.Instance.Factory;
-			mBlob = engine.BeginLoad(project, Name);
+			mBlob = engine.OpenBlob(project, Name);
 			State = StateKind.Loading;
+		}
+
+		/// <summary>
+		/// Remembers the project this resource belongs to, for the loads that name none.
+		/// </summary>
+		public void Attach(Project project)
+		{
+			mProject = project;
+		}
+
+		/// <summary>
+		/// Starts the load if needed and pumps it once, so repeated calls bring it to Ready or
+		/// Failed.
+		/// </summary>
+		public void EnsureLoaded()
+		{
+			Load(mProject);
+			Update();
 		}
 
 		public virtual void Update()
@@ -72,7 +91,7 @@ namespace Core
 				// The blob is polled each update. Parsing starts on the next Update after the data
 				// arrives.
 				mBlob.Release();
-				if (!mBlob.IsEmpty) return;
+				if (!mBlob.IsLoaded) return;
 				State = StateKind.Loaded;
 				return;
 			case StateKind.Loaded:
@@ -84,7 +103,7 @@ namespace Core
 			Consumer<StateKind> finish = new Consumer<StateKind>(FinishLoading);
 			// A Pending result leaves the state Loaded, so the same blob is parsed again on the
 			// next Update.
-			switch (Parse(mBlob.Data))
+			switch (Parse(mBlob.Data3))
 			{
 			case ResultKind.Success:
 				finish(StateKind.Ready);

@@ -32,7 +32,7 @@ namespace Core
 		/// <summary>
 		/// Copies from the argument into this instance, the same as Assign.
 		/// </summary>
-		public void CopyTo(IBlendable value)
+		public void Merge(IBlendable value)
 		{
 			Assign(value);
 		}

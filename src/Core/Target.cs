@@ -47,7 +47,7 @@ namespace Core
 				this.project = value;
 				if (this.project != null)
 				{
-					this.FrameDuration = this.project.Song.Interval;
+					this.FrameDuration = this.project.Song.FrameDuration;
 				}
 			}
 		}
@@ -57,7 +57,7 @@ namespace Core
 			this.Frame = 0;
 			if (this.project != null)
 			{
-				this.FrameDuration = this.project.Song.Interval;
+				this.FrameDuration = this.project.Song.FrameDuration;
 			}
 			else
 			{

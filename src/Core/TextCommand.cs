@@ -39,7 +39,7 @@ namespace Core
                 }
                 else
                 {
-                    IPoseTarget glyph = driver.Stepper.GetGlyph(driver.FrameIndex, character);
+                    IPoseTarget glyph = driver.Stepper.CreateGlyph(driver.FrameIndex, character);
                     driver.Emit(glyph, driver.Anchor);
                 }
             }

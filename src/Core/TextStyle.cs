@@ -51,7 +51,7 @@ namespace Core
         {
             // The font must be created before its index is published; TextCommand looks glyphs up
             // through driver.FrameIndex.
-            fontIndex = driver.Stepper.CreateFont(FontName, Size, Font);
+            fontIndex = driver.Stepper.Start(FontName, Size, Font);
             driver.FrameIndex = fontIndex;
             // The size also serves as the driver time, which TextCommand uses as the height of
             // each new line box.

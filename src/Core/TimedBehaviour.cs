@@ -14,7 +14,7 @@ namespace Core
 		private Mode mode; // 描画状態
 
 		public override Element Element { get { return symbol; } }
-		public override Vector22 GetPosition() { return SymbolObject.DefaultPoint.Position; }
+		public override Vector22 GetPosition() { return SymbolObject.DefaultPoint.Point; }
 
 		internal TimedBehaviour( SceneNode sceneNode, SymbolObject symbolObject )
 		{
@@ -24,10 +24,10 @@ namespace Core
 			faceCount = (IntValue)(NodeFactory.Instance.Create( EffectType.FaceCount ));
 			drawMode = (EnumSetting)(NodeFactory.Instance.Create( EffectType.DrawMode ));
 			// Existing slots on the node are dropped, and only these three remain.
-			node.Slots.Clear();
-			node.Slots.Add( EffectType.FaceStart, faceStart );
-			node.Slots.Add( EffectType.FaceCount, faceCount );
-			node.Slots.Add( EffectType.DrawMode, drawMode );
+			node.Slots.ClearExtraSlots();
+			node.Slots.SetSlot( EffectType.FaceStart, faceStart );
+			node.Slots.SetSlot( EffectType.FaceCount, faceCount );
+			node.Slots.SetSlot( EffectType.DrawMode, drawMode );
 		}
 
 		internal override void Refresh()
@@ -51,7 +51,7 @@ namespace Core
 			// The cursor is created on the first Update.
 			if( cursor == null ) cursor = SessionController.Instance.Factory.CreateCursor( 0, symbol.Symbol );
 			var start = faceStart.Value; var count = faceCount.Value;
-			cursor.Skip( start ); cursor.Take( count ); // 面数データ取得
+			cursor.Skip( start ); cursor.SetPan( count ); // 面数データ取得
 			// A fired draw-mode change waits while AutoPlay is on, then is applied once: Right
 			// plays unflipped, Left flipped, and Dead rewinds.
 			if( SessionController.Instance.AutoPlay == false && pending )
@@ -65,12 +65,12 @@ namespace Core
 				pending = false;
 				mode = Mode.None;
 			}
-			cursor.Play( node.Transform, start, count );
+			cursor.Render( node.Transform, start, count );
 		}
 
 		internal override void Animate( float elapsed )
 		{
-			var sequencer = node.Slots.Find( EffectType.DrawMode );
+			var sequencer = node.Slots.GetSlot( EffectType.DrawMode );
 			if( sequencer != null && sequencer.EventFired )
 			{
 				// Remembered here and applied in Update.
@@ -90,7 +90,7 @@ namespace Core
 
 		public IBlendable Duplicate() { return new IntValue( Value ); }
 		public void Assign( IBlendable other ) { var source = (IntValue)other; Value = source.Value; }
-		public void Set( IBlendable other ) { Assign( other ); }
+		public void Merge( IBlendable other ) { Assign( other ); }
 		public void Apply( IValueReader reader ) { Value = reader.ReadInt(); }
 
 		/// <summary>

@@ -176,7 +176,7 @@ namespace Core {
             // Commands[0] must exist; an empty command list throws here.
             int playerId = rule.Commands[0].Value;
             
-            SceneNode player = msg.Owner.Nodes.Find(playerId);
+            SceneNode player = msg.Owner.Timeline.Get(playerId);
             
             if(player == null || !player.IsEnabled) {
                 return false;
@@ -289,7 +289,7 @@ namespace Core {
         /// </summary>
         private static bool IsSignaled(IDeviceContext msg, CommandGroup rule) {
             CommandItem item = rule.Commands[0];
-            return msg.Owner.IsSignaled(item.Value);
+            return msg.Owner.IsQueued(item.Value);
         }
 
         private static bool IsEngineActive(IDeviceContext msg, CommandGroup rule) {
@@ -297,7 +297,7 @@ namespace Core {
         }
 
         private static bool Signal(IDeviceContext msg, CommandGroup rule) {
-            msg.Owner.Signal(rule.Commands[0].Value);
+            msg.Owner.Queue(rule.Commands[0].Value);
             return true;
         }
 
@@ -330,7 +330,7 @@ namespace Core {
             if(currentAction.Element.Kind == BufferKind.Image) {
                 ImageView action = currentAction as ImageView;
                         
-                action.Target.Signal(unitTypeElement.TypeName);
+                action.CurrentProject.Queue(unitTypeElement.TypeName);
             }
             
             return true;
@@ -417,7 +417,7 @@ namespace Core {
         private static bool PrintType(IDeviceContext msg, CommandGroup rule) {
             TypeItem unitTypeElement = rule.Commands[0] as TypeItem;
             
-            SessionController.Instance.Factory.Print(unitTypeElement.TypeName);
+            SessionController.Instance.Factory.SetName(unitTypeElement.TypeName);
             
             return true;
         }
@@ -451,7 +451,7 @@ namespace Core {
                 selectedList.Append(intVar.Value);
             }
 
-            SessionController.Instance.Factory.Print(selectedList.ToString());
+            SessionController.Instance.Factory.SetName(selectedList.ToString());
             
             return true;
         }

@@ -16,7 +16,7 @@ namespace  Core
 
 		public void Assign( IBlendable obj ) { Point = ( ( PointState )obj ).Point; }
 
-		public void CopyFrom( IBlendable src ) { Assign( src ); }
+		public void Merge( IBlendable src ) { Assign( src ); }
 
 		public void Apply( IValueReader src ) { Point = ReaderExtensions.ReadVector2( src ); }
 
@@ -70,7 +70,7 @@ namespace  Core
 			Array.Copy( i.Handles, Handles, i.Handles.Length );
 		}
 
-		public void CopyFrom( IBlendable src ) { Assign( src ); }
+		public void Merge( IBlendable src ) { Assign( src ); }
 
 		public void Blend( IBlendable a, IBlendable b, float c1 )
 		{
@@ -117,7 +117,7 @@ namespace  Core
 			Point = ReaderExtensions.ReadVector2( src );
 			Mode = src.Read<PlayMode>();
 			// More than two stored handles would overrun the array.
-			for ( int i = src.ReadCount(), n = 0; n < i; n++ ) Handles[ n ] = src.ReadFloat();
+			for ( int i = src.ReadShort(), n = 0; n < i; n++ ) Handles[ n ] = src.ReadFloat();
 		}
 	}
 
@@ -137,14 +137,14 @@ namespace  Core
 				velo.Move( pp );
 				vv.Rotate( velocity );
 				accel.Scale( pm );
-				vs.Assign( accel );
+				vs.CopyFrom( accel );
 				vs.Reset();
 
-				obj.Assign( pos );
-				obj.Append( accel );
-				obj.Append( vv );
-				obj.Append( velo );
-				obj.Append( vs );
+				obj.CopyFrom( pos );
+				obj.PreMultiply( accel );
+				obj.PreMultiply( vv );
+				obj.PreMultiply( velo );
+				obj.PreMultiply( vs );
 			} );
 		}
 
@@ -268,7 +268,7 @@ namespace  Core
 			{
 				ITransform pos = inst.GetTransform();
 				
-				pos.Assign( zi );
+				pos.CopyFrom( zi );
 				pos.Reset();
 				// The point is taken into the local space of zi, then tested against the box
 				// spanned by the origin and r1, in either direction.

@@ -44,7 +44,7 @@ namespace Core {
             PointC = value.PointC;
         }
         
-        public void CopyFrom(IBlendable coord) {
+        public void Merge(IBlendable coord) {
             Assign(coord);
         }
         

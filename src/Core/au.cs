@@ -94,7 +94,7 @@ namespace Core
 					cell.IsEnabled = true;
 					cell.Batch.SetTexture( Target );
 					cell.Batch.Add( new Vector22( extents[ column ].X, extents[ row ].Y ) );
-					cell.Batch.SetOrigin( new Vector22( offsets[ column ].X, offsets[ row ].Y ) );
+					cell.Batch.SetOffset( new Vector22( offsets[ column ].X, offsets[ row ].Y ) );
 				}
 			}
 
@@ -147,7 +147,7 @@ namespace Core
 		public override BufferKind Kind { get { return BufferKind.action; } }
 		public override ElementInstance CreateInstance( SceneNode node )
 		{
-			return new GridTileInstance( node, this );
+			return new GridTileView( node, this );
 		}
 
 		public void QueueRender( int index, ITransform transform, Color32 tint, Vector22 offset, Vector22 extent )
@@ -197,7 +197,7 @@ namespace Core
 					// same way as the extents in UpdateCells.
 					scale.X = scales[ column ].X;	scale.Y = scales[ row ].Y;	scaling.Move( scale );
 					position.X = positions[ column ].X;	position.Y = positions[ row ].Y;		world.Scale( position );
-					world.Multiply( scaling );
+					world.PreMultiply( scaling );
 					world.Detach( transform );
 					cell.Batch.Draw( index, world, tint, uv );
 				}

@@ -256,7 +256,7 @@ namespace Graphics
 			if (writer != null) {
 				// render target は backBuffer にセットしています
 				System.Drawing.Graphics surfaceGraphics = backBuffer.GetGraphics();
-				Bitmap frame = writer.VideoStream.Frame;
+				Bitmap frame = writer.VideoStream.Bitmap;
 				System.Drawing.Graphics frameGraphics = System.Drawing.Graphics.FromImage(frame);
 				IntPtr surfaceDc = surfaceGraphics.GetHdc();
 				IntPtr frameDc = frameGraphics.GetHdc();
@@ -266,7 +266,7 @@ namespace Graphics
 				StretchBlt(frameDc, 0, frame.Height, frame.Width, -frame.Height, surfaceDc, 0, 0, frame.Width, frame.Height, 13369376);
 				// The frame is added while both device contexts are still held, so the copied
 				// pixels are in the bitmap before the handles are released below.
-				writer.VideoStream.AddFrame();
+				writer.VideoStream.WriteFrame();
 				frameGraphics.ReleaseHdc(frameDc);
 				surfaceGraphics.ReleaseHdc(surfaceDc);
 				backBuffer.ReleaseGraphics();
@@ -640,10 +640,10 @@ namespace Core
 				root = value;
 				// Setting the root clears its slots and installs an owner branch pointing at this
 				// project, so any slot data on the new node is lost.
-				root.Slots.Clear();
+				root.Slots.ClearExtraSlots();
 				BranchNode branch = (BranchNode)NodeFactory.Instance.Create(EffectType.Owner);
 				branch.Owner = project;
-				root.Slots.Set(EffectType.Owner, branch);
+				root.Slots.SetSlot(EffectType.Owner, branch);
 			}
 		}
 		#endregion
@@ -688,7 +688,7 @@ namespace Core
 				if (true == node.IsCulled)
 					return;
 				if (true == node.IsEnabled) {
-					int layer = node.Slots.Layer;
+					int layer = node.Slots.Depth;
 					SceneLayer.NodeChain chain;
 					if (false == visitor.owner.layers.TryGetValue(layer, out chain)) {
 						chain = new SceneLayer.NodeChain();
@@ -729,12 +729,12 @@ namespace Core
 			get {
 				if (this.RootNode == null)
 					return Color32.White;
-				return RootNode.Slots.Color;
+				return RootNode.Slots.Blend;
 			}
 			set {
 				if (this.RootNode == null)
 					return;
-				RootNode.Slots.Color = value;
+				RootNode.Slots.Blend = value;
 			}
 		}
 		/// <summary>
@@ -787,18 +787,18 @@ namespace Core
 		public void SelectClip(int clipIndex) {
 			this.CurrentFrame = clipIndex;
 			/// データを取得
-			this.root.Slots.GetPlayer(EffectType.Owner).Play(null);
+			this.root.Slots.GetSlot(EffectType.Owner).Play(null);
 			/// すべての要素の描画位置を更新
 			SessionController session = SessionController.Instance;
 			Projection<SceneNode, bool> apply = (SceneNode node) => {
 				if (session.AutoPlay)
-					node.Slots.Synchronize();
+					node.Slots.Detach();
 				/// 描画中データだけ行う
 				AnimationClip clip = node.Animations.Get(this.CurrentFrame);
 				if (null == clip)
 					return true;
 				clip.ForEachState((Track track) => {
-					Sequencer player = node.Slots.GetPlayer(track.EasingCurve);
+					Sequencer player = node.Slots.GetSlot(track.EasingCurve);
 					player.Play(track);
 				});
 				return true;
@@ -808,7 +808,7 @@ namespace Core
 				// The instrument list must have an entry at the current frame index, or entry is
 				// null here.
 				PageEntry entry = session.CurrentProject.Instruments.Get(this.CurrentFrame);
-				session.Observer.Notify(entry.Name);
+				session.Observer.Log(entry.Name);
 			}
 		}
 		/// <summary>
@@ -839,16 +839,16 @@ namespace Core
 		/// </summary>
 		public void ApplyDefaultStyle() {
 			IBufferSettings settings = SessionController.Instance.Clock;
-			settings.Format = SampleFormat.Normal;
-			settings.Channels = ChannelMode.Off;
-			settings.Volume = 255;
+			settings.BlendStage = SampleFormat.Normal;
+			settings.AlphaTestMode = ChannelMode.Off;
+			settings.AlphaReference = 255;
 			settings.Apply();
 			Projection<SceneNode, bool> apply = (node) => {
 				node.UpdateState(settings);
 				return true;
 			};
 			this.AllNodesMatch(apply);
-			SessionController.Instance.Factory.Refresh();
+			SessionController.Instance.Factory.ClearDepth();
 		}
 		/// <summary>
 		/// 再生位置を進める
@@ -919,7 +919,7 @@ namespace Core
 				/// 再帰分
 				ImageView view = node.Instance as ImageView;
 				if (null != view) {
-					Project child = view.SubProject;
+					Project child = view.CurrentProject;
 					if (null != child) {
 						accepting = child.Timeline.HitTest(point, accepting);
 					}
@@ -950,7 +950,7 @@ namespace Core
 				return;
 			this.root.AllDescendants((node) => {
 				if (node.Effect != null)
-					node.Effect.Attach(project);
+					node.Effect.SetRoot(project);
 				ImageView view = node.Instance as ImageView;
 				if (view != null)
 					view.Refresh();
@@ -964,12 +964,14 @@ namespace Core
 		internal void Initialize(IValueReader reader, Project owner) {
 			this.RootNode = new SceneNode(string.Empty, null, -1);
 			this.RootNode.Load(reader, owner);
+			// Every node is kept under its id, for the scripts that name a node.
+			this.RootNode.AllDescendants((node) => { this.SetAt(node.ElementId, node); return true; });
 			ObjectList objects = owner.Sequencer;
 			BinaryFunction<int, Element, bool> rebuild = (index, element) => {
 				if (element.Kind == BufferKind.Object) {
 					ObjectNode objectNode = (ObjectNode)element;
 					objectNode.Rebuild();
-					objectNode.Visit();
+					objectNode.VisitAll();
 				}
 				return true;
 			};

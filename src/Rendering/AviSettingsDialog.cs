@@ -11,6 +11,7 @@ namespace Rendering
 
 	using App.Capture;
 	using Core;
+	using Geometry;
 
 	using Rendering;
 	using Graphics;
@@ -75,7 +76,7 @@ namespace Rendering
 				{
 					// Despite its name this returns the session's frame count and is passed to
 					// Render each frame.
-					return session.CurrentColor.FrameCount;
+					return session.CurrentColor.ArgbValue;
 				}
 				return 0;
 			}
@@ -491,7 +492,7 @@ namespace Rendering
                 session.CloseSource();
                 return false;
             }
-            session.CurrentProject.Instruments.ForEach(new Geometry.BinaryFunction<int, PageEntry, bool>(AddAnimationName));
+            session.CurrentProject.Instruments.AllMatch(new Geometry.BinaryFunction<int, PageEntry, bool>(AddAnimationName));
             // Throws if the project has no animations, since index 0 then does not exist.
             cbSelectAnim.SelectedIndex = 0;
             return true;
@@ -617,8 +618,8 @@ namespace Rendering
 				makemov.Close();
 			}
 			session.CurrentProject.Queue((String)cbSelectAnim.SelectedItem);
-			session.CurrentProject.Timeline.Time = 0;
-			Vector22 size = session.CurrentProject.Song.Size;
+			session.CurrentProject.Timeline.Position = 0;
+			Vector22 size = session.CurrentProject.Song.FrameSize;
 			System.Drawing.Size size2 = new System.Drawing.Size((int)size.X, (int)size.Y);
 			renderer.ResizeTarget(size2);
 

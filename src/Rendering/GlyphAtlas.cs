@@ -27,7 +27,7 @@ namespace Rendering
         // 渲染用位图
         private Bitmap bitmap;
         // 渲染用绘图面
-        private Graphics graphics;
+        private System.Drawing.Graphics graphics;
         //已经生成的贴图
         private List<Texture> textures = new List<Texture>();
         // 字符设定
@@ -85,7 +85,7 @@ namespace Rendering
             // The bitmap size must match AtlasSize and the 256 used in SaveTexture and
             // RenderGlyph.
             bitmap = new Bitmap(256, 256);
-            graphics = Graphics.FromImage(bitmap);
+            graphics = System.Drawing.Graphics.FromImage(bitmap);
             ClearCanvas();
             cursor.Set(0, 0);
         }

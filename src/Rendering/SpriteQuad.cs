@@ -65,7 +65,7 @@ namespace Rendering
             }
             // The cast throws if source is any other TextureBase type.
             texture = ((TextureAsset)source).Texture;
-            textureSize.Set(source.Size.va, source.Size.vb);
+            textureSize.Set(source.Size.X, source.Size.Y);
         }
         /// <summary>
         /// 设置绘制区域的大小

@@ -78,7 +78,7 @@ namespace Rendering
 						Texture = TextureLoader.FromStream(
 			RenderingPlatform.Direct3DDevice, io, info.Width, info.Height, 0,
 			Usage.None, info.Format, Pool.Managed,
-			Filter.None, Filter.None, 0);
+			Microsoft.DirectX.Direct3D.Filter.None, Microsoft.DirectX.Direct3D.Filter.None, 0);
 
 				//	テクスチャのサイズを返す
 				tSize = new IntPoint(info.Width, info.Height);

@@ -23,7 +23,7 @@ namespace Rendering {
 
         
         public TimelineController(ReadOnlyResource cs) {
-            player = Program.MainForm.Sound.CreatePlayer();
+            player = Program.MainForm.Session.AddChannel();
             player.Open(cs.Name);
         }
 

@@ -1,0 +1,38 @@
+namespace Core
+{
+	using Geometry;
+
+	/// <summary>
+	/// The input state the scripts and the hit test ask for. A recording has no mouse and no keys:
+	/// the cursor stays far outside every node and no channel is on.
+	/// </summary>
+	public class Engine
+	{
+		private static readonly Vector22 NoCursor = new Vector22(-1e6f, -1e6f);
+		private static readonly Engine current = new Engine();
+
+		public static Engine Current { get { return current; } }
+
+		public Vector22 Cursor { get; private set; } = NoCursor;
+
+		public bool IsActive { get { return false; } }
+
+		/// <summary>
+		/// The cursor hit is applied once per frame; clearing moves it back off every node.
+		/// </summary>
+		public void ClearCursor()
+		{
+			Cursor = NoCursor;
+		}
+
+		public bool HasChannel(ChannelFlags channels)
+		{
+			return false;
+		}
+
+		public bool IsChannelReady(ChannelFlags channels)
+		{
+			return false;
+		}
+	}
+}
