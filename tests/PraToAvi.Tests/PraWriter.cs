@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Text;
+using Core;
+
+namespace PraToAvi.Tests
+{
+    /// <summary>
+    /// Writes .pra bytes by the grammar Project.Load reads: little-endian numbers, strings as an
+    /// i16 byte length, an encoding byte and the bytes, enums as one byte.
+    /// </summary>
+    internal class PraWriter
+    {
+        private readonly MemoryStream stream = new MemoryStream();
+        private readonly BinaryWriter writer;
+
+        public PraWriter() { writer = new BinaryWriter(stream); }
+
+        public byte[] Bytes { get { writer.Flush(); return stream.ToArray(); } }
+
+        public PraWriter U8(int value) { writer.Write((byte)value); return this; }
+        public PraWriter I16(int value) { writer.Write((short)value); return this; }
+        public PraWriter I32(int value) { writer.Write(value); return this; }
+        public PraWriter F32(float value) { writer.Write(value); return this; }
+        public PraWriter Bool(bool value) { return U8(value ? 1 : 0); }
+        public PraWriter E(Enum value) { return U8(Convert.ToInt32(value)); }
+        public PraWriter Vec(float x, float y) { return F32(x).F32(y); }
+        public PraWriter Rgba(int r, int g, int b, int a) { return U8(r).U8(g).U8(b).U8(a); }
+
+        public PraWriter Str(string text, TextEncodingKind encoding = TextEncodingKind.Unicode)
+        {
+            if (string.IsNullOrEmpty(text)) return I16(0);
+            byte[] bytes = encoding == TextEncodingKind.Unicode ? Encoding.Unicode.GetBytes(text) : Encoding.GetEncoding("Shift_JIS").GetBytes(text);
+            I16(bytes.Length).E(encoding);
+            writer.Write(bytes);
+            return this;
+        }
+
+        /// <summary>Magic, version, no variables, and a song with no header and no labels.</summary>
+        public PraWriter Start(int width, int height, float frameMs)
+        {
+            I32(6386288).I32(20090130).I16(0);
+            Rgba(0, 0, 0, 255).Vec(width, height).I32(0).F32(frameMs).E(ResourceKind.NearNebour);
+            Bool(false).Bool(false).Bool(false).Bool(false).Bool(false);
+            return E(TextEncodingKind.None).E(TextEncodingKind.LightEffect_1);
+        }
+
+        public PraWriter Texture(int id, string file) { return I16(id).Bool(false).E(Direction.Divided).I16(0).I16(0).Str(file); }
+        public PraWriter Sound(int id, string file) { return I16(id).Bool(false).E(Direction.Bitmap).Str(file); }
+        public PraWriter SubProject(int id, string file, bool keepAlive) { return I16(id).Bool(keepAlive).E(Direction.Xml).Str(file); }
+
+        /// <summary>A node's head: id, element, not hidden, no script.</summary>
+        public PraWriter Node(int id, int elementIndex) { return I16(id).I16(elementIndex).Bool(false).Bool(false); }
+
+        /// <summary>A key's head, up to its value: plain, not looping, interpolated by the value's class.</summary>
+        public PraWriter Key(int frames, EffectType valueClass, RenderPass pass = 0, int maxRepeats = 0)
+        {
+            return Str("").I16(frames).Bool(true).E(pass).E((CullMode)0).E(valueClass).I16(maxRepeats).I32(0);
+        }
+    }
+}

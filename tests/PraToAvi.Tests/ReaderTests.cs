@@ -1,0 +1,57 @@
+using Core;
+using Xunit;
+
+namespace PraToAvi.Tests
+{
+    public class ReaderTests
+    {
+        private static BinaryDataReader Open(PraWriter bytes)
+        {
+            BinaryDataReader reader = new BinaryDataReader();
+            reader.Open(bytes.Bytes);
+            return reader;
+        }
+
+        [Fact]
+        public void StringsAreReadInBothEncodingsAndAnEmptyOneHasNoEncodingByte()
+        {
+            BinaryDataReader reader = Open(new PraWriter().Str("ラン").Str("歩く", TextEncodingKind.ShiftJis).Str("").U8(7));
+            Assert.Equal("ラン", reader.ReadString());
+            Assert.Equal("歩く", reader.ReadString());
+            Assert.Equal("", reader.ReadString());
+            Assert.Equal(7, reader.ReadByte());
+        }
+
+        [Fact]
+        public void OnlyTheByteOneIsTrue()
+        {
+            BinaryDataReader reader = Open(new PraWriter().U8(1).U8(0).U8(2));
+            Assert.True(reader.IsReady());
+            Assert.False(reader.IsReady());
+            Assert.False(reader.IsReady());
+        }
+
+        [Fact]
+        public void AnEnumTakesTheWidthOfItsLargestValue()
+        {
+            BinaryDataReader reader = Open(new PraWriter().U8((int)EffectType.Emitter).I16((int)ResultCode2.Timeout).I32((int)ChannelFlags.Bit30).U8(9));
+            Assert.Equal(EffectType.Emitter, reader.Read<EffectType>());
+            Assert.Equal(ResultCode2.Timeout, reader.Read<ResultCode2>());
+            Assert.Equal(ChannelFlags.Bit30, reader.Read<ChannelFlags>());
+            Assert.Equal(9, reader.ReadByte());
+        }
+
+        [Fact]
+        public void AWrongMagicLeavesTheProjectEmpty()
+        {
+            PraWriter bytes = new PraWriter().Start(64, 48, 40).I16(0).I16(0).I16(1).I16(0).Str("walk");
+            byte[] data = bytes.Bytes;
+            data[0] ^= 1;
+            Project project = new Project("bad");
+            BinaryDataReader reader = new BinaryDataReader();
+            reader.Open(data);
+            project.Load(reader);
+            Assert.Equal(0, project.Instruments.Count);
+        }
+    }
+}
