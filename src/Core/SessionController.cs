@@ -93,7 +93,7 @@ namespace Core
 		{
 			get
 			{
-				if (mPending == null) return mDefaultColor;
+				if (mPending == null) return CurrentProject == null ? mDefaultColor : CurrentProject.Song.BackColor;
 				if (!mPending.IsReady) return mDefaultColor;
 				return mPending.Model.Song.BackColor;
 			}

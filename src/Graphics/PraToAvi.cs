@@ -253,7 +253,7 @@ namespace Graphics
 			/*      描画     */
 			draw();
 			// 下絵の更新
-			if (writer != null) {
+			if (writer != null && writer.VideoStream != null) {
 				// render target は backBuffer にセットしています
 				System.Drawing.Graphics surfaceGraphics = backBuffer.GetGraphics();
 				Bitmap frame = writer.VideoStream.Bitmap;

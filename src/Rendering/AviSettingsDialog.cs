@@ -806,9 +806,8 @@ namespace Rendering
                 backgroundWorker.CancelAsync();
             }
 
-            // Elapsed seconds come from frames divided by the video stream's DataSize; this throws
-            // when only audio is recorded, because VideoStream is then null.
-            System.TimeSpan naaa = new System.TimeSpan(0, 0, 0, recordedFrames / (int)makemov.VideoStream.DataSize);
+            // Elapsed seconds come from frames divided by the frame rate.
+            System.TimeSpan naaa = new System.TimeSpan(0, 0, 0, recordedFrames / (int)nudFrameRate.Value);
 
             this.Text = String.Concat(MakeCaption(), " Frame : ", recordedFrames, " : ", naaa.ToString());
         }

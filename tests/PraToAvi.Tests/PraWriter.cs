@@ -40,7 +40,7 @@ namespace PraToAvi.Tests
         public PraWriter Start(int width, int height, float frameMs)
         {
             I32(6386288).I32(20090130).I16(0);
-            Rgba(0, 0, 0, 255).Vec(width, height).I32(0).F32(frameMs).E(ResourceKind.NearNebour);
+            Rgba(0x20, 0x40, 0x60, 255).Vec(width, height).I32(0).F32(frameMs).E(ResourceKind.NearNebour);
             Bool(false).Bool(false).Bool(false).Bool(false).Bool(false);
             return E(TextEncodingKind.None).E(TextEncodingKind.LightEffect_1);
         }
