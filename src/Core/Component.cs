@@ -76,7 +76,7 @@ namespace Core
 	/// Glyph element whose texture index resolves lazily, so a texture still loading is retried on
 	/// later draws.
 	/// </summary>
-	public class ControlObject : Element
+	public class ControlObject : Element, IHasResource
 	{
 		private IBatch batch;
 		private bool targetDirty;

@@ -79,6 +79,14 @@ namespace Core
             this.project.Timeline.UpdateAll();
         }
 
+        /// <summary>
+        /// The source whether or not it is ready; ImageObject.Source gives only a ready one.
+        /// </summary>
+        private ComponentInstance Instance
+        {
+            get { return (ComponentInstance)this.image.Context.Effects.Get(this.image.SourceIndex); }
+        }
+
         internal override void Animate(float elapsed)
         {
             Sequencer playEvent = this.node.Slots.GetSlot(EffectType.PlayState);
@@ -90,13 +98,13 @@ namespace Core
                     case LoopState.Loaded:
                         if (this.project == null)
                         {
-                            source = this.image.Source;
+                            source = this.Instance;
                             source.Load(this.image.Context);
                         }
                         break;
 
                     case LoopState.Unloaded:
-                        source = this.image.Source;
+                        source = this.Instance;
                         source.Unload();
                         if (this.project != null)
                         {
@@ -108,7 +116,9 @@ namespace Core
             }
             if (this.project == null)
             {
-                source = this.image.Source;
+                source = this.Instance;
+                // A requested source is pumped here until it is ready.
+                source.Update();
                 if (source.IsReady)
                 {
                     this.project = source.Model.Clone();

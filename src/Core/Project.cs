@@ -144,6 +144,7 @@ namespace Core
 			if (other.Timeline.RootNode != null)
 			{
 				Timeline.RootNode = other.Timeline.RootNode.CloneTree(null, this);
+				Timeline.RegisterNodes();
 			}
 			Song = other.Song;
 			Sequencer = other.Sequencer;

@@ -953,19 +953,24 @@ namespace Core
 					node.Effect.SetRoot(project);
 				ImageView view = node.Instance as ImageView;
 				if (view != null)
-					view.Refresh();
+					view.Sync();
 				return true;
 			});
 		}
 
+		/// <summary>
+		/// Keeps every node under its id, for the scripts that name a node.
+		/// </summary>
+		internal void RegisterNodes() {
+			this.RootNode.AllDescendants((node) => { this.SetAt(node.ElementId, node); return true; });
+		}
 		/// <summary>
 		/// 初期化
 		/// </summary>
 		internal void Initialize(IValueReader reader, Project owner) {
 			this.RootNode = new SceneNode(string.Empty, null, -1);
 			this.RootNode.Load(reader, owner);
-			// Every node is kept under its id, for the scripts that name a node.
-			this.RootNode.AllDescendants((node) => { this.SetAt(node.ElementId, node); return true; });
+			this.RegisterNodes();
 			ObjectList objects = owner.Sequencer;
 			BinaryFunction<int, Element, bool> rebuild = (index, element) => {
 				if (element.Kind == BufferKind.Object) {

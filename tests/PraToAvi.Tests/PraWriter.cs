@@ -52,10 +52,16 @@ namespace PraToAvi.Tests
         /// <summary>A node's head: id, element, not hidden, no script.</summary>
         public PraWriter Node(int id, int elementIndex) { return I16(id).I16(elementIndex).Bool(false).Bool(false); }
 
-        /// <summary>A key's head, up to its value: plain, not looping, interpolated by the value's class.</summary>
-        public PraWriter Key(int frames, EffectType valueClass, RenderPass pass = 0, int maxRepeats = 0)
+        /// <summary>
+        /// A key's head, up to its value. A target key (not passed through) ends a segment of
+        /// `frames` frames; its value's class is named by `valueClass`.
+        /// </summary>
+        public PraWriter Key(int frames, EffectType valueClass, RenderPass pass = 0, int maxRepeats = 0, int cost = 0, bool passedThrough = false)
         {
-            return Str("").I16(frames).Bool(true).E(pass).E((CullMode)0).E(valueClass).I16(maxRepeats).I32(0);
+            return Str("").I16(frames).Bool(passedThrough).E(pass).E((CullMode)0).E(valueClass).I16(maxRepeats).I32(cost);
         }
+
+        /// <summary>The track of one slot: the slot twice (key and slot), then the key count.</summary>
+        public PraWriter Track(EffectType slot, int keys) { return E(slot).E(slot).I16(keys); }
     }
 }

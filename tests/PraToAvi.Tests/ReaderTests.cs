@@ -5,7 +5,7 @@ namespace PraToAvi.Tests
 {
     public class ReaderTests
     {
-        private static BinaryDataReader Open(PraWriter bytes)
+        internal static BinaryDataReader Open(PraWriter bytes)
         {
             BinaryDataReader reader = new BinaryDataReader();
             reader.Open(bytes.Bytes);
