@@ -39,13 +39,11 @@ namespace Rendering
         /// <returns>書き込んだバイト数</returns>
         public static int WriteOffset(byte[] b, int o, byte b2)
         {
-            // Moves unsigned 8-bit samples (0..255, centred on 128) to signed ones, e.g. 0 gives
-            // -128 and 200 gives 72.
+            // Moves unsigned 8-bit samples (0..255, centred on 128) to signed ones in the high
+            // byte, e.g. 0 gives -32768 and 200 gives 18432.
             sbyte vz = (sbyte)(b2 - 128);
-            b[o] = (byte)vz;
-            // Sign-extends into the high byte, so the two bytes read back as a short equal to the
-            // signed value.
-            b[(1 + o)] = (vz < 0) ? (byte)255 : (byte)0;
+            b[o] = 0;
+            b[(1 + o)] = (byte)vz;
 
             return 2;
         }

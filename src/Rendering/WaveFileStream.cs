@@ -46,14 +46,14 @@ namespace Rendering
         {
             get
             {
-                long endPosition = HasRange ? this.EndOffset : DataEnd;
+                long endPosition = HasRange ? DataOffset + this.EndOffset : DataEnd;
                 return (mStream.Position >= endPosition);
             }
         }
 
 		public virtual int ReadSamples(byte[] buffer, int offset, int requestedSamples)
 		{
-			long endPosition = HasRange ? this.EndOffset : DataEnd;
+			long endPosition = HasRange ? DataOffset + this.EndOffset : DataEnd;
 			
 			// 읽을 수 있는 바이트 수가 충분하지 않으면 일부만 읽음.
 			long remainLength = mStream.Position + requestedSamples;
@@ -96,11 +96,11 @@ namespace Rendering
 			case 44100:
 				if (!FillBuffer(mSrcBuffer)) return false;
 				break;
-			case 88300:
+			case 88200:
 				if (!FillBuffer(mSrcBuffer)) return false;
-				// After a frame is read, BlockAlign * Channels bytes are skipped. For 16-bit
-				// stereo that is 4 * 2 = 8 bytes.
-				mStream.Position += (Format.BlockAlign * Format.Channels);
+				// After a frame is read, the next frame (BlockAlign bytes) is skipped. For 16-bit
+				// stereo that is 4 bytes.
+				mStream.Position += Format.BlockAlign;
 				break;
 			}
 

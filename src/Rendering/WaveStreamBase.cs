@@ -132,10 +132,9 @@ namespace Rendering
 			StartOffset -= (int)(StartOffset % BytesPerFrame);
 			EndOffset = (int)(bytesPerSecond * (mStartRatio + mLengthRatio));
 			EndOffset -= (int)(EndOffset % BytesPerFrame);
-			// This clamps against DataEnd, which is an absolute file offset, while the offsets
-			// themselves are relative to DataOffset.
-			StartOffset = Math.Min(StartOffset, (int)DataEnd);
-			EndOffset = Math.Min(EndOffset, (int)DataEnd);
+			// Both offsets are relative to DataOffset, so they are clamped to the data length.
+			StartOffset = Math.Min(StartOffset, (int)Length);
+			EndOffset = Math.Min(EndOffset, (int)Length);
 		}
 
 		public bool SeekTo(Stream stream, float position)
