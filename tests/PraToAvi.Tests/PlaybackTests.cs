@@ -117,7 +117,7 @@ namespace PraToAvi.Tests
             }
         }
 
-        private static void EnsureSession()
+        internal static void EnsureSession()
         {
             if (SessionController.Instance == null) new AviSettingsDialog(new D3DRenderer(new PictureBox()));
         }

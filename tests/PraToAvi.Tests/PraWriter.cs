@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Core;
+using ValueType = Core.ValueType;
 
 namespace PraToAvi.Tests
 {
@@ -63,5 +64,50 @@ namespace PraToAvi.Tests
 
         /// <summary>The track of one slot: the slot twice (key and slot), then the key count.</summary>
         public PraWriter Track(EffectType slot, int keys) { return E(slot).E(slot).I16(keys); }
+
+        // The script grammar (SceneGraph): variables, calls, then a block of commands, its
+        // conditions and an optional next block.
+
+        public PraWriter FlagVariable(int id, int value) { return Bool(true).I16(id).Bool(false).I32(value).I32(value); }
+        public PraWriter NumericVariable(int id, int value) { return Bool(false).I16(id).I32(-1000).I32(1000).Bool(false).Bool(false).I32(value).Bool(false); }
+
+        public PraWriter Block(Action<PraWriter>[] commands, Action<PraWriter>[] conditions, Action<PraWriter> next = null)
+        {
+            I16(commands.Length);
+            foreach (Action<PraWriter> command in commands) command(this);
+            I16(conditions.Length);
+            foreach (Action<PraWriter> condition in conditions) condition(this);
+            if (next == null) return U8((int)PlaybackState.None);
+            U8((int)PlaybackState.List);
+            next(this);
+            return this;
+        }
+
+        public static Action<PraWriter> Nested(Action<PraWriter>[] commands, Action<PraWriter>[] conditions, Action<PraWriter> next = null)
+        {
+            return w => w.U8((int)PlaybackState.List).Block(commands, conditions, next);
+        }
+
+        public static Action<PraWriter> Do(ValueType kind, params Action<PraWriter>[] items)
+        {
+            return w => w.U8((int)PlaybackState.Reference).U8((int)kind).Group(items);
+        }
+
+        public static Action<PraWriter> If(ConditionType kind, params Action<PraWriter>[] items)
+        {
+            return w => w.U8((int)kind).Group(items);
+        }
+
+        private PraWriter Group(Action<PraWriter>[] items)
+        {
+            Bool(true).I32(items.Length);
+            foreach (Action<PraWriter> item in items) item(this);
+            return this;
+        }
+
+        public static Action<PraWriter> FlagRef(int id) { return w => w.E(ProfileLevel.Flag).E((RenderMode)0).I16(id); }
+        public static Action<PraWriter> IntRef(int id, int amount, RenderMode op = 0) { return w => w.E(ProfileLevel.Integer).E(op).I16(id).I32(amount); }
+        public static Action<PraWriter> NumRef(int id, RenderMode op = 0) { return w => w.E(ProfileLevel.Numeric).E(op).I16(id); }
+        public static Action<PraWriter> Name(string name) { return w => w.E(ProfileLevel.String).E((RenderMode)0).Str(name); }
     }
 }
