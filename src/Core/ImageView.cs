@@ -82,7 +82,7 @@ namespace Core
         /// <summary>
         /// The source whether or not it is ready; ImageObject.Source gives only a ready one.
         /// </summary>
-        private ComponentInstance Instance
+        private ComponentInstance SourceInstance
         {
             get { return (ComponentInstance)this.image.Context.Effects.Get(this.image.SourceIndex); }
         }
@@ -98,13 +98,13 @@ namespace Core
                     case LoopState.Loaded:
                         if (this.project == null)
                         {
-                            source = this.Instance;
+                            source = this.SourceInstance;
                             source.Load(this.image.Context);
                         }
                         break;
 
                     case LoopState.Unloaded:
-                        source = this.Instance;
+                        source = this.SourceInstance;
                         source.Unload();
                         if (this.project != null)
                         {
@@ -116,7 +116,7 @@ namespace Core
             }
             if (this.project == null)
             {
-                source = this.Instance;
+                source = this.SourceInstance;
                 // A requested source is pumped here until it is ready.
                 source.Update();
                 if (source.IsReady)

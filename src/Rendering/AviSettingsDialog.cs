@@ -74,8 +74,8 @@ namespace Rendering
 			{
 				if (session != null)
 				{
-					// Despite its name this returns the session's frame count and is passed to
-					// Render each frame.
+					// Despite its name this returns the session's back colour as ARGB, which is
+					// passed to Render each frame.
 					return session.CurrentColor.ArgbValue;
 				}
 				return 0;
