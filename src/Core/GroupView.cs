@@ -33,7 +33,7 @@ namespace Core
 
 		internal override void Update()
 		{
-			this.group.QueueDraw(this.node.ElementId, this.node.Transform, this.node.Slots.Blend, this.target.Page, this.target.Frame);
+			this.group.QueueDraw(this.node.ElementId, this.node.Transform, this.node.Slots.Blend, this.segmentIndex, this.target.Frame);
 		}
 
 		internal override void Refresh()

@@ -975,6 +975,8 @@ namespace Core
 		internal virtual void Read(IValueReader properties, Project project)
 		{
 			Index = properties.ReadShort();
+			// Set before the body is read, since text layout reads the project's header.
+			Context = project;
 		}
 
 		public static Element Create(BufferKind kind)

@@ -49,17 +49,18 @@ namespace PraToAvi.Tests
         internal static string WriteEveryKind(string folder)
         {
             LoadTests.WriteProject(folder);
-            PraWriter w = new PraWriter().Start(64, 48, 40);
+            PraWriter w = new PraWriter().Start(64, 48, 40, "title", "Hello");
             w.I16(4).Texture(1, "sprite.png").Sound(2, "beep.wav").SubProject(3, WriteSubProject(folder), true).SubProject(4, "sub.pra", false);
             w.I16(11);
             w.E(BufferKind.Line).I16(0).Vec(8, 8).Rgba(255, 255, 255, 255);
             w.E(BufferKind.Control).I16(1).Vec(4, 4).Vec(0, 0).I16(1).Rgba(255, 255, 255, 255);
             w.E(BufferKind.Image).I16(2).Rgba(255, 255, 255, 255).I16(3);
             w.E(BufferKind.Symbol).I16(3).I16(2).F32(0).F32(-1);
-            w.E(BufferKind.Group).I16(4).Rgba(0, 0, 0, 255).Rgba(0, 0, 0, 0).Vec(0, 0).I16(3);
+            w.E(BufferKind.Group).I16(4).Rgba(0, 0, 0, 255).Rgba(0, 0, 0, 0).Vec(0, 0).I16(4);
             w.U8((int)Mixdown.Style).Str("DejaVu Sans").F32(12).U8(0);
             w.U8((int)Mixdown.Color).Rgba(0, 255, 0, 255);
             w.U8((int)Mixdown.Text).Str("Hi\nthere");
+            w.U8((int)Mixdown.Value).U8((int)ErrorLevel.HeaderText).U8((int)SpeakerSide.Text).Str("title");
             w.E(BufferKind.SlotTable).I16(5).Rgba(255, 255, 255, 255).F32(1);
             for (int i = 0; i < 12; i++) w.I16(1);
             w.E(BufferKind.GridTile).I16(6).Vec(12, 12).Vec(0, 0).Vec(2, 2).Vec(10, 10).I16(1).Rgba(255, 255, 255, 255);

@@ -37,13 +37,14 @@ namespace PraToAvi.Tests
             return this;
         }
 
-        /// <summary>Magic, version, no variables, and a song with no header and no labels.</summary>
-        public PraWriter Start(int width, int height, float frameMs)
+        /// <summary>Magic, version, no variables, and a song with no labels, and a header only if one is given.</summary>
+        public PraWriter Start(int width, int height, float frameMs, string headerKey = null, string headerValue = null)
         {
             I32(6386288).I32(20090130).I16(0);
             Rgba(0x20, 0x40, 0x60, 255).Vec(width, height).I32(0).F32(frameMs).E(ResourceKind.NearNebour);
-            Bool(false).Bool(false).Bool(false).Bool(false).Bool(false);
-            return E(TextEncodingKind.None).E(TextEncodingKind.LightEffect_1);
+            Bool(false).Bool(false).Bool(false).Bool(headerKey != null).Bool(false);
+            E(TextEncodingKind.None).E(TextEncodingKind.LightEffect_1);
+            return headerKey == null ? this : I16(1).Str(headerKey).Str(headerValue);
         }
 
         public PraWriter Texture(int id, string file) { return I16(id).Bool(false).E(Direction.Divided).I16(0).I16(0).Str(file); }
