@@ -13,16 +13,15 @@ namespace Core
 
 		public static Engine Current { get { return current; } }
 
-		public Vector22 Cursor { get; private set; } = NoCursor;
+		public Vector22 Cursor { get { return NoCursor; } }
 
 		public bool IsActive { get { return false; } }
 
 		/// <summary>
-		/// The cursor hit is applied once per frame; clearing moves it back off every node.
+		/// The cursor hit is applied once per frame; with no cursor there is nothing to clear.
 		/// </summary>
 		public void ClearCursor()
 		{
-			Cursor = NoCursor;
 		}
 
 		public bool HasChannel(ChannelFlags channels)
