@@ -485,6 +485,8 @@ namespace Rendering
                 {
                     session.Update(0);
                 }
+                session.CurrentProject.Instruments.AllMatch(new Geometry.BinaryFunction<int, PageEntry, bool>(AddAnimationName));
+                cbSelectAnim.SelectedIndex = 0;
             }
             catch (Exception)
             {
@@ -492,9 +494,6 @@ namespace Rendering
                 session.CloseSource();
                 return false;
             }
-            session.CurrentProject.Instruments.AllMatch(new Geometry.BinaryFunction<int, PageEntry, bool>(AddAnimationName));
-            // Throws if the project has no animations, since index 0 then does not exist.
-            cbSelectAnim.SelectedIndex = 0;
             return true;
         }
 

@@ -58,5 +58,20 @@ namespace PraToAvi.Tests
                 Assert.Empty(animations.Items);
             }
         }
+
+        [Fact]
+        public void AFileThatIsNotAProjectIsAFailedLoad()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "pra-load", "notes.pra");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "hello, not a project");
+            using (Recorder recorder = new Recorder(path))
+            {
+                Assert.Equal(new[] { "ファイルのロードに失敗しました。" }, recorder.Messages);
+                Assert.Equal("", recorder.Box("tbFilePath").Text);
+                Assert.Empty(recorder.Get<ComboBox>("cbSelectAnim").Items);
+                Assert.True(recorder.Dialog.Visible);
+            }
+        }
     }
 }
