@@ -449,7 +449,6 @@ namespace Rendering
 		private D3DRenderer renderer;
 		private bool hasError;
 		private int recordedFrames;
-		private int frameInterval;
 		private AudioMixer mixer;
 		private AviWriter makemov = new AviWriter();
 
@@ -506,8 +505,10 @@ namespace Rendering
 			{
 				return;
 			}
-			// The first frame advances by zero so recording starts exactly at time 0.
-			int elapsed = recordedFrames == 0 ? 0 : frameInterval;
+			// The first frame advances by zero so recording starts exactly at time 0; frame n
+			// starts at n * 1000 / rate whole ms, so time stays within 1 ms of the video's clock.
+			int rate = (int)nudFrameRate.Value;
+			int elapsed = recordedFrames == 0 ? 0 : recordedFrames * 1000 / rate - (recordedFrames - 1) * 1000 / rate;
 			// Playback runs only for this one update, keeping time under frame-by-frame control.
 			session.StartPlayback();
 			session.Update(elapsed);
@@ -659,9 +660,6 @@ namespace Rendering
 
 			Session.OutputSink = makemov.AudioStream;
 
-			// Integer milliseconds truncate: 30 fps gives 33, so timing drifts by about 1 ms per
-			// frame.
-			frameInterval = (int)(1000 / rate);
 			recordedFrames = 0;
 			hasError = false;
 

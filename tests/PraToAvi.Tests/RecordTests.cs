@@ -12,13 +12,13 @@ namespace PraToAvi.Tests
         /// The project has 40 ms frames and the rate is 25: frames 0 to 11 are written, until the
         /// frame index passes the count of 10.
         /// </summary>
-        private static AviFile Record(bool video, bool audio, int frames)
+        private static AviFile Record(bool video, bool audio, int frames, int rate = 25)
         {
-            string output = Path.Combine(Folder, "out-" + video + audio + ".avi");
+            string output = Path.Combine(Folder, "out-" + video + audio + rate + ".avi");
             using (Recorder recorder = new Recorder(LoadTests.WriteProject(Folder)))
             {
-                Assert.Equal("録画が終了しました。", recorder.Record(output, frames, video, audio));
-                Assert.Equal("two.pra->out-" + video + audio + ".avi", recorder.Dialog.Text.Split(' ')[0]);
+                Assert.Equal("録画が終了しました。", recorder.Record(output, frames, video, audio, rate));
+                Assert.Equal("two.pra->out-" + video + audio + rate + ".avi", recorder.Dialog.Text.Split(' ')[0]);
             }
             return new AviFile(output);
         }
@@ -52,6 +52,15 @@ namespace PraToAvi.Tests
             Assert.Equal(64, avi.Width);
             AssertVideo(avi.Streams[0], 12);
             AssertAudio(avi.Streams[1], 12);
+        }
+
+        [Fact]
+        public void AtThirtyFramesASecondTheSoundKeepsToTheVideosClock()
+        {
+            AviFile avi = Record(true, true, 150, 30);
+            double videoSeconds = (avi.Streams[0].Chunks.Count - 1) / 30.0;
+            double audioSeconds = avi.Streams[1].Chunks.Sum(c => c.Length) / 4 / 44100.0;
+            Assert.InRange(audioSeconds / videoSeconds, 0.999, 1.001);
         }
 
         [Fact]
