@@ -18,7 +18,7 @@ namespace Core
 
 		public void Open(string file)
 		{
-			this.Reader = new BinaryReader(new FileStream(file, FileMode.Open));
+			this.Reader = new BinaryReader(new FileStream(file, FileMode.Open, FileAccess.Read));
 		}
 		public void Open(byte[] data)
 		{

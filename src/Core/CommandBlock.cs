@@ -90,6 +90,7 @@ namespace Core
         /// </summary>
         /// <param name="p"></param>
         public CommandBlock(CommandBlock p)
+            : base(p)
         {
             // The whole Next chain is copied recursively before the commands are cloned.
             this.Next = p.Next == null ? null : new CommandBlock(p.Next);

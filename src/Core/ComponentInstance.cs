@@ -132,11 +132,15 @@ namespace Core
             return taken;
         }
 
+        /// <summary>
+        /// Drops the reset model, so a later load decodes the data again.
+        /// </summary>
         public override void Dispose()
         {
             if (model != null)
             {
                 model.Reset();
+                model = null;
             }
         }
 

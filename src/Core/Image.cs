@@ -72,7 +72,14 @@ namespace Core
 			pass.Render( index, transform, color );
 		}
 
-		internal override void Reset() { }
+		internal override void Reset()
+		{
+			if ( pass != null )
+			{
+				pass.Dispose();
+				pass = null;
+			}
+		}
 
 		internal override void Read( IValueReader reader, Project project )
 		{

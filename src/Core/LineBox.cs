@@ -53,6 +53,8 @@ namespace Core
 
         internal void Measure()
         {
+            // The width is summed again from zero; the height only ever takes the maximum.
+            Size = new Vector22(0f, Size.Y);
             glyphs.ForEach(Extend);
         }
 

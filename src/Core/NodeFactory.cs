@@ -2,6 +2,7 @@ namespace Core
 {
     using Geometry;
     using System;
+    using System.IO;
 
     public class NodeFactory
     {
@@ -118,7 +119,9 @@ namespace Core
                     break;
 
                 default:
+                    // No class here binds other types, so a key of such a type cannot be read.
                     provider = this as IBindingProvider;
+                    if (provider == null) throw new InvalidDataException("No value class for EffectType " + type + ".");
                     node = provider.GetBinding(type);
                     break;
             }

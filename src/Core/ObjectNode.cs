@@ -144,18 +144,23 @@ namespace Core
         public override ElementInstance CreateInstance(SceneNode node)
         {
             IBufferWriter current = this.writer;
-            current.Lock(node.ElementId);
-            for (int i = 0; i < this.Faces.Length; i++)
+            // A mesh without vertices or indices has no writer (see Initialize).
+            if (current != null)
             {
-                current.Load(i, this.Faces[i].ScheduledPos);
+                current.Lock(node.ElementId);
+                for (int i = 0; i < this.Faces.Length; i++)
+                {
+                    current.Load(i, this.Faces[i].ScheduledPos);
+                }
+                current.Unlock();
             }
-            current.Unlock();
             return new BoneWeightController(node, this, this.writer);
         }
 
         public void Draw(int index, ITransform transform, Color32 color)
         {
             this.ResolveTarget();
+            if (this.writer == null) return;
             color.Modulate(this.Bounds);
             this.writer.Copy(index, transform, color, MatrixPool.Instance.Current);
         }

@@ -245,7 +245,7 @@ namespace Core
                     // Moves the spawn point back along the node's path in proportion to how far
                     // back in time the particle spawned. The newest particle, with overshoot 0,
                     // sits at the current position.
-                    shift.Scale(-(overshoot / total));
+                    shift.Scale(overshoot / total);
                     particle = this.PeekFree();
                     if (particle != null && particle.Spawn(this.random, overshoot, shift))
                     {

@@ -111,9 +111,9 @@ namespace Core
 				return;
 			}
 
-			Vector22 start = this.baseObject.Start;
+			Vector22 start = this.Drawer.Start;
 			start.Divide(new Vector22(texture.Size));
-			this.tileSpacing = this.baseObject.End;
+			this.tileSpacing = this.Drawer.End;
 			this.tileSpacing.Scale(2f);
 			this.tileSpacing.Add(start);
 		}

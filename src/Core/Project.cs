@@ -158,13 +158,13 @@ namespace Core
 		public void Reset()
 		{
 			mQueue.Clear();
-			Song.ResetDefaults();
 			Timeline.Reset();
 			Automation.ClearVariables();
 			// A clone must not clear data it shares with its source, or the source would lose it
 			// too.
 			if (!mIsClone)
 			{
+				Song.ResetDefaults();
 				Sequencer.Clear();
 				Instruments.Reset();
 				Effects.ReleaseAll();

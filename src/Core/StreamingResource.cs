@@ -102,8 +102,8 @@ namespace Core
 
 			Consumer<StateKind> finish = new Consumer<StateKind>(FinishLoading);
 			// A Pending result leaves the state Loaded, so the same blob is parsed again on the
-			// next Update.
-			switch (Parse(mBlob.Data3))
+			// next Update; data handed to ApplyData has no blob and is not passed again.
+			switch (Parse(mBlob == null ? null : mBlob.Data3))
 			{
 			case ResultKind.Success:
 				finish(StateKind.Ready);
@@ -153,7 +153,7 @@ namespace Core
 
 		private void FinishLoading(StateKind state)
 		{
-			mBlob.Reset();
+			if (mBlob != null) mBlob.Reset();
 			mBlob = null;
 			State = state;
 		}

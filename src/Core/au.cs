@@ -371,11 +371,12 @@ namespace Core
 					return false;
 				}
 			}
-			// Vertices are rebuilt because they are divided by the texture size.
+			// Vertices are rebuilt because they are divided by the texture size; with no texture
+			// there is nothing to divide by.
 			if( Mesh != null )
 			{
 				Mesh.Write( target );
-				BuildVertices( index );
+				if( target != null ) BuildVertices( index );
 			}
 			targetDirty = false;
 			return true;
@@ -452,8 +453,9 @@ namespace Core
 			// Stops the old buffers before replacing them on re-initialization.
 			if( Mesh != null ) Mesh.Stop();
 			Mesh = SessionController.Instance.Factory.CreateWriter( Index, FlagKind.Default, ( GridSize.X + 1 ) * ( GridSize.Y + 1 ), GridSize.X * GridSize.Y * 2 * 3 );
-			// Mesh is assigned before Target is read, so a pending target refresh already writes
-			// the texture and vertices into this new mesh.
+			// Mesh is assigned before Target is read, and the target is refreshed again, so the
+			// texture and vertices are written into this new mesh.
+			targetDirty = true;
 			Mesh.Write( Target );
 			BuildIndices();
 			Mesh.SetIndices( indices );

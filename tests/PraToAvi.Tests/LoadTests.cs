@@ -60,6 +60,24 @@ namespace PraToAvi.Tests
         }
 
         [Fact]
+        public void ProjectBytesHandedInWhileTheirTextureLoadsBecomeReady()
+        {
+            string path = WriteProject(Path.Combine(Path.GetTempPath(), "pra-load"));
+            PlaybackTests.EnsureSession();
+            Environment.CurrentDirectory = Path.GetDirectoryName(path);
+            ComponentInstance source = new ComponentInstance(path);
+            source.ApplyData(File.ReadAllBytes(path));
+            Assert.Equal(StateKind.Loaded, source.State);
+            for (int i = 0; i < 1000 && !source.IsReady; i++)
+            {
+                source.Update();
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(source.IsReady);
+            Assert.Equal(2, source.Model.Instruments.Count);
+        }
+
+        [Fact]
         public void AFileThatIsNotAProjectIsAFailedLoad()
         {
             string path = Path.Combine(Path.GetTempPath(), "pra-load", "notes.pra");

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Graphics;
 using System.Linq;
@@ -115,7 +117,99 @@ namespace PraToAvi.Tests
                 // The sub-project's own clip advanced with its node.
                 ImageView image = (ImageView)Node(3).Instance;
                 Assert.Equal("50,25", At(image.CurrentProject.Timeline.Get(1).Slots.Metrics.Point));
+
+                // Text measured again keeps its size.
+                Project project = SessionController.Instance.CurrentProject;
+                LineLayout text = ((GroupObject)project.Sequencer.Get(4)).Track.Segments[0];
+                string size = At(text.Size);
+                Assert.True(text.Size.X > 0);
+                text.Measure();
+                Assert.Equal(size, At(text.Size));
+                // A GridTile2 initialized again builds its new mesh: the first texel is at its offset (1,1).
+                GridTile2 tile = (GridTile2)project.Sequencer.Get(9);
+                tile.Initialize(tile.Index, project);
+                Array vertices = ((VertexBatch)tile.Mesh).VertexBuffer.Lock(0, Microsoft.DirectX.Direct3D.LockFlags.None);
+                Assert.Equal(1f, ((Microsoft.DirectX.Direct3D.CustomVertex.PositionTextured[])vertices)[0].Tu);
             }
+        }
+
+        /// <summary>Writes the project, records its picture through the dialog and leaves it open.</summary>
+        private static Recorder Recorded(PraWriter w, string name, int frames)
+        {
+            string path = Path.Combine(Folder, name + ".pra");
+            File.WriteAllBytes(path, w.Bytes);
+            Recorder recorder = new Recorder(path);
+            Assert.Equal("録画が終了しました。", recorder.Record(Path.Combine(Folder, name + ".avi"), frames, audio: false));
+            return recorder;
+        }
+
+        [Fact]
+        public void APatternKeySwapsInAnotherSpriteThatMirrorsWithinItsOwnRectangle()
+        {
+            LoadTests.WriteProject(Folder);
+            PraWriter w = new PraWriter().Start(32, 32, 40);
+            w.I16(1).Texture(1, "sprite.png").I16(2);
+            w.E(BufferKind.Control).I16(0).Vec(4, 4).Vec(0, 0).I16(1).Rgba(255, 255, 255, 255);
+            w.E(BufferKind.Control).I16(1).Vec(8, 8).Vec(0.25f, 0.25f).I16(1).Rgba(255, 255, 255, 255);
+            w.I16(1).I16(0).Str("a").Node(0, -1).I16(0).I16(1);
+            w.Node(1, 0).I16(1).I16(0).I16(1);
+            w.Track(EffectType.Pattern, 1).Key(0, EffectType.Pattern).I32(1).U8(0);
+            w.I16(0);
+            using (Recorded(w, "pattern", 2))
+            {
+                PoseAnimator sprite = (PoseAnimator)Node(1).Instance;
+                Assert.Equal("8,8", At(sprite.GetPosition()));
+                // Mirrored tiles flip within the drawn sprite's texture rectangle: twice its origin
+                // plus its size in the 4x4 texture, 2 * 0.25 + 8 / 4.
+                object spacing = typeof(PoseAnimator).GetField("tileSpacing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sprite);
+                Assert.Equal("2.5,2.5", At((Vector22)spacing));
+            }
+        }
+
+        [Fact]
+        public void ASubProjectUnloadedAndLoadedAgainPlaysAgain()
+        {
+            LoadTests.WriteProject(Folder);
+            PraWriter w = new PraWriter().Start(64, 48, 40);
+            w.I16(1).SubProject(3, WriteSubProject(Folder), true);
+            w.I16(1).E(BufferKind.Image).I16(0).Rgba(255, 255, 255, 255).I16(3);
+            w.I16(1).I16(0).Str("a").Node(0, -1).I16(0).I16(1);
+            w.Node(1, 0).I16(1).I16(0).I16(1);
+            w.Track(EffectType.PlayState, 2).Key(2, EffectType.PlayState).E(LoopState.Unloaded).U8(0).Key(2, EffectType.PlayState).E(LoopState.Loaded).U8(0);
+            w.I16(0);
+            using (Recorded(w, "reload", 8))
+            {
+                ImageView image = (ImageView)Node(1).Instance;
+                Assert.NotNull(image.CurrentProject.Timeline.Get(1));
+            }
+        }
+
+        /// <summary>A 32x32 project with the given elements, one animation and a bare root.</summary>
+        private static Project Load(int elements, Action<PraWriter> writeElements)
+        {
+            EnsureSession();
+            PraWriter w = new PraWriter().Start(32, 32, 40).I16(0).I16(elements);
+            writeElements(w);
+            w.I16(1).I16(0).Str("a").Node(0, -1).I16(0).I16(0);
+            Project project = new Project("minimal");
+            project.Load(ReaderTests.Open(w));
+            return project;
+        }
+
+        [Fact]
+        public void AGridTile2WithoutATextureLoads()
+        {
+            Project project = Load(1, w => w.E(BufferKind.GridTile2).I16(0).I16(-1).Vec(1, 1).I32(2).I32(2).Rgba(255, 255, 255, 255).Vec(16, 16).Vec(0, 0));
+            Assert.NotNull(((GridTile2)project.Sequencer.Get(0)).Mesh);
+        }
+
+        [Fact]
+        public void ResettingASubProjectsCopyLeavesTheSourcesSettings()
+        {
+            Project project = Load(0, w => { });
+            project.Clone().Reset();
+            Assert.Equal(40f, project.Song.FrameDuration);
+            Assert.Equal("32,32", At(project.Song.FrameSize));
         }
 
         internal static void EnsureSession()

@@ -1,3 +1,4 @@
+using System.IO;
 using Core;
 using Xunit;
 
@@ -39,6 +40,25 @@ namespace PraToAvi.Tests
             Assert.Equal(ResultCode2.Timeout, reader.Read<ResultCode2>());
             Assert.Equal(ChannelFlags.Bit30, reader.Read<ChannelFlags>());
             Assert.Equal(9, reader.ReadByte());
+        }
+
+        [Fact]
+        public void AFileAnotherReaderHoldsOpenIsReadWithoutAskingToWrite()
+        {
+            string path = LoadTests.WriteProject(Path.Combine(Path.GetTempPath(), "pra-load"));
+            using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                BinaryDataReader reader = new BinaryDataReader();
+                reader.Open(path);
+                Assert.Equal(FileFormat.HeaderMagic, reader.ReadInt());
+                reader.Close();
+            }
+        }
+
+        [Fact]
+        public void AKeyOfATypeWithNoValueClassIsBadData()
+        {
+            Assert.Throws<InvalidDataException>(() => NodeFactory.Instance.Create(EffectType.Stream));
         }
 
         [Fact]

@@ -53,6 +53,17 @@ namespace PraToAvi.Tests
             }
         }
 
+        [Fact]
+        public void ACopiedBlockKeepsItsEnabledFlagAndParent()
+        {
+            CommandBlock parent = new CommandBlock();
+            CommandBlock block = new CommandBlock { Enabled = false };
+            parent.AddCommand(block);
+            CommandBlock copy = (CommandBlock)block.Clone();
+            Assert.False(copy.Enabled);
+            Assert.Same(parent, copy.Parent);
+        }
+
         /// <summary>Loads the project and runs every node's script once, as a recorded frame does.</summary>
         private static Project Run(PraWriter w, Action<Project> before = null)
         {
