@@ -264,14 +264,14 @@ namespace Graphics
 				// flips the picture vertically while it goes into the video frame; source and
 				// destination are the same size, so nothing is scaled.
 				StretchBlt(frameDc, 0, frame.Height, frame.Width, -frame.Height, surfaceDc, 0, 0, frame.Width, frame.Height, 13369376);
-				// The frame is added while both device contexts are still held, so the copied
-				// pixels are in the bitmap before the handles are released below.
-				writer.VideoStream.WriteFrame();
 				frameGraphics.ReleaseHdc(frameDc);
 				surfaceGraphics.ReleaseHdc(surfaceDc);
 				backBuffer.ReleaseGraphics();
 				surfaceGraphics.Dispose();
 				frameGraphics.Dispose();
+				// The frame is added only once the device contexts are released, because the copied
+				// pixels reach the bitmap on release and the bitmap is in use until then.
+				writer.VideoStream.WriteFrame();
 			}
 			
 			current.EndScene();

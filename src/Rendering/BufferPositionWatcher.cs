@@ -78,6 +78,8 @@ namespace Rendering
 		public void Release()
 		{
 			// 쓰레드 종료 파라메터 무시, 강제 종료
+			// The stop flag ends a listener that is waiting rather than running.
+			mStopRequested = true;
             if (mReceiverThread != null)
             {
                 if (mReceiverThread.ThreadState == System.Threading.ThreadState.Running)

@@ -48,8 +48,9 @@ namespace Rendering
 		/// <param name="reader">読み込み元</param>
 		public void SkipChunk(BinaryReader reader)
 		{
-			// Jumps by the declared size alone; no padding or alignment is added.
-			reader.BaseStream.Position = DataOffset + ChunkSize;
+			// Jumps by the declared size and, after an odd size, the pad byte that keeps chunks on
+			// even offsets.
+			reader.BaseStream.Position = DataOffset + ChunkSize + (ChunkSize & 1);
 		}
 	};
 

@@ -11,7 +11,7 @@ namespace Rendering {
     internal class FileChunkReader : IBlob {
         private System.IO.FileStream stream;
 		private byte[] buffer;
-		private bool loaded;
+		private volatile bool loaded;
 		
         /// <summary>
         /// Reads the whole file in one asynchronous call into a buffer the size of the file.
@@ -26,8 +26,8 @@ namespace Rendering {
 
 
         /// <summary>
-        /// Runs on a thread-pool thread. EndRead is not called, and loaded is a plain field set
-        /// from that thread.
+        /// Runs on a thread-pool thread. EndRead is not called; loaded is volatile, so a poller
+        /// on another thread sees it set after the buffer is filled.
         /// </summary>
         private void OnReadCompleted(IAsyncResult ar) {
 			if(stream != null) stream.Close();

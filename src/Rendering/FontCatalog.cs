@@ -33,14 +33,13 @@ namespace Rendering
         /// <returns>字体的特征标</returns>
         public int GetOrAdd(string name, float size, LoadOptions style)
         {
-            // A Font is created even when a match already exists, and that candidate is not
-            // disposed.
+            // A Font is created even when a match already exists; that candidate is then disposed.
             FontEntry candidate = new FontEntry(name, size, (System.Drawing.FontStyle)style);
             int index = 0;
             foreach (FontEntry entry in fonts)
             {
                 // Duplicates by name, size and style return the existing index.
-                if (entry.Matches(candidate)) { return index; }
+                if (entry.Matches(candidate)) { candidate.DisposeFont(); return index; }
                 index++;
             }
             fonts.Add(candidate);

@@ -46,10 +46,10 @@ namespace Rendering
         /// <param name="fullSize">贴图完整长度</param>
         public void SetTexture(Texture image, Vector22 fullSize)
         {
-            // Does not mark vertices dirty, though UpdateVertices divides by textureSize; a new
-            // size only takes effect after the next Add or SetOffset.
+            // UpdateVertices divides by textureSize, so the vertices are rebuilt on the next Draw.
             texture = image;
             textureSize = fullSize;
+            verticesDirty = true;
         }
         /// <summary>
         /// 设置贴图
@@ -57,6 +57,8 @@ namespace Rendering
         /// <param name="source">带有完整长度的贴图</param>
         public void SetTexture(TextureBase source)
         {
+            // Whether there is a texture decides the texture span, so the vertices are rebuilt.
+            verticesDirty = true;
             // A null source clears the texture but keeps the previous textureSize.
             if (source == null)
             {

@@ -13,11 +13,11 @@ namespace Rendering {
 		
 		public bool IsPaused {get {return(paused);} private set {paused = value;}}
         /// <summary>
-        /// Returns player.IsPlaying as it stands.
+        /// True once the player no longer plays.
         /// </summary>
         public bool IsFinished {
 			get {
-				return( player.IsPlaying);
+				return( !player.IsPlaying);
 			}
 		}
 
@@ -58,12 +58,14 @@ namespace Rendering {
         }
         
         /// <summary>
-        /// Rendering and disposal do nothing; the player is never released here.
+        /// Rendering does nothing; disposal stops the player and closes its file.
         /// </summary>
         public void Render(ITransform res, int arg1, int arg2) {
         }
         
         public void Dispose() {
+            player.Stop();
+            player.Close();
         }
     }
 }

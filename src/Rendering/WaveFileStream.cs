@@ -78,8 +78,8 @@ namespace Rendering
 		{
 			WaveFormat waveFormat = Format;
 			// At 22050 Hz a frame is read only on every second call and then sent twice, so the
-			// output keeps the 44100 Hz block rate. Other rates fall through and resend the last
-			// frame unchanged.
+			// output keeps the 44100 Hz block rate. Other rates are read one frame per block, as
+			// at 44100 Hz.
 			switch (waveFormat.SamplesPerSecond)
 			{
 			case 22050:
@@ -94,6 +94,7 @@ namespace Rendering
 				}
 				break;
 			case 44100:
+			default:
 				if (!FillBuffer(mSrcBuffer)) return false;
 				break;
 			case 88200:

@@ -1,8 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using App.Capture;
 using Core;
+using Graphics;
 using Rendering;
 using Xunit;
 
@@ -88,6 +92,8 @@ namespace PraToAvi.Tests
             Assert.Equal(new short[] { 700, 700, 700, 700, 1400, 1400, 1400, 1400 }, Mix(3, Whole(Wav.Pcm16(22050, 1, new short[] { 1000, 2000, 3000 }))).Take(8));
             // 88200 Hz: every second frame is dropped.
             Assert.Equal(new short[] { 700, -700, 2100, -2100, 0, 0 }, Mix(3, Whole(Wav.Pcm16(88200, 2, new short[] { 1000, -1000, 2000, -2000, 3000, -3000, 4000, -4000 }))).Take(6));
+            // Any other rate, such as 48000 Hz: a frame a sample, as at 44100 Hz, until the data ends.
+            Assert.Equal(new short[] { 700, 700, 1400, 1400, 0, 0 }, Mix(3, Whole(Wav.Pcm16(48000, 1, new short[] { 1000, 2000 }))).Take(6));
         }
 
         [Fact]
@@ -103,6 +109,39 @@ namespace PraToAvi.Tests
             Assert.Equal((short)(1100 * 0.7f), part[0]);
             Assert.Equal((short)(3000 * 0.7f), part[2 * 19]);
             Assert.Equal(0, part[2 * 20]);
+
+            // A range past the end stops where the data ends, not in the chunk after it.
+            byte[] listed = Wav.Pcm16(44100, 1, ramp).Concat(new byte[] { 0x4C, 0x49, 0x53, 0x54, 4, 0, 0, 0, 1, 2, 3, 4 }).ToArray();
+            short[] end = Mix(2, Tuple.Create(listed, 80f / 44100, 50f / 44100));
+            Assert.Equal((short)(10000 * 0.7f), end[2 * 19]);
+            Assert.Equal(0, end[2 * 20]);
+        }
+
+        [Fact]
+        public void ASoundsCursorIsFinishedUntilItPlaysAndAgainOnceStopped()
+        {
+            LoadTests.WriteProject(Folder);
+            using (AviSettingsDialog dialog = new AviSettingsDialog(new D3DRenderer(new PictureBox())))
+            {
+                Program.MainForm = dialog;
+                TimelineController sound = (TimelineController)SessionController.Instance.Factory.CreateCursor(0, new NullResource(Path.Combine(Folder, "beep.wav")));
+                Assert.True(sound.IsFinished);
+                sound.SetVolume(0, 0f, false);
+                Assert.False(sound.IsFinished);
+                sound.Reset();
+                Assert.True(sound.IsFinished);
+                sound.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ReleasingTheBufferWatcherEndsItsWaitingThread()
+        {
+            BufferPositionWatcher watcher = new BufferPositionWatcher(new Microsoft.DirectX.DirectSound.Buffer(), 4096);
+            watcher.Start();
+            Thread.Sleep(100);
+            Assert.True(Task.Run(() => watcher.Release()).Wait(5000));
+            Assert.False(watcher.IsRunning);
         }
     }
 }

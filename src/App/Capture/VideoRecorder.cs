@@ -138,6 +138,7 @@ namespace App.Capture
 		{
 			Stream.Dispose();
 			Stream = null;
+			Bitmap.Dispose();
 		}
 
 	}
