@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using App.Capture;
 using Core;
@@ -140,7 +139,9 @@ namespace PraToAvi.Tests
             BufferPositionWatcher watcher = new BufferPositionWatcher(new Microsoft.DirectX.DirectSound.Buffer(), 4096);
             watcher.Start();
             Thread.Sleep(100);
-            Assert.True(Task.Run(() => watcher.Release()).Wait(5000));
+            Thread release = new Thread(watcher.Release) { IsBackground = true };
+            release.Start();
+            Assert.True(release.Join(5000));
             Assert.False(watcher.IsRunning);
         }
     }
