@@ -20,7 +20,7 @@ namespace Core {
             get {return tile;}
         }
 
-        public override Vector22 GetPosition() {
+        public override Vector2 GetPosition() {
             return tile.Extent;
         }
         
@@ -80,17 +80,17 @@ namespace Core {
                     float step = (float) i / pcount2;
                     // The left and right control curves come from the A/C points of keyframes 0 to
                     // 3 and 1 to 2 at this row's parameter.
-                    Vector22 newEnter = GeometryUtil.ComputeScaledCubicControls(points[0].PointA, points[0].PointC, points[3].PointA, points[3].PointC, step, TessellationStep);
-                    Vector22 newExit = GeometryUtil.ComputeScaledCubicControls(points[1].PointA, points[1].PointC, points[2].PointA, points[2].PointC, step, TessellationStep);
+                    Vector2 newEnter = GeometryUtil.ComputeScaledCubicControls(points[0].PointA, points[0].PointC, points[3].PointA, points[3].PointC, step, TessellationStep);
+                    Vector2 newExit = GeometryUtil.ComputeScaledCubicControls(points[1].PointA, points[1].PointC, points[2].PointA, points[2].PointC, step, TessellationStep);
                     
                     // Lerps the B points between keyframes 0 and 3; at step 0.5 the result is
                     // their midpoint.
-                    Vector22 line1 = points[3].PointB;
+                    Vector2 line1 = points[3].PointB;
                     line1.Subtract(points[0].PointB);
                     line1.Scale(step);
                     line1.Add(points[0].PointB);
                     
-                    Vector22 line2 = points[2].PointB;
+                    Vector2 line2 = points[2].PointB;
                     line2.Subtract(points[1].PointB);
                     line2.Scale(step);
                     line2.Add(points[1].PointB);

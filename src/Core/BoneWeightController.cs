@@ -30,7 +30,7 @@ namespace Core
 
 		public override Element Element { get { return this.mainPic; } }
 
-		public override Vector22 GetPosition()
+		public override Vector2 GetPosition()
 		{
 			return this.mainPic.TextureSize;
 		}
@@ -127,7 +127,7 @@ namespace Core
 
 				for (int index = 0; index < this.count; index++)
 				{
-					Vector22 alpha = Vector22.Zero;
+					Vector2 alpha = Vector2.Zero;
 
 					// Weights share a budget of 255; once it runs out, later bones are ignored.
 					byte remaining = 255;
@@ -143,7 +143,7 @@ namespace Core
 								level = remaining;
 							}
 
-							Vector22 mulvec = pra.indexedMatrix[i].Transform(vd.Pos);
+							Vector2 mulvec = pra.indexedMatrix[i].Transform(vd.Pos);
 							mulvec.Scale(level / 255f);
 							alpha.Add(mulvec);
 							remaining -= level;
@@ -154,7 +154,7 @@ namespace Core
 					// 200 leaves 55/255 at Pos.
 					if (remaining > 0)
 					{
-						Vector22 v = vd.Pos;
+						Vector2 v = vd.Pos;
 						v.Scale(remaining / 255f);
 						alpha.Add(v);
 					}

@@ -18,7 +18,7 @@ namespace Core
 		{
 			Layer = 0;
 			BackColor = new Color32(0x00, 0x00, 0x00, 0xff);
-			FrameSize = new Vector22(200, 200);
+			FrameSize = new Vector2(200, 200);
 			FrameDuration = 100;
 			ScaleMode = ResourceKind.NearNebour;
 
@@ -58,7 +58,7 @@ namespace Core
 		public Color32 BackColor { get; set; }
 
 		public int Layer { get; set; }
-		public Vector22 FrameSize { get; set; }
+		public Vector2 FrameSize { get; set; }
 		public float FrameDuration { get; set; }
 		public ResourceKind ScaleMode { get; set; }
 		public bool ShowFrame { get; set; }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Geometry;
-using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 
 
@@ -16,7 +15,7 @@ namespace Core
 	{
 		private IEffectPass fill;
 		private Color32 fillColor;
-		public Vector22 Position
+		public Vector2 Position
 		{
 			get { return size; }
 			// Setting Position before Initialize has created the pass would dereference a null
@@ -31,7 +30,7 @@ namespace Core
 
 		public override BufferKind Kind { get { return BufferKind.color; } }
 
-		private Vector22 size = new Vector22( 10, 10 );
+		private Vector2 size = new Vector2( 10, 10 );
 
 		public LineObject() { Fill = Color32.White; }
 
@@ -84,7 +83,7 @@ namespace Core
 		private Color32 color;
 
 		public Color32 Color { get { return color; } set { color = value; } }
-		public Vector22 Start
+		public Vector2 Start
 		{
 			get { return start; }
 			set
@@ -93,7 +92,7 @@ namespace Core
 				batch.Add( start );
 			}
 		}
-		public Vector22 End
+		public Vector2 End
 		{
 			get { return end; }
 			set
@@ -146,8 +145,8 @@ namespace Core
 			}
 		}
 
-		private Vector22 start = new Vector22( 10, 10 );
-		private Vector22 end = Vector22.Zero;
+		private Vector2 start = new Vector2( 10, 10 );
+		private Vector2 end = Vector2.Zero;
 		private int targetIndex = -1;
 
 		public ControlObject()

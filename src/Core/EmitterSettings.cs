@@ -97,7 +97,7 @@ namespace Core
             }
         }
 
-        public Geometry.Vector22 BaseVelocity
+        public Geometry.Vector2 BaseVelocity
         {
             get
             {
@@ -136,7 +136,7 @@ namespace Core
             }
         }
 
-        public Geometry.Vector22 TargetVelocity
+        public Geometry.Vector2 TargetVelocity
         {
             get
             {
@@ -186,12 +186,12 @@ namespace Core
             this.AngleModeSetting = SurfaceKind.kPartileMotionWorldSpace;
             this.LoopMode = ShapeKind.kParticleMotionWorldLocal_Disable;
             this.EmitShapeSetting = TargetKind.kParticleSpawnDir_Random;
-            this.BaseVelocity = Geometry.Vector22.Zero;
+            this.BaseVelocity = Geometry.Vector2.Zero;
             // SpreadAngle is passed as the variance argument of the velocity randomizer, so with
             // this default of 1 the start speed is not scaled.
             this.SpreadAngle = 1f;
             this.SpeedVariance = 0f;
-            this.TargetVelocity = Geometry.Vector22.Zero;
+            this.TargetVelocity = Geometry.Vector2.Zero;
             this.TargetSpread = 1f;
             this.TargetSpeedVariance = 0f;
         }
@@ -301,13 +301,13 @@ namespace Core
 
         private TargetKind emitShape;
 
-        private Geometry.Vector22 baseVelocity;
+        private Geometry.Vector2 baseVelocity;
 
         private float spreadAngle;
 
         private float speedVariance;
 
-        private Geometry.Vector22 targetVelocity;
+        private Geometry.Vector2 targetVelocity;
 
         private float targetSpread;
 

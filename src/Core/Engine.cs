@@ -8,12 +8,12 @@ namespace Core
 	/// </summary>
 	public class Engine
 	{
-		private static readonly Vector22 NoCursor = new Vector22(-1e6f, -1e6f);
+		private static readonly Vector2 NoCursor = new Vector2(-1e6f, -1e6f);
 		private static readonly Engine current = new Engine();
 
 		public static Engine Current { get { return current; } }
 
-		public Vector22 Cursor { get { return NoCursor; } }
+		public Vector2 Cursor { get { return NoCursor; } }
 
 		public bool IsActive { get { return false; } }
 

@@ -26,7 +26,7 @@ namespace Core
 			this.node.Slots.SetSlot(EffectType.Segment, this.segmentValue);
 		}
 
-		public override Vector22 GetPosition()
+		public override Vector2 GetPosition()
 		{
 			return this.group.Track.Extent;
 		}

@@ -39,7 +39,7 @@ namespace Core
 			}
 		}
 		public Color32 Tint = new Color32( 0, 0, 0, 0xff );
-		internal static readonly Vector22 DefaultSize = new Vector22( 10, 10 );
+		internal static readonly Vector2 DefaultSize = new Vector2( 10, 10 );
 		private int sourceIndex = -1;
 		
 		public ImageObject() { }
@@ -91,7 +91,7 @@ namespace Core
 	}
 	public class SymbolObject : Element
 	{
-		public static readonly PointState DefaultPoint = new PointState( new Vector22( 32, 32 ) );
+		public static readonly PointState DefaultPoint = new PointState( new Vector2( 32, 32 ) );
 		public static readonly ColorSetting DefaultColor = new ColorSetting( 0xff, 0xff, 0xff, 0xff );
 
 		private int symbolIndex = -1;
@@ -167,7 +167,7 @@ namespace Core
 
 			Handle = SessionController.Instance.Factory.CreateEffectPass( base.Index );
 
-			Handle.Apply( Vector22.One );
+			Handle.Apply( Vector2.One );
 		}
 
 		public override ElementInstance CreateInstance( SceneNode node )

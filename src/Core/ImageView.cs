@@ -151,7 +151,7 @@ namespace Core
             timeline.Shift(this.node.Transform, elapsed);
         }
 
-        public override Vector22 GetPosition()
+        public override Vector2 GetPosition()
         {
             ComponentInstance source = this.image.Source;
             if (source != null)

@@ -7,7 +7,7 @@ namespace Core
 	/// </summary>
 	public interface IPoseTarget
 	{
-		Vector22 Size { get; }
+		Vector2 Size { get; }
 		void Draw(int slot, ITransform transform, Color32 color);
 	}
 
@@ -37,8 +37,8 @@ namespace Core
 
 	public interface IBatch
 	{
-		void Add(Vector22 point);
-		void SetOffset(Vector22 point);
+		void Add(Vector2 point);
+		void SetOffset(Vector2 point);
 		void SetTexture(TextureBase source);
 		void Draw(int layer, ITransform transform, Color32 color);
 		void Draw(int layer, ITransform transform, Color32 color, ITransform textureTransform);

@@ -11,7 +11,7 @@ namespace Core
     /// </summary>
     internal class LineBox
     {
-        private Vector22 size;
+        private Vector2 size;
         private List<GlyphRun> glyphs = new List<GlyphRun>();
 
         public ReadOnlyCollection<GlyphRun> Glyphs
@@ -22,7 +22,7 @@ namespace Core
             }
         }
 
-        internal Vector22 Size
+        internal Vector2 Size
         {
             get
             {
@@ -39,7 +39,7 @@ namespace Core
         /// </summary>
         internal LineBox(float height)
         {
-            Size = new Vector22(0f, height);
+            Size = new Vector2(0f, height);
         }
 
         internal GlyphRun LastGlyph()
@@ -54,7 +54,7 @@ namespace Core
         internal void Measure()
         {
             // The width is summed again from zero; the height only ever takes the maximum.
-            Size = new Vector22(0f, Size.Y);
+            Size = new Vector2(0f, Size.Y);
             glyphs.ForEach(Extend);
         }
 
@@ -79,7 +79,7 @@ namespace Core
                 float x = 0f;
                 foreach (GlyphRun glyph in glyphs)
                 {
-                    Vector22 glyphSize = glyph.Glyph.Size;
+                    Vector2 glyphSize = glyph.Glyph.Size;
                     transform.Scale(x, startX - (float)glyphSize.Y);
                     transform.Detach(colorRef);
                     glyph.Draw(index, transform, color);
@@ -101,7 +101,7 @@ namespace Core
 
         private void Extend(GlyphRun glyph)
         {
-            Vector22 glyphSize = glyph.Glyph.Size;
+            Vector2 glyphSize = glyph.Glyph.Size;
             // Width accumulates and height takes the maximum. With size (10,12) and a glyph of
             // (5,14), the size becomes (15,14).
             glyphSize.X = glyphSize.X + Size.X;

@@ -10,7 +10,7 @@ namespace Core
     /// </summary>
     public class LineLayout
     {
-        private Vector22 size;
+        private Vector2 size;
         private List<LineBox> boxes = new List<LineBox>();
 
         internal ReadOnlyCollection<LineBox> Boxes
@@ -21,7 +21,7 @@ namespace Core
             }
         }
 
-        public Vector22 Size
+        public Vector2 Size
         {
             get
             {
@@ -77,7 +77,7 @@ namespace Core
         public void Measure()
         {
             // Reset before accumulating so that repeated measuring does not add the heights twice.
-            Size = Vector22.Zero;
+            Size = Vector2.Zero;
             boxes.ForEach(Accumulate);
         }
 
@@ -103,8 +103,8 @@ namespace Core
         private void Accumulate(LineBox box)
         {
             box.Measure();
-            Vector22 boxSize = box.Size;
-            Size = new Vector22(Math.Max(Size.X, boxSize.X), Size.Y + boxSize.Y);
+            Vector2 boxSize = box.Size;
+            Size = new Vector2(Math.Max(Size.X, boxSize.X), Size.Y + boxSize.Y);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Core
 
 		public override Element Element { get { return this.line; } }
 
-		public override Vector22 GetPosition()
+		public override Vector2 GetPosition()
 		{
 			return this.line.Position;
 		}

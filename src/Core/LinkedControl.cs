@@ -40,7 +40,7 @@ namespace Core
             }
         }
 
-        public override Vector22 GetPosition()
+        public override Vector2 GetPosition()
         {
             return this.Node.Position;
         }

@@ -37,7 +37,7 @@ namespace Core
                     break;
 
                 case EffectType.Scale:
-                    node = new PointState(Vector22.One);
+                    node = new PointState(Vector2.One);
                     break;
 
                 case EffectType.Curve:
@@ -46,7 +46,7 @@ namespace Core
 
                 case EffectType.Position:
                 case EffectType.Offset:
-                    node = new PointState(Vector22.Zero);
+                    node = new PointState(Vector2.Zero);
                     break;
 
                 case EffectType.Counter:

@@ -44,15 +44,15 @@ namespace Core
             private set { this.buffers = value; }
         }
 
-        public Vector22 TextureSize
+        public Vector2 TextureSize
         {
             get
             {
                 if (this.Target != null)
                 {
-                    return new Vector22(this.Target.Size);
+                    return new Vector2(this.Target.Size);
                 }
-                return Vector22.Zero;
+                return Vector2.Zero;
             }
             set
             {
@@ -228,8 +228,8 @@ namespace Core
                 reader.ReadShort();
                 short width = reader.ReadShort();
                 short height = reader.ReadShort();
-                Vector22 extent = new Vector22((float) width, (float) height);
-                extent.Subtract(Vector22.One);
+                Vector2 extent = new Vector2((float) width, (float) height);
+                extent.Subtract(Vector2.One);
                 byte xSize = reader.ReadByte();
                 byte ySize = reader.ReadByte();
                 byte bufferIndexSize = reader.ReadByte();
@@ -243,8 +243,8 @@ namespace Core
                     {
                         throw new InvalidDataException("Mesh vertex refers to a buffer that does not exist.");
                     }
-                    Vector22 position = new Vector22((float) x, (float) y);
-                    Vector22 texCoord = position;
+                    Vector2 position = new Vector2((float) x, (float) y);
+                    Vector2 texCoord = position;
                     texCoord.Divide(extent);
                     VertexWeight vertex = new VertexWeight(position, texCoord, this.Buffers[bufferIndex]);
                     vertices.Add(vertex);

@@ -85,7 +85,7 @@ namespace Core
             }
         }
 
-        public Geometry.Vector22 Position
+        public Geometry.Vector2 Position
         {
             get
             {
@@ -101,7 +101,7 @@ namespace Core
             }
         }
 
-        public Geometry.Vector22 Offset
+        public Geometry.Vector2 Offset
         {
             get
             {
@@ -193,9 +193,9 @@ namespace Core
 
         private Geometry.Color32 defaultColor;
 
-        private Geometry.Vector22 position = new Geometry.Vector22(10f, 10f);
+        private Geometry.Vector2 position = new Geometry.Vector2(10f, 10f);
 
-        private Geometry.Vector22 offset = Geometry.Vector22.Zero;
+        private Geometry.Vector2 offset = Geometry.Vector2.Zero;
 
         private int materialIndex = -1;
 

@@ -17,7 +17,7 @@ namespace Core
             }
         }
 
-        public override Geometry.Vector22 GetPosition()
+        public override Geometry.Vector2 GetPosition()
         {
             return this.effect.Position;
         }
@@ -228,8 +228,8 @@ namespace Core
                 {
                     this.accumulator = frameTime;
                 }
-                Geometry.Vector22 current = this.node.Slots.Metrics.Point;
-                Geometry.Vector22 previous = this.node.Slots.Origin2;
+                Geometry.Vector2 current = this.node.Slots.Metrics.Point;
+                Geometry.Vector2 previous = this.node.Slots.Origin2;
                 float total = this.accumulator;
                 // SpawnRate counts particles per frame. For example, a frameTime of 1/30 and a
                 // rate of 3 give an interval of 1/90.
@@ -240,7 +240,7 @@ namespace Core
                     // accumulated time. Spawn ages the particle by this amount, so spawns spread
                     // out over the frame.
                     float overshoot = this.accumulator - interval;
-                    Geometry.Vector22 shift = previous;
+                    Geometry.Vector2 shift = previous;
                     shift.Subtract(current);
                     // Moves the spawn point back along the node's path in proportion to how far
                     // back in time the particle spawned. The newest particle, with overshoot 0,
@@ -393,7 +393,7 @@ namespace Core
             /// Returns false if the particle would already have expired after elapsedTime. The
             /// caller then leaves it in the pool.
             /// </summary>
-            public bool Spawn(System.Random random, float elapsedTime, Geometry.Vector22 shift)
+            public bool Spawn(System.Random random, float elapsedTime, Geometry.Vector2 shift)
             {
                 ParticleSettings settings = this.owner.effect.Settings;
                 int minLifetime = settings.MinLifetime;
@@ -414,13 +414,13 @@ namespace Core
                 this.scale.Set(size, size);
                 SceneNode node = this.owner.node;
                 Geometry.ITransform transform = node.Transform;
-                Geometry.Vector22 center = transform.Transform(Geometry.Vector22.Zero);
-                Geometry.Vector22 axisX = transform.Transform(new Geometry.Vector22(1f, 0f));
-                Geometry.Vector22 axisY = transform.Transform(new Geometry.Vector22(0f, 1f));
+                Geometry.Vector2 center = transform.Transform(Geometry.Vector2.Zero);
+                Geometry.Vector2 axisX = transform.Transform(new Geometry.Vector2(1f, 0f));
+                Geometry.Vector2 axisY = transform.Transform(new Geometry.Vector2(0f, 1f));
                 // This is the node's rotation angle. It is used both for local-space rotation and
                 // for turning the start velocity.
                 float nodeAngle = GeometryUtil.AngleBetween(center, axisX);
-                Geometry.Vector22 origin = node.Instance.GetPosition();
+                Geometry.Vector2 origin = node.Instance.GetPosition();
                 this.tint = node.Slots.Blend;
                 if (this.owner.scaleWithNode)
                 {
@@ -449,7 +449,7 @@ namespace Core
                     Geometry.ITransform local = drawable.GetTransform();
                     node.ResetTransform(local);
                     translation.Move(origin);
-                    Geometry.Vector22 pivot = this.EvaluateDirection(settings, 0f);
+                    Geometry.Vector2 pivot = this.EvaluateDirection(settings, 0f);
                     pivot.Scale(-1f);
                     scaling.Scale(pivot);
                     local.Detach(scaling);
@@ -458,10 +458,10 @@ namespace Core
                     {
                     case TargetKind.kParticleSpawnDir_Random:
                         // Any other emit shape leaves offset at its previous value.
-                        this.offset = local.Transform(new Geometry.Vector22((float)random.NextDouble(), (float)random.NextDouble()));
+                        this.offset = local.Transform(new Geometry.Vector2((float)random.NextDouble(), (float)random.NextDouble()));
                         break;
                     case TargetKind.kParticleSpawnDir_Center:
-                        this.offset = local.Transform(new Geometry.Vector22(0.5f, 0.5f));
+                        this.offset = local.Transform(new Geometry.Vector2(0.5f, 0.5f));
                         break;
                     }
                 });
@@ -470,14 +470,14 @@ namespace Core
                 // Scales the vector by a random factor between 1 and the third argument, then
                 // rotates it by a random angle within ± the second argument in degrees, plus
                 // angleOffset.
-                Geometry.TernaryFunction<Geometry.Vector22, float, float, Geometry.Vector22> randomizeVelocity = delegate (Geometry.Vector22 velocity, float spread, float variance)
+                Geometry.TernaryFunction<Geometry.Vector2, float, float, Geometry.Vector2> randomizeVelocity = delegate (Geometry.Vector2 velocity, float spread, float variance)
                 {
                     velocity.Scale((variance - 1f) * (float)random.NextDouble() + 1f);
                     double angle = spread * 2f * (float)random.NextDouble() - spread;
                     angle = angle * 3.1415926535897931 / 180.0 + (double)angleOffset;
                     float sin = (float)Math.Sin(angle);
                     float cos = (float)Math.Cos(angle);
-                    return new Geometry.Vector22(velocity.X * cos - velocity.Y * sin, velocity.X * sin + velocity.Y * cos);
+                    return new Geometry.Vector2(velocity.X * cos - velocity.Y * sin, velocity.X * sin + velocity.Y * cos);
                 };
                 EmitterSettings emitterSettings = this.owner.emitterSettings;
                 angleOffset = nodeAngle;
@@ -497,26 +497,26 @@ namespace Core
             /// <summary>
             /// Linear lerp from Start to End, weighted by the curve value at the given progress.
             /// </summary>
-            private Geometry.Vector22 EvaluateDirection(ParticleSettings settings, float progress)
+            private Geometry.Vector2 EvaluateDirection(ParticleSettings settings, float progress)
             {
-                ParticleSettings.CurveTrack<Geometry.Vector22> curve = settings.DirectionCurve;
-                Geometry.Vector22 value = curve.End;
+                ParticleSettings.CurveTrack<Geometry.Vector2> curve = settings.DirectionCurve;
+                Geometry.Vector2 value = curve.End;
                 value.Subtract(curve.Start);
                 value.Scale(CurvePoint.Evaluate(progress, curve.Keys));
                 value.Add(curve.Start);
                 return value;
             }
 
-            private void UpdateVisual(float progress, Geometry.Vector22 position)
+            private void UpdateVisual(float progress, Geometry.Vector2 position)
             {
                 ParticleSettings settings = this.owner.effect.Settings;
-                ParticleSettings.CurveTrack<Geometry.Vector22> velocityCurve = settings.VelocityCurve;
-                Geometry.Vector22 size = velocityCurve.End;
+                ParticleSettings.CurveTrack<Geometry.Vector2> velocityCurve = settings.VelocityCurve;
+                Geometry.Vector2 size = velocityCurve.End;
                 size.Subtract(velocityCurve.Start);
                 size.Scale(CurvePoint.Evaluate(progress, velocityCurve.Keys));
                 size.Add(velocityCurve.Start);
                 size.Multiply(this.scale);
-                Geometry.Vector22 pivot = this.EvaluateDirection(settings, progress);
+                Geometry.Vector2 pivot = this.EvaluateDirection(settings, progress);
                 ParticleSettings.CurveTrack<Geometry.Color32> colorCurve = settings.ColorCurve;
                 Geometry.Color32 from = colorCurve.Start;
                 Geometry.Color32 to = colorCurve.End;
@@ -530,7 +530,7 @@ namespace Core
                 if (this.alignToPath)
                 {
                     // Aligns to the path by looking half a frame ahead along the motion.
-                    Geometry.Vector22 ahead = this.PositionAt(this.age + SessionController.Instance.CurrentProject.Song.FrameDuration * 0.5f);
+                    Geometry.Vector2 ahead = this.PositionAt(this.age + SessionController.Instance.CurrentProject.Song.FrameDuration * 0.5f);
                     angle = GeometryUtil.AngleBetween(position, ahead);
                 }
                 else
@@ -549,15 +549,15 @@ namespace Core
             /// Displacement eases with the square of the normalized time, clamped to [0,1]. For
             /// factor f the result is f·S + f²·E plus offset; at f = 1 that is S + E + offset.
             /// </summary>
-            private Geometry.Vector22 PositionAt(float time)
+            private Geometry.Vector2 PositionAt(float time)
             {
                 float factor = Math.Min(1f, Math.Max(0f, time / this.lifetime));
-                Geometry.Vector22 start = this.startPosition;
+                Geometry.Vector2 start = this.startPosition;
                 start.Scale(factor);
-                Geometry.Vector22 end = this.endPosition;
+                Geometry.Vector2 end = this.endPosition;
                 end.Scale(factor);
                 end.Add(this.startPosition);
-                Geometry.Vector22 position = end;
+                Geometry.Vector2 position = end;
                 position.Subtract(start);
                 position.Scale(factor);
                 position.Add(start);
@@ -576,7 +576,7 @@ namespace Core
                 {
                     return false;
                 }
-                Geometry.Vector22 position = this.PositionAt(this.age);
+                Geometry.Vector2 position = this.PositionAt(this.age);
                 float progress = this.age / this.lifetime;
                 this.UpdateVisual(progress, position);
                 return true;
@@ -623,15 +623,15 @@ namespace Core
 
             private ParticleEmitter owner;
 
-            public Geometry.Vector22 startPosition;
+            public Geometry.Vector2 startPosition;
 
-            public Geometry.Vector22 endPosition;
+            public Geometry.Vector2 endPosition;
 
-            public Geometry.Vector22 offset;
+            public Geometry.Vector2 offset;
 
             private float rotation;
 
-            private Geometry.Vector22 scale;
+            private Geometry.Vector2 scale;
 
             private bool alignToPath;
 

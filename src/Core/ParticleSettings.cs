@@ -47,7 +47,7 @@ namespace Core
             }
         }
 
-        public ParticleSettings.CurveTrack<Geometry.Vector22> VelocityCurve
+        public ParticleSettings.CurveTrack<Geometry.Vector2> VelocityCurve
         {
             get
             {
@@ -73,7 +73,7 @@ namespace Core
             }
         }
 
-        public ParticleSettings.CurveTrack<Geometry.Vector22> DirectionCurve
+        public ParticleSettings.CurveTrack<Geometry.Vector2> DirectionCurve
         {
             get
             {
@@ -134,17 +134,17 @@ namespace Core
             this.ColorCurve = new ParticleSettings.CurveTrack<Geometry.Color32>();
             this.RotationCurve = new ParticleSettings.CurveTrack<float>();
             this.RotationRange = 0f;
-            this.VelocityCurve = new ParticleSettings.CurveTrack<Geometry.Vector22>();
+            this.VelocityCurve = new ParticleSettings.CurveTrack<Geometry.Vector2>();
             this.ScaleRange = 1f;
-            this.DirectionCurve = new ParticleSettings.CurveTrack<Geometry.Vector22>();
+            this.DirectionCurve = new ParticleSettings.CurveTrack<Geometry.Vector2>();
             this.ColorCurve.Start = Geometry.Color32.White;
             this.ColorCurve.End = Geometry.Color32.White;
             this.RotationCurve.Start = 0f;
             this.RotationCurve.End = 0f;
-            this.VelocityCurve.Start = Geometry.Vector22.One;
-            this.VelocityCurve.End = Geometry.Vector22.One;
-            this.DirectionCurve.Start = Geometry.Vector22.Zero;
-            this.DirectionCurve.End = Geometry.Vector22.Zero;
+            this.VelocityCurve.Start = Geometry.Vector2.One;
+            this.VelocityCurve.End = Geometry.Vector2.One;
+            this.DirectionCurve.Start = Geometry.Vector2.Zero;
+            this.DirectionCurve.End = Geometry.Vector2.Zero;
             this.MinLifetime = 10;
             this.MaxLifetime = 13;
             this.MaxParticles = 100;
@@ -204,11 +204,11 @@ namespace Core
 
         private float rotationRange;
 
-        private ParticleSettings.CurveTrack<Geometry.Vector22> velocityCurve;
+        private ParticleSettings.CurveTrack<Geometry.Vector2> velocityCurve;
 
         private float scaleRange;
 
-        private ParticleSettings.CurveTrack<Geometry.Vector22> directionCurve;
+        private ParticleSettings.CurveTrack<Geometry.Vector2> directionCurve;
 
         private int minLifetime;
 

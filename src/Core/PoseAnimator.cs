@@ -33,13 +33,13 @@ namespace Core
 			}
 		}
 
-		public override Vector22 GetPosition()
+		public override Vector2 GetPosition()
 		{
 			return this.Drawer.Start;
 		}
 
 		private ITransform[] tileTransforms = new ITransform[4];
-		private Vector22 tileSpacing = Vector22.Zero;
+		private Vector2 tileSpacing = Vector2.Zero;
 		internal PoseAnimator(SceneNode node, ControlObject baseObject)
 		{
 			this.node = node;
@@ -107,12 +107,12 @@ namespace Core
 			// With no texture the spacing is zeroed and the tile spacing below is not recomputed.
 			if (texture == null)
 			{
-				this.tileSpacing = Vector22.Zero;
+				this.tileSpacing = Vector2.Zero;
 				return;
 			}
 
-			Vector22 start = this.Drawer.Start;
-			start.Divide(new Vector22(texture.Size));
+			Vector2 start = this.Drawer.Start;
+			start.Divide(new Vector2(texture.Size));
 			this.tileSpacing = this.Drawer.End;
 			this.tileSpacing.Scale(2f);
 			this.tileSpacing.Add(start);
@@ -132,7 +132,7 @@ namespace Core
 			/// </summary>
 			public void Draw(IDrawable pool)
 			{
-				Vector22 step = owner.baseObject.Start;
+				Vector2 step = owner.baseObject.Start;
 				ITransform cell = pool.GetTransform();
 				pool.GetTransform();
 

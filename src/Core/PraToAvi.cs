@@ -49,7 +49,7 @@ namespace Core
     {
         void Refresh();
         ChannelFlags Flags { get; }
-        Geometry.Vector22 Position { get; }
+        Geometry.Vector2 Position { get; }
         bool IsActive { get; }
     }
     internal enum PlaybackState
@@ -121,8 +121,8 @@ namespace Core
         void Write(TextureBase @this);
         void Lock(int iNum);
         void Unlock();
-        void Mix(int index, Geometry.Vector22 camera);
-        void Load(int index, Geometry.Vector22 camera);
+        void Mix(int index, Geometry.Vector2 camera);
+        void Load(int index, Geometry.Vector2 camera);
         void SetIndices(short[] arWaveData);
         void Copy(int index, Geometry.ITransform qTargetBoneRot, Geometry.Color32 vecNewModelWorldPos, Geometry.ITransform qNewModelRot);
         void Stop();
@@ -225,7 +225,7 @@ namespace Core
     }
     public interface IEffectPass
     {
-        void Apply(Geometry.Vector22 qModelRot);
+        void Apply(Geometry.Vector2 qModelRot);
         void Render(int iFrame, Geometry.ITransform qModelRot, Geometry.Color32 vecModelPos);
         void Dispose();
     }
@@ -307,7 +307,7 @@ namespace Core
         IBufferWriter CreateWriter(int p0, FlagKind p1, int p2, int p3);
         TextureBase OpenFile(Project txt, string name, Geometry.IntPoint vecCharScale);
         ReadOnlyResource ReadText(Project txt, string name);
-        void EndScene(Geometry.ITransform qCamRot, Geometry.Vector22 vecCamPos);
+        void EndScene(Geometry.ITransform qCamRot, Geometry.Vector2 vecCamPos);
         void ClearDepth();
         void SetName(string sWorkPath);
         void Shutdown();
@@ -440,16 +440,16 @@ namespace Geometry
 
     public interface ITransform
     {
-        void Move(Vector22 vec);
+        void Move(Vector2 vec);
         void Move(float f1, float f2);
-        void Scale(Vector22 vec);
+        void Scale(Vector2 vec);
         void Scale(float f1, float f2);
         void Rotate(float f);
-        void Offset(Vector22 vec);
+        void Offset(Vector2 vec);
         void Offset(float f1, float f2);
         void CopyFrom(ITransform value);
         void Detach(ITransform value);
-        Vector22 Transform(Vector22 value);
+        Vector2 Transform(Vector2 value);
         void PreMultiply(ITransform value);
         void Reset();
         void Commit();

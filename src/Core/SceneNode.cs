@@ -15,7 +15,7 @@ namespace Core
 		/// Проверяет, попадает ли точка в область узла
 		/// </summary>
 		/// <param name="point">Координаты точки</param>
-		public bool ContainsPoint(Vector22 point)
+		public bool ContainsPoint(Vector2 point)
 		{
 			if ( Instance == null ) {
 				return false;
@@ -30,13 +30,13 @@ namespace Core
 				ResetTransform(transform);
 				// The position vector is used here as the node's size; the path test runs in the
 				// space set up by ResetTransform.
-				Vector22 size = Instance.GetPosition();
+				Vector2 size = Instance.GetPosition();
 				result = GeometryUtil.IntersectsPath(size, transform, point);
 			});
 			return result;
 		}
 
-		internal bool TestDrop(Vector22 point)
+		internal bool TestDrop(Vector2 point)
 		{
 			if ( Instance == null ) {
 				return false;
@@ -50,7 +50,7 @@ namespace Core
 			if ( grid == null ) {
 				return false;
 			}
-			Vector22 cell = Instance.GetPosition();
+			Vector2 cell = Instance.GetPosition();
 			bool result = false;
 			MatrixPool.Instance.Scoped(delegate(IDrawable drawable)
 			{
@@ -59,7 +59,7 @@ namespace Core
 				// changed by Reset.
 				transform.CopyFrom(Transform);
 				transform.Reset();
-				Vector22 local = transform.Transform(point);
+				Vector2 local = transform.Transform(point);
 				// Tile coordinates come from integer-truncated local position and cell size; a
 				// cell size below 1 truncates to 0 and the division throws.
 				int column = (int)local.X / (int)cell.X;
@@ -68,9 +68,9 @@ namespace Core
 				// tested as a copy of the first one.
 				local.X = local.X - column * cell.X;
 				local.Y = local.Y - row * cell.Y;
-				Vector22 end = ((ControlObject)element).End;
+				Vector2 end = ((ControlObject)element).End;
 				PointState offsetState = (PointState)Slots[EffectType.Offset];
-				Vector22 offset = offsetState.Point;
+				Vector2 offset = offsetState.Point;
 				// The texture offset is the node's Offset slot plus the control's end point, kept
 				// as a fraction of the texture size only.
 				offset.Add(end);
@@ -84,7 +84,7 @@ namespace Core
 				if ( offset.Y < 0f ) {
 					offset.Y = offset.Y + 1f;
 				}
-				offset.Multiply(new Vector22(grid.Size));
+				offset.Multiply(new Vector2(grid.Size));
 				IntPoint pixel = new IntPoint((int)(local.X + offset.X), (int)(local.Y + offset.Y));
 				FlagAndIntValue mirror = (FlagAndIntValue)Slots[EffectType.Mirror];
 				if ( mirror != null ) {
@@ -125,14 +125,14 @@ namespace Core
 				if ( mirror != null ) {
 					ITransform shift = drawable.GetTransform();
 					ITransform scale = drawable.GetTransform();
-					Vector22 size = Instance.GetPosition();
+					Vector2 size = Instance.GetPosition();
 					// A non-negative Level zeroes the X scale and a non-negative Order zeroes the
 					// Y scale, so only negative values keep that axis.
 					if ( mirror.Level >= 0 ) {
-						size.X = Vector22.Zero.X;
+						size.X = Vector2.Zero.X;
 					}
 					if ( mirror.Order >= 0 ) {
-						size.Y = Vector22.Zero.Y;
+						size.Y = Vector2.Zero.Y;
 					}
 					// The scale is appended before the shift, so the mirroring scale is applied
 					// before the move by Level and Order.
@@ -156,7 +156,7 @@ namespace Core
 			ApplyTransform(target, Slots.LocalTransform);
 		}
 
-		public Vector22[] GetCorners()
+		public Vector2[] GetCorners()
 		{
 			if ( Instance == null ) {
 				return null;
@@ -164,8 +164,8 @@ namespace Core
 
 			// Each unit corner offset is scaled by this size, so a 100×50 node gets local corners
 			// (0,0), (100,0), (100,50), (0,50) before transforming.
-			Vector22 offset = Instance.GetPosition();
-			Vector22[] corners = new Vector22[cornerOffsets.Length];
+			Vector2 offset = Instance.GetPosition();
+			Vector2[] corners = new Vector2[cornerOffsets.Length];
 			MatrixPool.Instance.Scoped(delegate(IDrawable drawable)
 			{
 				ITransform transform = drawable.GetTransform();
@@ -173,9 +173,9 @@ namespace Core
 				// The corner index is captured by the lambda, so the corners keep the order of
 				// cornerOffsets.
 				int cornerIndex = 0;
-				Array.ForEach<Vector22>(cornerOffsets, delegate(Vector22 vecCorner)
+				Array.ForEach<Vector2>(cornerOffsets, delegate(Vector2 vecCorner)
 				{
-					Vector22 corner = vecCorner;
+					Vector2 corner = vecCorner;
 					corner.Multiply(offset);
 					corners[cornerIndex] = transform.Transform(corner);
 					cornerIndex++;
@@ -213,7 +213,7 @@ namespace Core
 		private void DrawMarkerOutline(IDrawable drawable)
 		{
 			ITransform transform = drawable.GetTransform();
-			Vector22 size = Instance.GetPosition();
+			Vector2 size = Instance.GetPosition();
 			ResetTransform(transform);
 			SessionController.Instance.Factory.EndScene(transform, size);
 		}
@@ -575,7 +575,7 @@ namespace Core
 		private NodeSlots slots;
 		#endregion
 		#region static data
-		private static readonly Vector22[] cornerOffsets = { new Vector22(0f, 0f), new Vector22(1f, 0f), new Vector22(1f, 1f), new Vector22(0f, 1f) };
+		private static readonly Vector2[] cornerOffsets = { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(1f, 1f), new Vector2(0f, 1f) };
 		#endregion
 	}
 
@@ -585,7 +585,7 @@ namespace Core
 		private Sequencer[] slots;
 		private ITransform scratch;
 
-		internal Vector22 Origin2 { get; private set; }
+		internal Vector2 Origin2 { get; private set; }
 
 		public WrapMode EnabledState { get; private set; }
 
@@ -739,10 +739,10 @@ namespace Core
 				return;
 			}
 			GeometryUtil.QueueStroke(scratch,
-			                         inheritAnchorY ? parent.AnchorY.Point : Vector22.Zero,
-			                         inheritAnchorX ? parent.AnchorX.Point : Vector22.One,
+			                         inheritAnchorY ? parent.AnchorY.Point : Vector2.Zero,
+			                         inheritAnchorX ? parent.AnchorX.Point : Vector2.One,
 			                         inheritSpeed ? parent.Speed.Value : 0f,
-			                         inheritMetrics ? parent.Metrics.Point : Vector22.Zero);
+			                         inheritMetrics ? parent.Metrics.Point : Vector2.Zero);
 			// The partial parent transform is taken relative to the parent's own ParentTransform
 			// before being combined with this node's base transform.
 			scratch.Detach(parent.ParentTransform);
@@ -1019,7 +1019,7 @@ namespace Core
 		{
 			get;
 		}
-		public abstract Vector22 GetPosition();
+		public abstract Vector2 GetPosition();
 		internal abstract void Update();
 		internal abstract void Animate(float time);
 		internal virtual void Refresh()

@@ -18,7 +18,7 @@ namespace Core {
         private List<TrackModifier> modifiers = new List<TrackModifier>();
 
         private IEffectHost stepper;
-        private Vector22 extent;
+        private Vector2 extent;
         
         private Color32 origin;
         
@@ -60,7 +60,7 @@ namespace Core {
             }
         }
         
-        public Vector22 Extent {
+        public Vector2 Extent {
             get {
                 return extent;
             }
@@ -153,10 +153,10 @@ namespace Core {
             Stepper.Stop();
             modifiers.ForEach(delegate(TrackModifier di) {di.Execute(this);});
             Stepper.Reset();
-            Extent = Vector22.Zero;
+            Extent = Vector2.Zero;
             segments.ForEach(delegate(LineLayout rt) {
                 rt.Measure();
-                Extent = new Vector22(Math.Max(Extent.X, rt.Size.X), Math.Max(Extent.Y, rt.Size.Y));
+                Extent = new Vector2(Math.Max(Extent.X, rt.Size.X), Math.Max(Extent.Y, rt.Size.Y));
             });
         }
 

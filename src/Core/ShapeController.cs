@@ -42,7 +42,7 @@ namespace Core
         {
         }
 
-        public override Vector22 GetPosition()
+        public override Vector2 GetPosition()
         {
             float width = element.MeasureNumber(number.Value, style);
             // For Start and Middle the offset is the positive width; any other kind negates it so
@@ -57,7 +57,7 @@ namespace Core
                     break;
             }
             // Y is the negated element spacing.
-            return new Vector22(width, -element.Spacing);
+            return new Vector2(width, -element.Spacing);
         }
     }
 }

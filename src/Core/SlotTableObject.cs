@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Geometry;
-using Microsoft.DirectX;
 
 namespace Core
 {

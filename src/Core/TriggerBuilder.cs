@@ -200,7 +200,7 @@ namespace Core {
                 return false;
             }
             
-            Vector22 point = new Vector22(rule.Commands[0].Value, rule.Commands[1].Value);
+            Vector2 point = new Vector2(rule.Commands[0].Value, rule.Commands[1].Value);
             
             return msg.Primary.ContainsPoint(point);
         }
@@ -214,7 +214,7 @@ namespace Core {
                 return false;
             }
             
-            Vector22 point = new Vector22(rule.Commands[0].Value, rule.Commands[1].Value);
+            Vector2 point = new Vector2(rule.Commands[0].Value, rule.Commands[1].Value);
             
             return !msg.Primary.ContainsPoint(point);
         }

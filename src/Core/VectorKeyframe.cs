@@ -5,27 +5,27 @@ namespace Core {
     /// Three 2D points per keyframe, blended point by point.
     /// </summary>
     public class VectorKeyframe : IBlendable {
-        private Vector22 pointA;
-        private Vector22 pointB;
-        private Vector22 pointC;
-        public Vector22 PointA {
+        private Vector2 pointA;
+        private Vector2 pointB;
+        private Vector2 pointC;
+        public Vector2 PointA {
             get {return pointA;}
             set {pointA = value;}
         }
-        public Vector22 PointB {
+        public Vector2 PointB {
             get {return pointB;}
             set {pointB = value;}
         }
-        public Vector22 PointC {
+        public Vector2 PointC {
             get {return pointC;}
             set {pointC = value;}
         }
         
         
         public VectorKeyframe() {
-            PointA = Vector22.Zero;
-            PointB = Vector22.Zero;
-            PointC = Vector22.Zero;
+            PointA = Vector2.Zero;
+            PointB = Vector2.Zero;
+            PointC = Vector2.Zero;
         }
         
         public VectorKeyframe(VectorKeyframe coord) {
@@ -53,7 +53,7 @@ namespace Core {
         /// arg3 = 0 gives arg2; for example, 10 and 0 at 0.25 give 2.5.
         /// </summary>
         public void Blend(IBlendable arg1, IBlendable arg2, float arg3) {
-            BinaryFunction<Vector22, Vector22, Vector22> def = delegate(Vector22 arg1val, Vector22 arg1val2) {
+            BinaryFunction<Vector2, Vector2, Vector2> def = delegate(Vector2 arg1val, Vector2 arg1val2) {
                 arg1val.Subtract(arg1val2);
                 arg1val.Scale(arg3);
                 arg1val.Add(arg1val2);

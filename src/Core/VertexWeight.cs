@@ -8,25 +8,25 @@ namespace Core
 	public class VertexWeight
 	{
 		private byte[] levels;
-		private Vector22 pos;
-		private Vector22 scheduledPos;
+		private Vector2 pos;
+		private Vector2 scheduledPos;
 		public byte[] Effect
 		{
 			get { return this.levels; }
 			internal set { this.levels = value; }
 		}
-		public Vector22 Pos
+		public Vector2 Pos
 		{
 			get { return this.pos; }
 			set { this.pos = value; }
 		}
-		public Vector22 ScheduledPos
+		public Vector2 ScheduledPos
 		{
 			get { return this.scheduledPos; }
 			set { this.scheduledPos = value; }
 		}
 
-		public VertexWeight(Vector22 pos, Vector22 scheduledPos, byte[] data)
+		public VertexWeight(Vector2 pos, Vector2 scheduledPos, byte[] data)
 		{
 			this.Pos = pos;
 			this.ScheduledPos = scheduledPos;

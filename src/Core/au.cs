@@ -24,30 +24,30 @@ namespace Core
 		/// </summary>
 		private bool dirty;
 
-		private Vector22 size = new Vector22( 10, 10 );
-		private Vector22 origin = Vector22.Zero;
-		public Vector22 start = Vector22.Zero;
-		public Vector22 end = Vector22.Zero;
+		private Vector2 size = new Vector2( 10, 10 );
+		private Vector2 origin = Vector2.Zero;
+		public Vector2 start = Vector2.Zero;
+		public Vector2 end = Vector2.Zero;
 		private int targetId = -1;
 		private TextureBase target;
 		private Color32 color = Color32.White;
 
-		public Vector22 Size
+		public Vector2 Size
 		{
 			get { return size; }
 			set { size = value; dirty = true; }
 		}
-		public Vector22 Origin
+		public Vector2 Origin
 		{
 			get { return origin; }
 			set { origin = value; dirty = true; }
 		}
-		public Vector22 Start
+		public Vector2 Start
 		{
 			get { return start; }
 			set { start = value; dirty = true; }
 		}
-		public Vector22 End
+		public Vector2 End
 		{
 			get { return end; }
 			set { end = value; dirty = true; }
@@ -61,17 +61,17 @@ namespace Core
 		{
 			if( !dirty ) return;
 
-			var textureSize = new Vector22( Target.Size ); // アニメの大きさ(分割済み)
-			var low = new Vector22( System.Math.Max( 0, start.X ), System.Math.Max( 0, start.Y ) );
-			var high = new Vector22( System.Math.Min( Size.X, end.X ), System.Math.Min( Size.Y, end.Y ) );
+			var textureSize = new Vector2( Target.Size ); // アニメの大きさ(分割済み)
+			var low = new Vector2( System.Math.Max( 0, start.X ), System.Math.Max( 0, start.Y ) );
+			var high = new Vector2( System.Math.Min( Size.X, end.X ), System.Math.Min( Size.Y, end.Y ) );
 
-			var offsets = new Vector22[] {
+			var offsets = new Vector2[] {
 				origin,
 				low,
 				high };
 			offsets[ 1 ].Divide( textureSize ); offsets[ 1 ].Add( origin );
 			offsets[ 2 ].Divide( textureSize ); offsets[ 2 ].Add( origin );
-			var extents = new Vector22[] {
+			var extents = new Vector2[] {
 				low,
 				high,
 				Size }; extents[ 1 ].Subtract( low ); extents[ 2 ].Subtract( high );
@@ -93,8 +93,8 @@ namespace Core
 					// 描く必要あり
 					cell.IsEnabled = true;
 					cell.Batch.SetTexture( Target );
-					cell.Batch.Add( new Vector22( extents[ column ].X, extents[ row ].Y ) );
-					cell.Batch.SetOffset( new Vector22( offsets[ column ].X, offsets[ row ].Y ) );
+					cell.Batch.Add( new Vector2( extents[ column ].X, extents[ row ].Y ) );
+					cell.Batch.SetOffset( new Vector2( offsets[ column ].X, offsets[ row ].Y ) );
 				}
 			}
 
@@ -150,7 +150,7 @@ namespace Core
 			return new GridTileView( node, this );
 		}
 
-		public void QueueRender( int index, ITransform transform, Color32 tint, Vector22 offset, Vector22 extent )
+		public void QueueRender( int index, ITransform transform, Color32 tint, Vector2 offset, Vector2 extent )
 		{
 			UpdateCells();
 			// The caller's tint is combined with the tile's own Color before drawing.
@@ -162,8 +162,8 @@ namespace Core
 				ITransform scaling = drawable.GetTransform();
 				ITransform uv = drawable.GetTransform();
 				uv.Offset( extent );
-				var low = new Vector22( System.Math.Max( 0, start.X ), System.Math.Max( 0, start.Y ) );
-				var high = new Vector22( System.Math.Min( Size.X, end.X ), System.Math.Min( Size.Y, end.Y ) );
+				var low = new Vector2( System.Math.Max( 0, start.X ), System.Math.Max( 0, start.Y ) );
+				var high = new Vector2( System.Math.Min( Size.X, end.X ), System.Math.Min( Size.Y, end.Y ) );
 
 				// Size 100, low 10, high 90 and offset 2 give, per axis, lowSize 5, highSize 5,
 				// highStart 95, middle (100 - 10) / 80 = 1.125 and unit 0.5.
@@ -171,7 +171,7 @@ namespace Core
 				var highSize = Size;		highSize.Subtract( high ); highSize.Divide( offset );
 				var highStart = Size;		highStart.Subtract( highSize );
 
-				var positions = new [] { Vector22.Zero, lowSize, highStart };
+				var positions = new [] { Vector2.Zero, lowSize, highStart };
 
 				var edges = lowSize;		edges.Add( highSize );
 				var span = high;			span.Subtract( low );
@@ -179,12 +179,12 @@ namespace Core
 				// source span. A zero span disables the middle cells, so the result is then
 				// unused.
 				var middle = Size;			middle.Subtract( edges ); middle.Divide( span );
-				var unit = Vector22.One;	unit.Divide( offset );
+				var unit = Vector2.One;	unit.Divide( offset );
 
 				var scales = new [] { unit, middle, unit };
 
 				var cellIndex = 0;
-				Vector22 scale = default( Vector22 ), position = default( Vector22 );
+				Vector2 scale = default( Vector2 ), position = default( Vector2 );
 				int row, column;
 				Cell cell;
 				for( row = 0; row < 3; row++ )
@@ -279,11 +279,11 @@ namespace Core
 		List<TreeNode> children;
 		public List<TreeNode> Children { get { return children; } private set { children = value; } }
 
-		Vector22 position;
-		public Vector22 Position { get { return position; } set { position = value; } }
+		Vector2 position;
+		public Vector2 Position { get { return position; } set { position = value; } }
 
-		Vector22 extent; // サイズ
-		public Vector22 Extent { get { return extent; } private set { extent = value; } }
+		Vector2 extent; // サイズ
+		public Vector2 Extent { get { return extent; } private set { extent = value; } }
 
 		// --- ---
 
@@ -335,21 +335,21 @@ namespace Core
 		private TextureBase target;
 		private bool targetDirty;
 		IBufferWriter mesh;
-		private Vector22 scale;
+		private Vector2 scale;
 		private IntPoint gridSize = new IntPoint( 10, 10 );
 		private Color32 color = Color32.White;
-		private Vector22 extent;
-		private Vector22 curve = Vector22.Zero;
+		private Vector2 extent;
+		private Vector2 curve = Vector2.Zero;
 
 		int targetId = -1;
 		internal IBufferWriter Mesh { get { return mesh; } private set { mesh = value; } }
 
 		public override BufferKind Kind { get { return BufferKind.mesh; } }
-		public Vector22 Scale { get { return scale; } set { scale = value; } }
+		public Vector2 Scale { get { return scale; } set { scale = value; } }
 		public IntPoint GridSize { get { return gridSize; } set { gridSize = value; } }
 		public Color32 Color { get { return color; } set { color = value; } }
-		public Vector22 Extent { get { return extent; } set { extent = value; } }
-		public Vector22 Curve { get { return curve; } set { curve = value; } }
+		public Vector2 Extent { get { return extent; } set { extent = value; } }
+		public Vector2 Curve { get { return curve; } set { curve = value; } }
 		public int TargetId { get { return targetId; } set { targetId = value; targetDirty = true; } }
 		public TextureBase Target { get { RefreshTarget( -1 ); return target; } } // アニメ
 
@@ -418,7 +418,7 @@ namespace Core
 			var writer = Mesh; writer.Lock( index );
 			int columns = GridSize.X; int rows = GridSize.Y;
 			IntPoint textureSize = target.Size;
-			Vector22 size = new Vector22( textureSize.X, textureSize.Y );
+			Vector2 size = new Vector2( textureSize.X, textureSize.Y );
 
 			int vertex = 0;
 			for( int row = 0; row <= rows; row++ ) // 縦
@@ -428,14 +428,14 @@ namespace Core
 				// v becomes (1 - b) * v² + b * v with b = Curve.Y + 1. The ends stay at 0 and 1,
 				// and Curve 0 keeps rows even. Curve.Y 0.5 moves v 0.5 to 0.625.
 				v *= ( 1f - bendY ) * v + bendY;
-				var left = GeometryUtil.ComputeScaledCubicControls( new Vector22( 0, 0 ), Vector22.Zero, new Vector22( 0, Extent.Y ), Vector22.Zero, v, 3f );
-				var right = GeometryUtil.ComputeScaledCubicControls( new Vector22( Extent.X, 0 ), Vector22.Zero, Extent, Vector22.Zero, v, 3f );
+				var left = GeometryUtil.ComputeScaledCubicControls( new Vector2( 0, 0 ), Vector2.Zero, new Vector2( 0, Extent.Y ), Vector2.Zero, v, 3f );
+				var right = GeometryUtil.ComputeScaledCubicControls( new Vector2( Extent.X, 0 ), Vector2.Zero, Extent, Vector2.Zero, v, 3f );
 				for( int column = 0; column <= columns; column++ ) // 横
 				{
 					float u = (float)column / (float)columns;
 					float bendX = Curve.X + 1f;
 					u *= ( 1f - bendX ) * u + bendX;
-					var point = GeometryUtil.ComputeScaledCubicControls( left, Vector22.Zero, right, Vector22.Zero, u, 3f );
+					var point = GeometryUtil.ComputeScaledCubicControls( left, Vector2.Zero, right, Vector2.Zero, u, 3f );
 					// The point is divided by the texture size and shifted by Scale before Load
 					// stores it.
 					point.Divide( size );
@@ -608,10 +608,10 @@ namespace Core
 
 		/// <summary>浮動小数点数2次元ベクトル読込</summary>
 		/// <param name="reader">読込だい</param>
-		/// <returns>Vector22</returns>
-		public static Vector22 ReadVector2( IValueReader reader ) {
+		/// <returns>Vector2</returns>
+		public static Vector2 ReadVector2( IValueReader reader ) {
 			float x = reader.ReadFloat(), y = reader.ReadFloat();
-			return new Vector22( x, y );
+			return new Vector2( x, y );
 		}
 		/// <summary>色読込</summary>
 		/// <param name="reader">読込だい</param>
@@ -659,12 +659,12 @@ namespace Rendering
 		/// Mix and Load write into the array returned by Lock, so call them only between Lock and
 		/// Unlock.
 		/// </summary>
-		public void Mix( int index, Vector22 position ) {
+		public void Mix( int index, Vector2 position ) {
 			vertices[ index ].X = position.X;
 			vertices[ index ].Y = position.Y;
 			vertices[ index ].Z = 0;
 		}
-		public void Load( int index, Vector22 uv ) {
+		public void Load( int index, Vector2 uv ) {
 			vertices[ index ].Tu = uv.X;
 			vertices[ index ].Tv = uv.Y;
 		}

@@ -377,86 +377,6 @@ namespace Rendering
 	}
 }
 
-// 描画属性を扱う
-namespace Geometry
-{
-	/// <summary>
-	/// 描画属性構造体
-	/// αを付けるのに便利かなと
-	/// </summary>
-	public struct Color32
-	{
-		public byte Red;
-		public byte Green;
-		public byte Blue;
-		public byte Alpha;
-		public int ArgbValue {
-			// Packs as 0xAARRGGBB; with Alpha at 128 or more the result is negative, which
-			// Color.FromArgb expects.
-			get { return (Alpha << 24) | (Red << 16) | (Green << 8) | Blue; }
-		}
-		public int RgbaValue {
-			get { return (Red << 24) | (Green << 16) | (Blue << 8) | Alpha; }
-		}
-		/// <summary>
-		/// コンストラクタ
-		/// </summary>
-		/// <param name="red">r</param>
-		/// <param name="green">g</param>
-		/// <param name="blue">b</param>
-		/// <param name="alpha">a</param>
-		public Color32(byte red,byte green,byte blue,byte alpha) {
-			Red = red; Green = green; Blue = blue; Alpha = alpha;
-		}
-		/// <summary>
-		/// コンストラクタ
-		/// </summary>
-		/// <param name="color">色</param>
-		public Color32(Color32 color) {
-			Red = color.Red; Green = color.Green; Blue = color.Blue; Alpha = color.Alpha;
-		}
-		/// <summary>
-		/// Takes the RGBA order of RgbaValue, not ArgbValue.
-		/// </summary>
-		public Color32(int rgba) {
-			Red = (byte)((rgba >> 24) & 0x000000ff);
-			Green = (byte)((rgba >> 16) & 0x000000ff);
-			Blue = (byte)((rgba >> 8) & 0x000000ff);
-			Alpha = (byte)( rgba & 0x000000ff);
-		}
-		/// <summary>
-		/// オブジェクトに値を代入
-		/// </summary>
-		/// <param name="red">r</param>
-		/// <param name="green">g</param>
-		/// <param name="blue">b</param>
-		/// <param name="alpha">a</param>
-		public void Set(byte red, byte green, byte blue, byte alpha) {
-			Red = red; Green = green; Blue = blue; Alpha = alpha;
-		}
-		/// <summary>
-		/// オブジェクトに値を代入
-		/// </summary>
-		/// <param name="color">新しい描画属性</param>
-		public void Set(Color32 color) {
-			Red = color.Red; Green = color.Green; Blue = color.Blue; Alpha = color.Alpha;
-		}
-		/// <summary>
-		/// 色同士の乗算
-		/// </summary>
-		/// <param name="color">掛け合わせる色</param>
-		public void Modulate(Color32 color) {
-			// Multiplies as fractions of 255, e.g. 200 by 128 gives 100; the integer product never
-			// overflows int.
-			Red = (byte)(Red * color.Red / 255);
-			Green = (byte)(Green * color.Green / 255);
-			Blue = (byte)(Blue * color.Blue / 255);
-			Alpha = (byte)(Alpha * color.Alpha / 255);
-		}
-		public static readonly Color32 White = new Color32(255, 255, 255, 255);
-	}
-}
-
 namespace Rendering
 {
 	/// <summary>
@@ -554,62 +474,6 @@ namespace Rendering
 					break;
 			}
 		}
-	}
-}
-
-namespace Geometry
-{
-	/// <summary>
-	/// 2次元ベクトル。
-	/// </summary>
-	public struct Vector22
-	{
-		/// <summary>X 成分。</summary>
-		public float X;
-		/// <summary>Y 成分。</summary>
-		public float Y;
-		/// <summary>指定した値を使って2次元ベクトルを生成する。</summary>
-		public Vector22(float x,float y){X = x; Y = y;}
-		#region コピー コンストラクタ
-		/// <summary>指定した2次元整数ベクトルのコピーを生成する。</summary>
-		public Vector22(IntPoint point){X = point.X; Y = point.Y;}
-		#endregion
-		#region Set
-		/// <summary>値を設定する。</summary>
-		public void Set(float x,float y){X = x; Y = y;}
-		/// <summary>値を設定する。</summary>
-		public void Set(Vector22 other){X = other.X; Y = other.Y;}
-		#endregion
-		#region Sub, -
-		/// <summary>2 つの 2次元ベクトルの差を返す。</summary>
-		[System.Runtime.CompilerServices.SpecialName]
-		public static Vector22 Difference(Vector22 left,Vector22 right){return new Vector22(left.X - right.X, left.Y - right.Y);}
-		/// <summary>減算を行う。</summary>
-		public void Subtract(Vector22 other){X -= other.X; Y -= other.Y;}
-		#endregion
-		#region Add, +
-		/// <summary>2 つの 2次元ベクトルの和を返す。</summary>
-		[System.Runtime.CompilerServices.SpecialName]
-		public static Vector22 Sum(Vector22 left,Vector22 right){return new Vector22(left.X + right.X, left.Y + right.Y);}
-		/// <summary>加算を行う。</summary>
-		public void Add(Vector22 other){X += other.X; Y += other.Y;}
-		#endregion
-		#region Mul
-		/// <summary>乗算を行う。</summary>
-		public void Multiply(Vector22 other){X *= other.X; Y *= other.Y;}
-		/// <summary>指定したスカラー倍にする。</summary>
-		public void Scale(float factor){X *= factor; Y *= factor;}
-		#endregion
-		#region Div
-		/// <summary>除算を行う。</summary>
-		public void Divide(Vector22 other){X /= other.X; Y /= other.Y;}
-		#endregion
-		#region Vector2d 基本定数
-		/// <summary>(0, 0) を表す2次元ベクトル。</summary>
-		public static readonly Vector22 Zero=new Vector22(0,0);
-		/// <summary>(1, 1) を表す2次元ベクトル。</summary>
-		public static readonly Vector22 One=new Vector22(1,1);
-		#endregion
 	}
 }
 
@@ -909,7 +773,7 @@ namespace Core
 		/// <param name="point">マウス位置</param>
 		/// <param name="accept">受付可能かどうか</param>
 		/// <returns></returns>
-		public bool HitTest(Vector22 point, bool accept) {
+		public bool HitTest(Vector2 point, bool accept) {
 			bool accepting = accept;
 			SceneNode node = this.last;
 			// Walks from the last drawn node backwards, so the topmost node takes the drop and all

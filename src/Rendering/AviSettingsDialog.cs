@@ -16,7 +16,6 @@ namespace Rendering
 	using Rendering;
 	using Graphics;
 
-	using Microsoft.DirectX;
 	using Microsoft.DirectX.DirectSound;
 	using Microsoft.DirectX.Direct3D;
 	using System.Drawing.Imaging;
@@ -619,7 +618,7 @@ namespace Rendering
 			}
 			session.CurrentProject.Queue((String)cbSelectAnim.SelectedItem);
 			session.CurrentProject.Timeline.Position = 0;
-			Vector22 size = session.CurrentProject.Song.FrameSize;
+			Vector2 size = session.CurrentProject.Song.FrameSize;
 			System.Drawing.Size size2 = new System.Drawing.Size((int)size.X, (int)size.Y);
 			renderer.ResizeTarget(size2);
 

@@ -23,8 +23,8 @@ namespace Rendering
         {
             // One shared quad of unit size draws every glyph; Glyph casts it to SpriteQuad.
             Sprite = SessionController.Instance.Factory.CreateBatch(0);
-            Sprite.Add(Vector22.One);
-            Sprite.SetOffset(Vector22.One);
+            Sprite.Add(Vector2.One);
+            Sprite.SetOffset(Vector2.One);
         }
         /// <summary>
         /// 为要制作字符添加字体

@@ -13,23 +13,23 @@ namespace Rendering
         // 字符的生成器
         private FontRenderer renderer;
         // 在贴图中的位置
-        private Vector22 sourceOffset;
+        private Vector2 sourceOffset;
         // 完整长度
-        private Vector22 atlasSize;
+        private Vector2 atlasSize;
         // 已生成的贴图
         private Texture texture;
         /// <summary>
         /// 完整长度
         /// </summary>
-        internal Vector22 AtlasSize { get { return atlasSize; } set { atlasSize = value; } }
+        internal Vector2 AtlasSize { get { return atlasSize; } set { atlasSize = value; } }
         /// <summary>
         /// 已生成的贴图
         /// </summary>
         internal Texture Texture { get { return texture; } set { texture = value; } }
         // 字符的大小
-        private Vector22 size;
+        private Vector2 size;
         // 字符的大小
-        public Vector22 Size { get { return size; } private set { size = value; } }
+        public Vector2 Size { get { return size; } private set { size = value; } }
         /// <summary>
         /// 构建
         /// </summary>
@@ -37,7 +37,7 @@ namespace Rendering
         /// <param name="image">已生成贴图</param>
         /// <param name="offset">在贴图中的位置</param>
         /// <param name="glyphSize">字符的大小</param>
-        internal Glyph(FontRenderer owner, Texture image, Vector22 offset, Vector22 glyphSize) { renderer = owner; Texture = image; sourceOffset = offset; Size = glyphSize; }
+        internal Glyph(FontRenderer owner, Texture image, Vector2 offset, Vector2 glyphSize) { renderer = owner; Texture = image; sourceOffset = offset; Size = glyphSize; }
         /// <summary>
         /// 绘图
         /// </summary>

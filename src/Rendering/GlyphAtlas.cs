@@ -21,7 +21,7 @@ namespace Rendering
         // 贴图生成调度站
         private FontRenderer renderer;
         // 下次绘制开始的坐标原点
-        private Vector22 cursor;
+        private Vector2 cursor;
         // 已绘制文字的最下端的高度
         private float rowBottom;
         // 渲染用位图
@@ -118,7 +118,7 @@ namespace Rendering
             glyphs.Clear();
             // rowBottom is not cleared here, only in Flush.
             ClearCanvas();
-            cursor = Vector22.Zero;
+            cursor = Vector2.Zero;
         }
         /// <summary>
         /// 将绘制中的位图保存为贴图
@@ -130,7 +130,7 @@ namespace Rendering
             Texture texture = new Texture(RenderingPlatform.Direct3DDevice, bitmap, Usage.None, Pool.Managed);
             textures.Add(texture);
             // 此贴图的完整长度
-            Vector22 fullSize = new Vector22(256, 256);
+            Vector2 fullSize = new Vector2(256, 256);
             // 请将此贴图设置在尚未设置贴图的生成文字上
             foreach (Dictionary<char, Glyph> table in glyphs.Values)
             {
@@ -194,10 +194,10 @@ namespace Rendering
             // 绘制文字
             TextRenderer.DrawText(graphics, character.ToString(), entry.Font, new Point((int)cursor.X, (int)cursor.Y), Color.White, flags);
             // 字符在贴图中的位置和大小
-            Vector22 position = cursor;
+            Vector2 position = cursor;
             // The position is normalised to texture coordinates, e.g. x=128 becomes 0.5.
             position.Scale(1.0f / (float)256);
-            Vector22 glyphSize = new Vector22(size.Width, size.Height);
+            Vector2 glyphSize = new Vector2(size.Width, size.Height);
             Glyph glyph = new Glyph(renderer, null, position, glyphSize);
             // 下笔
             cursor.X += size.Width + 1;

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.DirectX;
+using Vector2 = Geometry.Vector2;
 using Microsoft.DirectX.Direct3D;
 using Core;
 using Geometry;
@@ -15,9 +16,9 @@ namespace Rendering
         //四角を作るのに使う頂点バッファ
         private VertexBuffer vb;
         private Material ds_;
-        private Vector22 target;
+        private Vector2 target;
 
-        public Vector22 Target { get { return target; } }
+        public Vector2 Target { get { return target; } }
 
         public QuadRenderer()
         {
@@ -26,12 +27,12 @@ namespace Rendering
             this.vb = new VertexBuffer(typeof(CustomVertex.PositionOnly), 4, RenderingPlatform.Direct3DDevice, Usage.None, VertexFormats.Position, Pool.Managed);
         }
 
-        public void Apply(Vector22 tm)
+        public void Apply(Vector2 tm)
         {
             this.target = tm;
 
             //頂点
-            Vector22 texSize = new Vector22();
+            Vector2 texSize = new Vector2();
 
             CustomVertex.PositionOnly[] p = new CustomVertex.PositionOnly[4];
 

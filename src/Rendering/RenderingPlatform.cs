@@ -7,7 +7,6 @@ using Geometry;
 
 using Rendering;
 
-using Microsoft.DirectX;
 
 using Microsoft.DirectX.Direct3D;
 
@@ -94,7 +93,7 @@ namespace Rendering
 		/// 描画の終了処理
 		/// </summary>
 		/// <param name="renderer">使用する変換</param>
-		public void EndScene(ITransform renderer, Vector22 c)
+		public void EndScene(ITransform renderer, Vector2 c)
 		{
 			// Clearing happens only if the previous frame set the flag, so the first EndScene does
 			// not clear the depth buffer.

@@ -3,6 +3,7 @@ using Core;
 using Rendering;
 using Geometry;
 using Microsoft.DirectX;
+using Vector2 = Geometry.Vector2;
 using Microsoft.DirectX.Direct3D;
 namespace Rendering
 {
@@ -18,17 +19,17 @@ namespace Rendering
         //贴图
         private Texture texture;
         // 贴图左上角在纹理坐标中的位置
-        private Vector22 textureOffset;
+        private Vector2 textureOffset;
         // 绘制区域的大小
-        private Vector22 drawSize;
+        private Vector2 drawSize;
         // 贴图完整长度
-        private Vector22 textureSize;
+        private Vector2 textureSize;
         // 顶点缓冲是否已经过期
         private bool verticesDirty;
         /// <summary>
         /// 绘制区域的大小
         /// </summary>
-        public Vector22 SourceSize { get { return drawSize; } }
+        public Vector2 SourceSize { get { return drawSize; } }
         /// <summary>
         /// 构建
         /// </summary>
@@ -44,7 +45,7 @@ namespace Rendering
         /// </summary>
         /// <param name="image">贴图</param>
         /// <param name="fullSize">贴图完整长度</param>
-        public void SetTexture(Texture image, Vector22 fullSize)
+        public void SetTexture(Texture image, Vector2 fullSize)
         {
             // UpdateVertices divides by textureSize, so the vertices are rebuilt on the next Draw.
             texture = image;
@@ -73,7 +74,7 @@ namespace Rendering
         /// 设置绘制区域的大小
         /// </summary>
         /// <param name="size">绘制区域的大小</param>
-        public void Add(Vector22 size)
+        public void Add(Vector2 size)
         {
             // Only flags the vertices; the buffer is rebuilt lazily on the next Draw.
             drawSize = size;
@@ -83,7 +84,7 @@ namespace Rendering
         /// 设置贴图左上角的纹理坐标
         /// </summary>
         /// <param name="offset">贴图左上角的坐标</param>
-        public void SetOffset(Vector22 offset)
+        public void SetOffset(Vector2 offset)
         {
             textureOffset = offset;
             verticesDirty = true;
@@ -95,7 +96,7 @@ namespace Rendering
         {
             // With no texture the span stays zero, so all four texture coordinates collapse onto
             // textureOffset.
-            Vector22 span = Vector22.Zero;
+            Vector2 span = Vector2.Zero;
             if (texture != null)
             {
                 // Span is the drawn area as a fraction of the full texture, e.g. a 64 wide area on
@@ -103,8 +104,8 @@ namespace Rendering
                 span.X = drawSize.X / textureSize.X;
                 span.Y = drawSize.Y / textureSize.Y;
             }
-            Vector22 position = new Vector22();
-            Vector22 coordinate = new Vector22();
+            Vector2 position = new Vector2();
+            Vector2 coordinate = new Vector2();
             CustomVertex.PositionTextured[] vertices = new CustomVertex.PositionTextured[4];
             // Corners go (0,0),(1,0),(1,1),(0,1), so position runs 0..drawSize and coordinate runs
             // textureOffset..textureOffset+span.

@@ -1,5 +1,6 @@
 using Geometry;
 using Microsoft.DirectX;
+using Vector2 = Geometry.Vector2;
 namespace Rendering
 {
     /// <summary>
@@ -32,7 +33,7 @@ namespace Rendering
         /// 缩放
         /// </summary>
         /// <param name="value">各个方向的缩放比率</param>
-        public void Move(Vector22 value)
+        public void Move(Vector2 value)
         {
             matrix.Scale(value.X, value.Y, 1);
         }
@@ -50,7 +51,7 @@ namespace Rendering
         /// 平行移动
         /// </summary>
         /// <param name="value">各个方向的移动值</param>
-        public void Scale(Vector22 value)
+        public void Scale(Vector2 value)
         {
             matrix.Translate(value.X, value.Y, 0);
         }
@@ -81,7 +82,7 @@ namespace Rendering
         /// 使坐标偏移到指定的位置
         /// </summary>
         /// <param name="value">期盼偏移到的坐标位置</param>
-        public void Offset(Vector22 value)
+        public void Offset(Vector2 value)
         {
             Commit();
             matrix.M31 = value.X;
@@ -138,11 +139,11 @@ namespace Rendering
         /// </summary>
         /// <param name="point">待变换的坐标</param>
         /// <returns>变换后的坐标</returns>
-        public Vector22 Transform(Vector22 point)
+        public Vector2 Transform(Vector2 point)
         {
             // TransformCoordinate divides by w, so projective matrices are handled.
             Microsoft.DirectX.Vector2 result = Microsoft.DirectX.Vector2.TransformCoordinate(new Microsoft.DirectX.Vector2(point.X, point.Y), matrix);
-            return new Vector22(result.X, result.Y);
+            return new Vector2(result.X, result.Y);
         }
     }
 }

@@ -94,7 +94,7 @@ namespace PraToAvi.Tests
             return path;
         }
 
-        private static string At(Vector22 point) { return point.X + "," + point.Y; }
+        private static string At(Vector2 point) { return point.X + "," + point.Y; }
 
         private static SceneNode Node(int id) { return SessionController.Instance.CurrentProject.Timeline.Get(id); }
 
@@ -108,7 +108,7 @@ namespace PraToAvi.Tests
                 for (int id = 1; id <= 11; id++)
                 {
                     Assert.Equal("50,25", At(Node(id).Slots.Metrics.Point));
-                    Assert.Equal("50,25", At(Node(id).Transform.Transform(Vector22.Zero)));
+                    Assert.Equal("50,25", At(Node(id).Transform.Transform(Vector2.Zero)));
                 }
                 Color32 color = Node(1).Slots.Blend;
                 Assert.Equal(new byte[] { 10, 20, 30, 40 }, new[] { color.Red, color.Green, color.Blue, color.Alpha });
@@ -162,7 +162,7 @@ namespace PraToAvi.Tests
                 // Mirrored tiles flip within the drawn sprite's texture rectangle: twice its origin
                 // plus its size in the 4x4 texture, 2 * 0.25 + 8 / 4.
                 object spacing = typeof(PoseAnimator).GetField("tileSpacing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sprite);
-                Assert.Equal("2.5,2.5", At((Vector22)spacing));
+                Assert.Equal("2.5,2.5", At((Vector2)spacing));
             }
         }
 
@@ -266,9 +266,9 @@ namespace PraToAvi.Tests
         {
             EnsureSession();
             ITransform transform = SessionController.Instance.Factory.GetTransform();
-            GeometryUtil.QueueStroke(transform, new Vector22(10, 0), new Vector22(2, 2), (float)System.Math.PI / 2, new Vector22(100, 0));
-            Assert.Equal("110,0", At(transform.Transform(new Vector22(10, 0))));
-            Vector22 turned = transform.Transform(new Vector22(11, 0));
+            GeometryUtil.QueueStroke(transform, new Vector2(10, 0), new Vector2(2, 2), (float)System.Math.PI / 2, new Vector2(100, 0));
+            Assert.Equal("110,0", At(transform.Transform(new Vector2(10, 0))));
+            Vector2 turned = transform.Transform(new Vector2(11, 0));
             Assert.Equal("110,2", System.Math.Round(turned.X, 3) + "," + System.Math.Round(turned.Y, 3));
         }
     }

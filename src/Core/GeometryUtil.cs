@@ -1,16 +1,15 @@
 using System;
 using System.Linq;
-using Microsoft.DirectX;
 using Geometry;
 
 namespace  Core
 {
 	public class PointState : IBlendable
 	{
-		public Vector22 Point { get; set; }
+		public Vector2 Point { get; set; }
 
-		public PointState() : this( Vector22.Zero ) { }
-		public PointState( Vector22 value ) { Point = value; }
+		public PointState() : this( Vector2.Zero ) { }
+		public PointState( Vector2 value ) { Point = value; }
 
 		public IBlendable Duplicate() { return new PointState( Point ); }
 
@@ -25,8 +24,8 @@ namespace  Core
 		/// </summary>
 		public void Blend( IBlendable a, IBlendable b, float divisor )
 		{
-			Vector22 p1 = ( ( PointState )b ).Point;
-			Vector22 p0 = ( ( PointState )a ).Point;
+			Vector2 p1 = ( ( PointState )b ).Point;
+			Vector2 p0 = ( ( PointState )a ).Point;
 			p0.Subtract( p1 );
 			p0.Scale( divisor );
 			p0.Add( p1 );
@@ -41,14 +40,14 @@ namespace  Core
 	{
 		public const float DefaultTension = 3;
 
-		public Vector22 Point { get; set; }
+		public Vector2 Point { get; set; }
 		public PlayMode Mode { get; set; }
 		public float[] Handles { get; private set; }
 
 
 		public CurveState()
 		{
-			Point = Vector22.Zero;
+			Point = Vector2.Zero;
 			Mode = PlayMode.straight;
 			Handles = new float[ 2 ];
 		}
@@ -76,7 +75,7 @@ namespace  Core
 		{
 			CurveState k = ( CurveState )b;
 			CurveState i = ( CurveState )a;
-			Vector22 pt = i.Point;
+			Vector2 pt = i.Point;
 			// The mode of this instance, not of a or b, picks the blend; any other mode leaves
 			// Point unchanged.
 			switch ( Mode )
@@ -96,13 +95,13 @@ namespace  Core
 					{
 					case PlayMode.straight:
 					case PlayMode.curve:
-						Vector22 c3 = Vector22.Zero;
+						Vector2 c3 = Vector2.Zero;
 						// Handles of b count only when b is itself curved; otherwise its tangent
 						// is zero.
-						if ( k.Mode == PlayMode.curve ) { c3 = new Vector22( k.Handles[ 0 ], k.Handles[ 1 ] ); }
+						if ( k.Mode == PlayMode.curve ) { c3 = new Vector2( k.Handles[ 0 ], k.Handles[ 1 ] ); }
 						Point = GeometryUtil.ComputeScaledCubicControls( k.Point,
 														  c3, pt,
-														  new Vector22( i.Handles[ 0 ], i.Handles[ 1 ] ),
+														  new Vector2( i.Handles[ 0 ], i.Handles[ 1 ] ),
 														  c1, 3.0f );
 						break;
 					}
@@ -123,7 +122,7 @@ namespace  Core
 
 	public class GeometryUtil
 	{
-		internal static void QueueStroke( ITransform obj, Vector22 pm, Vector22 pp, float velocity, Vector22 acceleration )
+		internal static void QueueStroke( ITransform obj, Vector2 pm, Vector2 pp, float velocity, Vector2 acceleration )
 		{
 			MatrixPool.Instance.Scoped( delegate( IDrawable i )
 			{
@@ -152,7 +151,7 @@ namespace  Core
 		/// Hermite blend in t with P0 at t = 0 and P2 at t = 1. P1 and P3 are the tangents there.
 		/// Example: t = 0.5 weighs P0 and P2 at 0.5 each.
 		/// </summary>
-		public static Vector22 ComputeCubicControls( Vector22 P0, Vector22 P1, Vector22 P2, Vector22 P3, float t )
+		public static Vector2 ComputeCubicControls( Vector2 P0, Vector2 P1, Vector2 P2, Vector2 P3, float t )
 		{
 
 			float t2 = t * t;
@@ -174,7 +173,7 @@ namespace  Core
 		/// <summary>
 		/// Same as ComputeCubicControls with both tangents multiplied by s.
 		/// </summary>
-		public static Vector22 ComputeScaledCubicControls( Vector22 P0, Vector22 P1, Vector22 P2, Vector22 P3, float t, float s )
+		public static Vector2 ComputeScaledCubicControls( Vector2 P0, Vector2 P1, Vector2 P2, Vector2 P3, float t, float s )
 		{
 
 			float t2 = t * t;
@@ -197,19 +196,19 @@ namespace  Core
 		/// De Casteljau point on the quadratic P0, P1, P2; t = 0.5 with (0,0), (1,2), (2,0) gives
 		/// (1,1).
 		/// </summary>
-		public static Vector22 ReflectPoints( Vector22 P0, Vector22 P1, Vector22 P2, float t )
+		public static Vector2 ReflectPoints( Vector2 P0, Vector2 P1, Vector2 P2, float t )
 		{
-			Vector22 a = P1;
+			Vector2 a = P1;
 			a.Subtract( P0 );
 			a.Scale( t );
 			a.Add( P0 );
 
-			Vector22 b = P2;
+			Vector2 b = P2;
 			b.Subtract( P1 );
 			b.Scale( t );
 			b.Add( P1 );
 
-			Vector22 c = b;
+			Vector2 c = b;
 			c.Subtract( a );
 			c.Scale( t );
 			c.Add( a );
@@ -221,13 +220,13 @@ namespace  Core
 		/// <summary>
 		/// Angle of B seen from A in radians, -pi..pi.
 		/// </summary>
-		public static float AngleBetween( Vector22 A, Vector22 B )
+		public static float AngleBetween( Vector2 A, Vector2 B )
 		{
 			B.Subtract( A );
 			return ( float )Math.Atan2( B.Y, B.X );
 		}
 
-		internal static bool IsClockwise( Vector22 A, Vector22 B, Vector22 C )
+		internal static bool IsClockwise( Vector2 A, Vector2 B, Vector2 C )
 		{
 			// The negated >= makes a NaN cross product also return true; a zero cross product
 			// (collinear) returns false.
@@ -244,7 +243,7 @@ namespace  Core
 		/// True only when the point lies on the same side of every edge, so this holds for convex
 		/// polygons only; fewer than three points always give false.
 		/// </summary>
-		internal static bool IsInsidePolygon( Vector22[] pts, Vector22 point )
+		internal static bool IsInsidePolygon( Vector2[] pts, Vector2 point )
 		{
 			int count = pts.Length;
 			if ( count <= 2 ) return false;
@@ -259,7 +258,7 @@ namespace  Core
 			return true;
 		}
 
-		internal static bool IntersectsPath( Vector22 r1, ITransform zi, Vector22 r2 ) 
+		internal static bool IntersectsPath( Vector2 r1, ITransform zi, Vector2 r2 ) 
 		{
 			bool res = false;
 			
@@ -285,14 +284,14 @@ namespace  Core
 			return res;
 		}
 
-		internal static double Distance( Vector22 A, Vector22 B )
+		internal static double Distance( Vector2 A, Vector2 B )
 		{
 			A.Subtract(B);
 			A.Multiply( A );
 			return Math.Sqrt(A.X + A.Y);
 		}
 		
-		internal static bool SegmentsIntersect( Vector22 A, Vector22 B, Vector22 C, Vector22 D )
+		internal static bool SegmentsIntersect( Vector2 A, Vector2 B, Vector2 C, Vector2 D )
 		{
 			// Segments shorter than 0.0001 count as non-intersecting.
 			if ( GeometryUtil.Distance(A, B)< 0.0001 )
@@ -304,8 +303,8 @@ namespace  Core
 			{
 				return false;
 			}
-			Vector22 vecAB = new Vector22( B.X - A.X, B.Y - A.Y );
-			Vector22 vecCD = new Vector22( D.X - C.X, D.Y - C.Y );
+			Vector2 vecAB = new Vector2( B.X - A.X, B.Y - A.Y );
+			Vector2 vecCD = new Vector2( D.X - C.X, D.Y - C.Y );
 			
 			float l = ( float )( vecAB.X * vecCD.Y - vecAB.Y * vecCD.X );
 			
@@ -316,7 +315,7 @@ namespace  Core
 				return false;
 			}
 			
-			Vector22 vecAC = new Vector22( A.X - C.X, A.Y - C.Y );
+			Vector2 vecAC = new Vector2( A.X - C.X, A.Y - C.Y );
 			float s = ( float )( vecAC.Y * vecCD.X - vecAC.X * vecCD.Y ) / l;
 			
 			// Both parameters must lie in 0..1, so touching endpoints count as intersecting.
@@ -335,7 +334,7 @@ namespace  Core
 			return true;
 		}
 
-		private static bool BoundsOverlap( Vector22 lmn, Vector22 lpt, Vector22 rmn, Vector22 rpt )
+		private static bool BoundsOverlap( Vector2 lmn, Vector2 lpt, Vector2 rmn, Vector2 rpt )
 		{
 			if ( lmn.X > rpt.X ) return false;
 			if ( lpt.X < rmn.X ) return false;
@@ -345,17 +344,17 @@ namespace  Core
 			return true;
 		}
 		
-		internal static bool PolygonsOverlap( Vector22[] somePoints, Vector22[] otherPoints )
+		internal static bool PolygonsOverlap( Vector2[] somePoints, Vector2[] otherPoints )
 		{
 			if ( somePoints == null ) return false;
 			if ( otherPoints == null ) return false;
 			if ( somePoints.Length <= 0 ) return false;
 			if ( otherPoints.Length <= 0 ) return false;
 			
-			Vector22 mn = somePoints[ 0 ];
-			Vector22 mx = somePoints[ 0 ];
-			Vector22 mn1 = otherPoints[ 0 ];
-			Vector22 mx1 = otherPoints[ 0 ];
+			Vector2 mn = somePoints[ 0 ];
+			Vector2 mx = somePoints[ 0 ];
+			Vector2 mn1 = otherPoints[ 0 ];
+			Vector2 mx1 = otherPoints[ 0 ];
 			
 			for ( int i = 1; i < somePoints.Length; i++ )
 			{
@@ -381,12 +380,12 @@ namespace  Core
 			
 			// Edges are closed: each loop starts from the last vertex, so the last-to-first edge
 			// is included.
-			Vector22 current = somePoints[ somePoints.Length - 1 ];
+			Vector2 current = somePoints[ somePoints.Length - 1 ];
 			
 			foreach ( var point in somePoints )
 			{
-				Vector22 save = otherPoints[ otherPoints.Length - 1 ];
-				foreach ( Vector22 other in otherPoints )
+				Vector2 save = otherPoints[ otherPoints.Length - 1 ];
+				foreach ( Vector2 other in otherPoints )
 				{
 					if ( GeometryUtil.SegmentsIntersect( current, point, save, other ) ) return true;
 					
@@ -399,12 +398,12 @@ namespace  Core
 			// With no edge crossings, overlap means one polygon lies entirely inside the other;
 			// checking one vertex per side is enough, though the test is only sound for convex
 			// shapes.
-			foreach ( Vector22 other in otherPoints )
+			foreach ( Vector2 other in otherPoints )
 			{
 				if ( GeometryUtil.IsInsidePolygon( somePoints, other ) ) return true;
 			}
 			
-			foreach ( Vector22 other in somePoints )
+			foreach ( Vector2 other in somePoints )
 			{
 				if ( GeometryUtil.IsInsidePolygon( otherPoints, other ) ) return true;
 			}
