@@ -28,7 +28,7 @@ namespace Core {
             node = player;
             tile = type;
             transform = SessionController.Instance.Factory.GetTransform();
-            transform.Commit();
+            transform.LoadIdentity();
 
             NodeFactory dg = NodeFactory.Instance;
             

@@ -41,7 +41,7 @@ namespace Core
 			if(tmpTrans == null)
 			{
 				tmpTrans = SessionController.Instance.Factory.GetTransform();
-				tmpTrans.Commit();
+				tmpTrans.LoadIdentity();
 			}
 			this.WeightTable = weightTable;
 			this.node = node;
@@ -103,7 +103,7 @@ namespace Core
 
 				ITransform t = a.GetTransform();
 				t.CopyFrom(this.context.target);
-				t.Reset();
+				t.Invert();
 
 				// Bone 0 is skipped, so weights start at index 1.
 				for (int i = 1; i < length; i++)
@@ -114,7 +114,7 @@ namespace Core
 
 					if (pra.Bones[i] == null)
 					{
-						matrix.Commit();
+						matrix.LoadIdentity();
 					}
 					else
 					{

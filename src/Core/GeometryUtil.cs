@@ -122,28 +122,31 @@ namespace  Core
 
 	public class GeometryUtil
 	{
-		internal static void QueueStroke( ITransform obj, Vector2 pm, Vector2 pp, float velocity, Vector2 acceleration )
+		/// <summary>
+		/// Builds target to scale and rotate about the pivot, then move to the position.
+		/// </summary>
+		internal static void ComposeTransform( ITransform target, Vector2 pivot, Vector2 scale, float angle, Vector2 position )
 		{
-			MatrixPool.Instance.Scoped( delegate( IDrawable i )
+			MatrixPool.Instance.Scoped( delegate( IDrawable pool )
 			{
-				ITransform pos = i.GetTransform();
-				ITransform velo = i.GetTransform();
-				ITransform accel = i.GetTransform();
-				ITransform vs = i.GetTransform();
-				ITransform vv = i.GetTransform();
+				ITransform translation = pool.GetTransform();
+				ITransform scaling = pool.GetTransform();
+				ITransform fromPivot = pool.GetTransform();
+				ITransform toPivot = pool.GetTransform();
+				ITransform rotation = pool.GetTransform();
 
-				pos.Scale( acceleration );
-				velo.Move( pp );
-				vv.Rotate( velocity );
-				accel.Scale( pm );
-				vs.CopyFrom( accel );
-				vs.Reset();
+				translation.Translate( position );
+				scaling.Scale( scale );
+				rotation.Rotate( angle );
+				fromPivot.Translate( pivot );
+				toPivot.CopyFrom( fromPivot );
+				toPivot.Invert();
 
-				obj.CopyFrom( pos );
-				obj.PreMultiply( accel );
-				obj.PreMultiply( vv );
-				obj.PreMultiply( velo );
-				obj.PreMultiply( vs );
+				target.CopyFrom( translation );
+				target.PreMultiply( fromPivot );
+				target.PreMultiply( rotation );
+				target.PreMultiply( scaling );
+				target.PreMultiply( toPivot );
 			} );
 		}
 
@@ -268,7 +271,7 @@ namespace  Core
 				ITransform pos = inst.GetTransform();
 				
 				pos.CopyFrom( zi );
-				pos.Reset();
+				pos.Invert();
 				// The point is taken into the local space of zi, then tested against the box
 				// spanned by the origin and r1, in either direction.
 				r2 = pos.Transform( r2 );

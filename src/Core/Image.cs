@@ -178,7 +178,7 @@ namespace Core
 		}
 
 		/// <summary>
-		/// Draws the group's own pass shifted by the track extent, then hands the original,
+		/// Draws the group's own pass scaled to the track extent, then hands the original,
 		/// unmodulated colour to the track for its sequence.
 		/// </summary>
 		public void QueueDraw( int index, ITransform path, Color32 color, int depth, int count )
@@ -191,8 +191,8 @@ namespace Core
 				MatrixPool.Instance.Scoped( delegate( IDrawable drawable )
 				{
 					ITransform transform = drawable.GetTransform();
-					transform.Move( current.Extent );
-					transform.Detach( path );
+					transform.Scale( current.Extent );
+					transform.Multiply( path );
 					Handle.Render( index, transform, tint );
 					// The track receives the caller's colour, not the tint.
 					current.Origin = color;

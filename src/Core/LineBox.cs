@@ -80,8 +80,8 @@ namespace Core
                 foreach (GlyphRun glyph in glyphs)
                 {
                     Vector2 glyphSize = glyph.Glyph.Size;
-                    transform.Scale(x, startX - (float)glyphSize.Y);
-                    transform.Detach(colorRef);
+                    transform.Translate(x, startX - (float)glyphSize.Y);
+                    transform.Multiply(colorRef);
                     glyph.Draw(index, transform, color);
                     x += (float)glyphSize.X;
                     count++;

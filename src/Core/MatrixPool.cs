@@ -43,7 +43,7 @@ namespace Core
             }
             // 当前的绘制变换
             Current = factory.GetTransform();
-            Current.Commit();
+            Current.LoadIdentity();
         }
         /// <summary>
         /// 取使用中的变换矩阵数

@@ -439,21 +439,22 @@ namespace Core
                     this.alignToPath = true;
                     break;
                 }
-                // Builds the spawn area as the node's local transform, shifted by the emitter
-                // origin and the negated start pivot. A point from the unit square is then mapped
-                // through it: random for Random, its centre (0.5, 0.5) for Center.
+                // Builds the spawn area: the unit square scaled by the emitter origin, then the
+                // node's local transform, then shifted by the negated start pivot. A point from
+                // the unit square is mapped through it: random for Random, its centre (0.5, 0.5)
+                // for Center.
                 MatrixPool.Instance.Scoped(delegate (IDrawable drawable)
                 {
-                    Geometry.ITransform translation = drawable.GetTransform();
                     Geometry.ITransform scaling = drawable.GetTransform();
+                    Geometry.ITransform translation = drawable.GetTransform();
                     Geometry.ITransform local = drawable.GetTransform();
                     node.ResetTransform(local);
-                    translation.Move(origin);
+                    scaling.Scale(origin);
                     Geometry.Vector2 pivot = this.EvaluateDirection(settings, 0f);
                     pivot.Scale(-1f);
-                    scaling.Scale(pivot);
-                    local.Detach(scaling);
-                    local.PreMultiply(translation);
+                    translation.Translate(pivot);
+                    local.Multiply(translation);
+                    local.PreMultiply(scaling);
                     switch (this.owner.emitShape)
                     {
                     case TargetKind.kParticleSpawnDir_Random:
@@ -542,7 +543,7 @@ namespace Core
                     angle = (angle + this.rotation) % 360f;
                     angle = angle / 180f * 3.1415927f;
                 }
-                GeometryUtil.QueueStroke(this.Matrix, pivot, size, angle, position);
+                GeometryUtil.ComposeTransform(this.Matrix, pivot, size, angle, position);
             }
 
             /// <summary>

@@ -156,24 +156,24 @@ namespace Core
 				if (owner.tiling.IsEnabled)
 				{
 					mirrorX = 1;
-					owner.tileTransforms[1].Move(-1f, 1f);
+					owner.tileTransforms[1].Scale(-1f, 1f);
 					shift.Offset(owner.tileSpacing.X, 0f);
-					owner.tileTransforms[1].Detach(shift);
-					owner.tileTransforms[1].Detach(owner.offsetTransform);
+					owner.tileTransforms[1].Multiply(shift);
+					owner.tileTransforms[1].Multiply(owner.offsetTransform);
 				}
 				if (owner.tiling.IsVisible)
 				{
 					mirrorY = 2;
-					owner.tileTransforms[2].Move(1f, -1f);
+					owner.tileTransforms[2].Scale(1f, -1f);
 					shift.Offset(0f, owner.tileSpacing.Y);
-					owner.tileTransforms[2].Detach(shift);
-					owner.tileTransforms[2].Detach(owner.offsetTransform);
+					owner.tileTransforms[2].Multiply(shift);
+					owner.tileTransforms[2].Multiply(owner.offsetTransform);
 					if (owner.tiling.IsEnabled)
 					{
-						owner.tileTransforms[3].Move(-1f, -1f);
+						owner.tileTransforms[3].Scale(-1f, -1f);
 						shift.Offset(owner.tileSpacing);
-						owner.tileTransforms[3].Detach(shift);
-						owner.tileTransforms[3].Detach(owner.offsetTransform);
+						owner.tileTransforms[3].Multiply(shift);
+						owner.tileTransforms[3].Multiply(owner.offsetTransform);
 					}
 				}
 
@@ -183,8 +183,8 @@ namespace Core
 					int columnMirror = 0;
 					for (int column = 0; column < columns; column++)
 					{
-						cell.Scale(column * stepX, row * stepY);
-						cell.Detach(material);
+						cell.Translate(column * stepX, row * stepY);
+						cell.Multiply(material);
 						targetNode.DrawLinePair(slotIndex, cell, owner.tileTransforms[rowMirror | columnMirror], transform);
 						// Toggling with mirrorX alternates plain and mirrored columns; it stays 0
 						// when mirroring is off.

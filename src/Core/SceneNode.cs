@@ -58,7 +58,7 @@ namespace Core
 				// Works in a pooled transform copy so the node's own local transform is not
 				// changed by Reset.
 				transform.CopyFrom(Transform);
-				transform.Reset();
+				transform.Invert();
 				Vector2 local = transform.Transform(point);
 				// Tile coordinates come from integer-truncated local position and cell size; a
 				// cell size below 1 truncates to 0 and the division throws.
@@ -126,26 +126,26 @@ namespace Core
 					ITransform shift = drawable.GetTransform();
 					ITransform scale = drawable.GetTransform();
 					Vector2 size = Instance.GetPosition();
-					// A non-negative Level zeroes the X scale and a non-negative Order zeroes the
-					// Y scale, so only negative values keep that axis.
+					// A non-negative Level zeroes the X shift and a non-negative Order zeroes the
+					// Y shift, so only a mirrored axis is shifted back by the size.
 					if ( mirror.Level >= 0 ) {
 						size.X = Vector2.Zero.X;
 					}
 					if ( mirror.Order >= 0 ) {
 						size.Y = Vector2.Zero.Y;
 					}
-					// The scale is appended before the shift, so the mirroring scale is applied
-					// before the move by Level and Order.
-					scale.Scale(size);
-					shift.Move((float)mirror.Level, (float)mirror.Order);
-					target.PreMultiply(scale);
+					// The mirroring scale by Level and Order is applied first, then the shift by
+					// the size.
+					shift.Translate(size);
+					scale.Scale((float)mirror.Level, (float)mirror.Order);
 					target.PreMultiply(shift);
+					target.PreMultiply(scale);
 				}
-				// Tree elements add their extent as a final scale after any mirroring.
+				// Tree elements are shifted by their extent before any mirroring.
 				if ( Instance.Element.Kind == BufferKind.Tree ) {
 					TreeNode tree = (TreeNode)Instance.Element;
 					ITransform extent = drawable.GetTransform();
-					extent.Scale(tree.Extent);
+					extent.Translate(tree.Extent);
 					target.PreMultiply(extent);
 				}
 			});
@@ -700,7 +700,7 @@ namespace Core
 			// While not auto-playing, Auto speed mode uses the angle between the previous and
 			// current metrics points; otherwise it uses the stored speed value.
 			float angle = !SessionController.Instance.AutoPlay && Speed.Mode == LoopMode.Auto ? GeometryUtil.AngleBetween(Origin2, Metrics.Point) : Speed.Value;
-			GeometryUtil.QueueStroke(BaseTransform, AnchorY.Point, AnchorX.Point, angle, Metrics.Point);
+			GeometryUtil.ComposeTransform(BaseTransform, AnchorY.Point, AnchorX.Point, angle, Metrics.Point);
 		}
 
 		internal void SetLocal(ITransform parentTransform)
@@ -738,14 +738,14 @@ namespace Core
 				SetLocal(parent.LocalTransform);
 				return;
 			}
-			GeometryUtil.QueueStroke(scratch,
+			GeometryUtil.ComposeTransform(scratch,
 			                         inheritAnchorY ? parent.AnchorY.Point : Vector2.Zero,
 			                         inheritAnchorX ? parent.AnchorX.Point : Vector2.One,
 			                         inheritSpeed ? parent.Speed.Value : 0f,
 			                         inheritMetrics ? parent.Metrics.Point : Vector2.Zero);
 			// The partial parent transform is taken relative to the parent's own ParentTransform
 			// before being combined with this node's base transform.
-			scratch.Detach(parent.ParentTransform);
+			scratch.Multiply(parent.ParentTransform);
 			SetLocal(scratch);
 		}
 
@@ -849,11 +849,11 @@ namespace Core
 			BaseTransform = engine.GetTransform();
 			// Each transform is committed once at creation. LocalTransform and scratch are
 			// separate objects so that Merge can build into scratch and then copy.
-			BaseTransform.Commit();
+			BaseTransform.LoadIdentity();
 			LocalTransform = engine.GetTransform();
-			LocalTransform.Commit();
+			LocalTransform.LoadIdentity();
 			scratch = engine.GetTransform();
-			scratch.Commit();
+			scratch.LoadIdentity();
 		}
 
 		private bool IsLooping(EffectType type)

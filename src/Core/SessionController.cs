@@ -190,7 +190,7 @@ namespace Core
 			Observer = null;
 			Factory = factory;
 			Renderer = Factory.GetTransform();
-			Renderer.Commit();
+			Renderer.LoadIdentity();
 			Scheduler = scheduler;
 			Clock = clock;
 		}

@@ -144,8 +144,8 @@ namespace Core
 				controls.ForEach( delegate( ControlObject control )
 				{
 					// Y is negated so each glyph sits on the baseline by its height.
-					path.Scale( cursor, -control.Start.Y );
-					path.Detach( transform );
+					path.Translate( cursor, -control.Start.Y );
+					path.Multiply( transform );
 					control.DrawLine( index, path, color );
 					cursor += widthEnumerator.Current;
 					widthEnumerator.MoveNext();

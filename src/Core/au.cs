@@ -195,10 +195,10 @@ namespace Core
 
 					// The column picks X and the row picks Y, for both scale and position, the
 					// same way as the extents in UpdateCells.
-					scale.X = scales[ column ].X;	scale.Y = scales[ row ].Y;	scaling.Move( scale );
-					position.X = positions[ column ].X;	position.Y = positions[ row ].Y;		world.Scale( position );
+					scale.X = scales[ column ].X;	scale.Y = scales[ row ].Y;	scaling.Scale( scale );
+					position.X = positions[ column ].X;	position.Y = positions[ row ].Y;		world.Translate( position );
 					world.PreMultiply( scaling );
-					world.Detach( transform );
+					world.Multiply( transform );
 					cell.Batch.Draw( index, world, tint, uv );
 				}
 			} );

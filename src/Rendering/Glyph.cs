@@ -57,11 +57,11 @@ namespace Rendering
                 ITransform source = pool.GetTransform();
                 ITransform scale = pool.GetTransform();
                 // Glyph quad is scaled to pixel size, then placed by the caller's transform.
-                quad.Move(Size);
+                quad.Scale(Size);
                 // Offset resets to identity, so source holds only the atlas position.
                 source.Offset(sourceOffset);
-                scale.Move(Size);
-                quad.Detach(transform);
+                scale.Scale(Size);
+                quad.Multiply(transform);
                 // The unit texture coordinates are scaled to pixel size, then offset; the sprite's
                 // span is zero only without a texture.
                 source.PreMultiply(scale);

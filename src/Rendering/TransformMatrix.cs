@@ -23,17 +23,17 @@ namespace Rendering
         /// </summary>
         /// <param name="x">横向缩放比率</param>
         /// <param name="y">纵向缩放比率</param>
-        public void Move(float x, float y)
+        public void Scale(float x, float y)
         {
-            // Despite the name this scales; Scale on a Matrix replaces the whole matrix with a
-            // scaling matrix rather than combining with it.
+            // Scale on a Matrix replaces the whole matrix with a scaling matrix rather than
+            // combining with it.
             matrix.Scale(x, y, 1);
         }
         /// <summary>
         /// 缩放
         /// </summary>
         /// <param name="value">各个方向的缩放比率</param>
-        public void Move(Vector2 value)
+        public void Scale(Vector2 value)
         {
             matrix.Scale(value.X, value.Y, 1);
         }
@@ -42,16 +42,16 @@ namespace Rendering
         /// </summary>
         /// <param name="x">横轴方向的移动值</param>
         /// <param name="y">纵轴方向的移动值</param>
-        public void Scale(float x, float y)
+        public void Translate(float x, float y)
         {
-            // Despite the name this translates, also replacing the whole matrix.
+            // Also replaces the whole matrix.
             matrix.Translate(x, y, 0);
         }
         /// <summary>
         /// 平行移动
         /// </summary>
         /// <param name="value">各个方向的移动值</param>
-        public void Scale(Vector2 value)
+        public void Translate(Vector2 value)
         {
             matrix.Translate(value.X, value.Y, 0);
         }
@@ -72,7 +72,7 @@ namespace Rendering
         public void Offset(float x, float y)
         {
             // The matrix is reset to identity first, so earlier scaling or rotation is lost.
-            Commit();
+            LoadIdentity();
             // M31 and M32 are the third row; with Direct3D row vectors they act as a translation
             // only for two-component texture coordinates, as used with Texture0.
             matrix.M31 = x;
@@ -84,25 +84,23 @@ namespace Rendering
         /// <param name="value">期盼偏移到的坐标位置</param>
         public void Offset(Vector2 value)
         {
-            Commit();
+            LoadIdentity();
             matrix.M31 = value.X;
             matrix.M32 = value.Y;
         }
         /// <summary>
         /// 取变换矩阵反转
         /// </summary>
-        public void Reset()
+        public void Invert()
         {
-            // Despite the name this inverts the current matrix; a singular matrix cannot be
-            // inverted.
+            // A singular matrix cannot be inverted.
             matrix = Matrix.Invert(matrix);
         }
         /// <summary>
         /// 单位化
         /// </summary>
-        public void Commit()
+        public void LoadIdentity()
         {
-            // Despite the name this only resets to identity.
             matrix = Matrix.Identity;
         }
         /// <summary>
@@ -128,7 +126,7 @@ namespace Rendering
         /// 后乘
         /// </summary>
         /// <param name="other">与之相乘的变换</param>
-        public void Detach(ITransform other)
+        public void Multiply(ITransform other)
         {
             TransformMatrix source = (TransformMatrix)other;
             // Appends: this matrix is applied first, then source.

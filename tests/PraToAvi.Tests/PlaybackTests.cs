@@ -266,7 +266,7 @@ namespace PraToAvi.Tests
         {
             EnsureSession();
             ITransform transform = SessionController.Instance.Factory.GetTransform();
-            GeometryUtil.QueueStroke(transform, new Vector2(10, 0), new Vector2(2, 2), (float)System.Math.PI / 2, new Vector2(100, 0));
+            GeometryUtil.ComposeTransform(transform, new Vector2(10, 0), new Vector2(2, 2), (float)System.Math.PI / 2, new Vector2(100, 0));
             Assert.Equal("110,0", At(transform.Transform(new Vector2(10, 0))));
             Vector2 turned = transform.Transform(new Vector2(11, 0));
             Assert.Equal("110,2", System.Math.Round(turned.X, 3) + "," + System.Math.Round(turned.Y, 3));
