@@ -96,7 +96,7 @@ namespace Core {
                     line2.Add(points[1].PointB);
                     
                     for(int j = 0; j <= pcount1; ++j) {
-                        eff.Mix(
+                        eff.SetPosition(
                             fullcount, 
                             GeometryUtil.ComputeScaledCubicControls(newEnter, line1, newExit, line2, (float) j / pcount1, TessellationStep)
                         );

@@ -8,44 +8,44 @@ namespace Core
 	/// </summary>
 	internal class BoneWeightController : ElementInstance
 	{
-		private ObjectNode mainPic;
+		private ObjectNode mesh;
 		private SceneNode node;
 		/// <summary>
 		/// Shared by all instances and created only once.
 		/// </summary>
 		private static ITransform tmpTrans;
-		private IBufferWriter effect;
-		private SceneNode[] modelItem;
-		internal IBufferWriter WeightTable
+		private IBufferWriter meshWriter;
+		private SceneNode[] bones;
+		internal IBufferWriter MeshWriter
 		{
-			get { return this.effect; }
-			set { this.effect = value; }
+			get { return this.meshWriter; }
+			set { this.meshWriter = value; }
 		}
 
 		public SceneNode[] Bones
 		{
-			get { return this.modelItem; }
-			set { this.modelItem = value; }
+			get { return this.bones; }
+			set { this.bones = value; }
 		}
 
-		public override Element Element { get { return this.mainPic; } }
+		public override Element Element { get { return this.mesh; } }
 
 		public override Vector2 GetPosition()
 		{
-			return this.mainPic.TextureSize;
+			return this.mesh.TextureSize;
 		}
 
-		private ITransform[] indexedMatrix = new ITransform[1];
-		internal BoneWeightController(SceneNode node, ObjectNode mainPic, IBufferWriter weightTable)
+		private ITransform[] boneTransforms = new ITransform[1];
+		internal BoneWeightController(SceneNode node, ObjectNode mesh, IBufferWriter meshWriter)
 		{
 			if(tmpTrans == null)
 			{
 				tmpTrans = SessionController.Instance.Factory.GetTransform();
 				tmpTrans.LoadIdentity();
 			}
-			this.WeightTable = weightTable;
+			this.MeshWriter = meshWriter;
 			this.node = node;
-			this.mainPic = mainPic;
+			this.mesh = mesh;
 			this.node.Slots.ClearExtraSlots();
 		}
 
@@ -61,15 +61,15 @@ namespace Core
 			state.controller = this;
 
 			// Without bones or a weight table the mesh is drawn undeformed.
-			if (this.Bones != null && this.WeightTable != null)
+			if (this.Bones != null && this.MeshWriter != null)
 			{
 				BlendWorker worker = new BlendWorker();
 				worker.context = state;
-				worker.influences = this.mainPic.Faces;
+				worker.influences = this.mesh.Vertices;
 				worker.count = worker.influences.Length;
 				MatrixPool.Instance.Scoped(worker.Blend);
 			}
-			this.mainPic.Draw(this.node.ElementId, state.target, color);
+			this.mesh.Draw(this.node.ElementId, state.target, color);
 		}
 
 		internal override void Update()
@@ -95,11 +95,11 @@ namespace Core
 
 			public void Blend(IDrawable a)
 			{
-				BoneWeightController pra = this.context.controller;
-				int length = pra.Bones.Length;
+				BoneWeightController controller = this.context.controller;
+				int length = controller.Bones.Length;
 
 				// The array is resized to match the bone count; index 0 is never filled.
-				if (pra.indexedMatrix.Length != length) pra.indexedMatrix = new ITransform[length];
+				if (controller.boneTransforms.Length != length) controller.boneTransforms = new ITransform[length];
 
 				ITransform t = a.GetTransform();
 				t.CopyFrom(this.context.target);
@@ -112,29 +112,29 @@ namespace Core
 
 					matrix.CopyFrom(t);
 
-					if (pra.Bones[i] == null)
+					if (controller.Bones[i] == null)
 					{
 						matrix.LoadIdentity();
 					}
 					else
 					{
-						matrix.PreMultiply(pra.Bones[i].Transform);
+						matrix.PreMultiply(controller.Bones[i].Transform);
 					}
-					pra.indexedMatrix[i] = matrix;
+					controller.boneTransforms[i] = matrix;
 				}
 
-				pra.WeightTable.Lock(pra.node.ElementId);
+				controller.MeshWriter.Lock(controller.node.ElementId);
 
 				for (int index = 0; index < this.count; index++)
 				{
-					Vector2 alpha = Vector2.Zero;
+					Vector2 position = Vector2.Zero;
 
 					// Weights share a budget of 255; once it runs out, later bones are ignored.
 					byte remaining = 255;
-					VertexWeight vd = this.influences[index];
-					for (int i = 1; i < vd.Effect.Length; i++)
+					VertexWeight vertex = this.influences[index];
+					for (int i = 1; i < vertex.Weights.Length; i++)
 					{
-						byte level = vd.Effect[i];
+						byte level = vertex.Weights[i];
 
 						if (level > 0)
 						{
@@ -143,9 +143,9 @@ namespace Core
 								level = remaining;
 							}
 
-							Vector2 mulvec = pra.indexedMatrix[i].Transform(vd.Pos);
-							mulvec.Scale(level / 255f);
-							alpha.Add(mulvec);
+							Vector2 weighted = controller.boneTransforms[i].Transform(vertex.Pos);
+							weighted.Scale(level / 255f);
+							position.Add(weighted);
 							remaining -= level;
 							if (remaining == 0) break;
 						}
@@ -154,13 +154,13 @@ namespace Core
 					// 200 leaves 55/255 at Pos.
 					if (remaining > 0)
 					{
-						Vector2 v = vd.Pos;
+						Vector2 v = vertex.Pos;
 						v.Scale(remaining / 255f);
-						alpha.Add(v);
+						position.Add(v);
 					}
-					pra.WeightTable.Mix(index, alpha);
+					controller.MeshWriter.SetPosition(index, position);
 				}
-				pra.WeightTable.Unlock();
+				controller.MeshWriter.Unlock();
 			}
 		}
 	}

@@ -11,25 +11,25 @@ namespace Core
         private IBatch batch;
         private bool targetDirty;
         private TextureBase target;
-        private ObjectNode.TreeRecord treeRoot;
-        private TreeNode data2;
-        private VertexWeight[] faces;
+        private TreeRecord treeRoot;
+        private TreeNode rootBone;
+        private VertexWeight[] vertices;
         private short[] indices;
         private List<byte[]> buffers;
-        private Color32 bounds;
+        private Color32 color;
         private static Projection<SceneNode, TreeNode> boneLookup;
         private int objectId = -1;
 
-        public TreeNode Data2
+        public TreeNode RootBone
         {
-            get { return this.data2; }
-            set { this.data2 = value; }
+            get { return this.rootBone; }
+            set { this.rootBone = value; }
         }
 
-        public VertexWeight[] Faces
+        public VertexWeight[] Vertices
         {
-            get { return this.faces; }
-            private set { this.faces = value; }
+            get { return this.vertices; }
+            private set { this.vertices = value; }
         }
 
         public short[] Indices
@@ -59,10 +59,10 @@ namespace Core
             }
         }
 
-        public Color32 Bounds
+        public Color32 Color
         {
-            get { return this.bounds; }
-            set { this.bounds = value; }
+            get { return this.color; }
+            set { this.color = value; }
         }
 
         public int ObjectId
@@ -86,9 +86,9 @@ namespace Core
 
         public ObjectNode()
         {
-            this.Data2 = new TreeNode();
-            this.Data2.Layer = this;
-            this.Bounds = Color32.White;
+            this.RootBone = new TreeNode();
+            this.RootBone.Layer = this;
+            this.Color = Color32.White;
             this.targetDirty = false;
         }
 
@@ -113,7 +113,7 @@ namespace Core
             }
             if (this.writer != null)
             {
-                this.writer.Write(this.target);
+                this.writer.SetTexture(this.target);
             }
             this.targetDirty = false;
             return true;
@@ -124,13 +124,13 @@ namespace Core
             base.Initialize(index, project);
             if (this.writer != null)
             {
-                this.writer.Stop();
+                this.writer.Dispose();
             }
             IAudioEngine engine = SessionController.Instance.Factory;
-            if (this.Faces != null && this.Indices != null)
+            if (this.Vertices != null && this.Indices != null)
             {
-                this.writer = engine.CreateWriter(this.Index, default(FlagKind), this.Faces.Length, this.Indices.Length);
-                this.writer.Write(this.Target);
+                this.writer = engine.CreateWriter(this.Index, default(FlagKind), this.Vertices.Length, this.Indices.Length);
+                this.writer.SetTexture(this.Target);
                 this.writer.SetIndices(this.Indices);
             }
             this.batch = engine.CreateBatch(this.Index);
@@ -148,9 +148,9 @@ namespace Core
             if (current != null)
             {
                 current.Lock(node.ElementId);
-                for (int i = 0; i < this.Faces.Length; i++)
+                for (int i = 0; i < this.Vertices.Length; i++)
                 {
-                    current.Load(i, this.Faces[i].ScheduledPos);
+                    current.SetTextureCoordinate(i, this.Vertices[i].TextureCoordinate);
                 }
                 current.Unlock();
             }
@@ -161,16 +161,16 @@ namespace Core
         {
             this.ResolveTarget();
             if (this.writer == null) return;
-            color.Modulate(this.Bounds);
-            this.writer.Copy(index, transform, color, MatrixPool.Instance.Current);
+            color.Modulate(this.Color);
+            this.writer.Draw(index, transform, color, MatrixPool.Instance.Current);
         }
 
         internal override void Read(IValueReader reader, Project project)
         {
             base.Read(reader, project);
             this.ObjectId = reader.ReadShort();
-            this.Bounds = ReaderExtensions.ReadColor(reader);
-            Stack<ObjectNode.TreeRecord> parents = new Stack<ObjectNode.TreeRecord>();
+            this.Color = ReaderExtensions.ReadColor(reader);
+            Stack<TreeRecord> parents = new Stack<TreeRecord>();
             Stack<int> pending = new Stack<int>();
             parents.Push(null);
             pending.Push(1);
@@ -183,8 +183,8 @@ namespace Core
                     continue;
                 }
                 pending.Push(pending.Pop() - 1);
-                ObjectNode.TreeRecord parent = parents.Peek();
-                ObjectNode.TreeRecord record = new ObjectNode.TreeRecord();
+                TreeRecord parent = parents.Peek();
+                TreeRecord record = new TreeRecord();
                 record.ElementIndex = reader.ReadInt();
                 short childCount = reader.ReadShort();
                 if (parent != null)
@@ -220,7 +220,7 @@ namespace Core
                     this.Buffers.Add(buffer);
                 }
             }
-            this.Faces = null;
+            this.Vertices = null;
             int vertexCount = reader.ReadShort();
             if (vertexCount > 0)
             {
@@ -228,7 +228,7 @@ namespace Core
                 reader.ReadShort();
                 short width = reader.ReadShort();
                 short height = reader.ReadShort();
-                Vector2 extent = new Vector2((float) width, (float) height);
+                Vector2 extent = new Vector2(width, height);
                 extent.Subtract(Vector2.One);
                 byte xSize = reader.ReadByte();
                 byte ySize = reader.ReadByte();
@@ -243,13 +243,13 @@ namespace Core
                     {
                         throw new InvalidDataException("Mesh vertex refers to a buffer that does not exist.");
                     }
-                    Vector2 position = new Vector2((float) x, (float) y);
+                    Vector2 position = new Vector2(x, y);
                     Vector2 texCoord = position;
                     texCoord.Divide(extent);
                     VertexWeight vertex = new VertexWeight(position, texCoord, this.Buffers[bufferIndex]);
                     vertices.Add(vertex);
                 }
-                this.Faces = vertices.ToArray();
+                this.Vertices = vertices.ToArray();
             }
             this.Indices = null;
             int indexCount = reader.ReadShort();
@@ -286,16 +286,16 @@ namespace Core
 
         internal void BuildTree(ObjectList objects)
         {
-            Stack<KeyValuePair<TreeNode, ObjectNode.TreeRecord>> work = new Stack<KeyValuePair<TreeNode, ObjectNode.TreeRecord>>();
+            Stack<KeyValuePair<TreeNode, TreeRecord>> work = new Stack<KeyValuePair<TreeNode, TreeRecord>>();
             if (this.treeRoot != null)
             {
-                work.Push(new KeyValuePair<TreeNode, ObjectNode.TreeRecord>(null, this.treeRoot));
+                work.Push(new KeyValuePair<TreeNode, TreeRecord>(null, this.treeRoot));
             }
             while (work.Count > 0)
             {
-                KeyValuePair<TreeNode, ObjectNode.TreeRecord> entry = work.Pop();
+                KeyValuePair<TreeNode, TreeRecord> entry = work.Pop();
                 TreeNode parent = entry.Key;
-                ObjectNode.TreeRecord record = entry.Value;
+                TreeRecord record = entry.Value;
                 TreeNode node = (TreeNode) objects.Get(record.ElementIndex);
                 node.Layer = this;
                 if (parent != null)
@@ -304,11 +304,11 @@ namespace Core
                 }
                 else
                 {
-                    this.Data2 = node;
+                    this.RootBone = node;
                 }
                 for (int i = record.Children.Count - 1; i >= 0; i--)
                 {
-                    work.Push(new KeyValuePair<TreeNode, ObjectNode.TreeRecord>(node, record.Children[i]));
+                    work.Push(new KeyValuePair<TreeNode, TreeRecord>(node, record.Children[i]));
                 }
             }
             this.treeRoot = null;
@@ -318,18 +318,18 @@ namespace Core
         {
             if (this.writer != null)
             {
-                this.writer.Stop();
+                this.writer.Dispose();
             }
-            this.writer = SessionController.Instance.Factory.CreateWriter(this.Index, default(FlagKind), this.Faces.Length, this.Indices.Length);
-            this.writer.Write(this.Target);
+            this.writer = SessionController.Instance.Factory.CreateWriter(this.Index, default(FlagKind), this.Vertices.Length, this.Indices.Length);
+            this.writer.SetTexture(this.Target);
             this.writer.SetIndices(this.Indices);
             IBufferWriter current = this.writer;
             current.Lock(-1);
-            for (int i = 0; i < this.Faces.Length; i++)
+            for (int i = 0; i < this.Vertices.Length; i++)
             {
-                VertexWeight vertex = this.Faces[i];
-                current.Mix(i, vertex.Pos);
-                current.Load(i, vertex.ScheduledPos);
+                VertexWeight vertex = this.Vertices[i];
+                current.SetPosition(i, vertex.Pos);
+                current.SetTextureCoordinate(i, vertex.TextureCoordinate);
             }
             current.Unlock();
         }
@@ -341,10 +341,10 @@ namespace Core
             {
                 return;
             }
-            controller.WeightTable = this.writer;
+            controller.MeshWriter = this.writer;
             if (boneLookup == null)
             {
-                boneLookup = new Projection<SceneNode, TreeNode>(FindBone);
+                boneLookup = FindBone;
             }
             Projection<SceneNode, TreeNode> lookup = boneLookup;
             List<SceneNode> bones = new List<SceneNode>();
@@ -356,7 +356,7 @@ namespace Core
                 {
                     return;
                 }
-                if ((object) bone.Layer != (object) this)
+                if (bone.Layer != this)
                 {
                     return;
                 }
@@ -382,7 +382,7 @@ namespace Core
 
         public void VisitAll()
         {
-            this.VisitWhere(new Projection<SceneNode, bool>(this.VisitNode));
+            this.VisitWhere(this.VisitNode);
         }
 
         public void VisitWhere(Projection<SceneNode, bool> predicate)
@@ -393,7 +393,7 @@ namespace Core
                 {
                     return true;
                 }
-                if ((object) controller.Element != (object) this)
+                if (controller.Element != this)
                 {
                     return true;
                 }
@@ -424,7 +424,7 @@ namespace Core
         internal class TreeRecord
         {
             private int elementIndex;
-            private List<ObjectNode.TreeRecord> children;
+            private List<TreeRecord> children;
 
             public int ElementIndex
             {
@@ -432,7 +432,7 @@ namespace Core
                 set { this.elementIndex = value; }
             }
 
-            public List<ObjectNode.TreeRecord> Children
+            public List<TreeRecord> Children
             {
                 get { return this.children; }
                 set { this.children = value; }
@@ -440,7 +440,7 @@ namespace Core
 
             public TreeRecord()
             {
-                this.Children = new List<ObjectNode.TreeRecord>();
+                this.Children = new List<TreeRecord>();
             }
         }
     }

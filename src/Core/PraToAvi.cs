@@ -118,14 +118,14 @@ namespace Core
     }
     public interface IBufferWriter
     {
-        void Write(TextureBase @this);
-        void Lock(int iNum);
+        void SetTexture(TextureBase texture);
+        void Lock(int index);
         void Unlock();
-        void Mix(int index, Geometry.Vector2 camera);
-        void Load(int index, Geometry.Vector2 camera);
-        void SetIndices(short[] arWaveData);
-        void Copy(int index, Geometry.ITransform qTargetBoneRot, Geometry.Color32 vecNewModelWorldPos, Geometry.ITransform qNewModelRot);
-        void Stop();
+        void SetPosition(int index, Geometry.Vector2 position);
+        void SetTextureCoordinate(int index, Geometry.Vector2 uv);
+        void SetIndices(short[] indices);
+        void Draw(int index, Geometry.ITransform transform, Geometry.Color32 color, Geometry.ITransform uv);
+        void Dispose();
     }
     public interface IValueReader
     {

@@ -7,30 +7,30 @@ namespace Core
 	/// </summary>
 	public class VertexWeight
 	{
-		private byte[] levels;
+		private byte[] weights;
 		private Vector2 pos;
-		private Vector2 scheduledPos;
-		public byte[] Effect
+		private Vector2 textureCoordinate;
+		public byte[] Weights
 		{
-			get { return this.levels; }
-			internal set { this.levels = value; }
+			get { return this.weights; }
+			internal set { this.weights = value; }
 		}
 		public Vector2 Pos
 		{
 			get { return this.pos; }
 			set { this.pos = value; }
 		}
-		public Vector2 ScheduledPos
+		public Vector2 TextureCoordinate
 		{
-			get { return this.scheduledPos; }
-			set { this.scheduledPos = value; }
+			get { return this.textureCoordinate; }
+			set { this.textureCoordinate = value; }
 		}
 
-		public VertexWeight(Vector2 pos, Vector2 scheduledPos, byte[] data)
+		public VertexWeight(Vector2 pos, Vector2 textureCoordinate, byte[] weights)
 		{
 			this.Pos = pos;
-			this.ScheduledPos = scheduledPos;
-			this.Effect = data;
+			this.TextureCoordinate = textureCoordinate;
+			this.Weights = weights;
 		}
 
 		/// <summary>
@@ -38,7 +38,7 @@ namespace Core
 		/// </summary>
 		public VertexWeight Duplicate()
 		{
-			return new VertexWeight(this.Pos, this.ScheduledPos, this.Effect);
+			return new VertexWeight(this.Pos, this.TextureCoordinate, this.Weights);
 		}
 	}
 }
