@@ -10,7 +10,7 @@ namespace Core {
         internal const float TessellationStep = 3.0f;
         private GridTile2 tile;
         private SceneNode node;
-        private IntValue2 cost;          // Параметр для стоимости действия
+        private CounterValue cost;          // Параметр для стоимости действия
         private DataNode startTime;      // Параметр для времени начала действия
         private PointState progress;     // Параметр для прогресса действия
         private VectorKeyframe[] pathPoints;   // Четыре точки пути для действия
@@ -20,7 +20,7 @@ namespace Core {
             get {return tile;}
         }
 
-        public override Vector2 GetPosition() {
+        public override Vector2 GetSize() {
             return tile.Extent;
         }
         
@@ -32,7 +32,7 @@ namespace Core {
 
             NodeFactory dg = NodeFactory.Instance;
             
-            cost = (IntValue2) dg.Create(EffectType.Cost);
+            cost = (CounterValue) dg.Create(EffectType.Cost);
             startTime = (DataNode) dg.Create(EffectType.StartTime);
             progress = (PointState) dg.Create(EffectType.Progress);
             pathPoints = new VectorKeyframe[4];
@@ -80,8 +80,8 @@ namespace Core {
                     float step = (float) i / pcount2;
                     // The left and right control curves come from the A/C points of keyframes 0 to
                     // 3 and 1 to 2 at this row's parameter.
-                    Vector2 newEnter = GeometryUtil.ComputeScaledCubicControls(points[0].PointA, points[0].PointC, points[3].PointA, points[3].PointC, step, TessellationStep);
-                    Vector2 newExit = GeometryUtil.ComputeScaledCubicControls(points[1].PointA, points[1].PointC, points[2].PointA, points[2].PointC, step, TessellationStep);
+                    Vector2 newEnter = GeometryUtil.ScaledHermite(points[0].PointA, points[0].PointC, points[3].PointA, points[3].PointC, step, TessellationStep);
+                    Vector2 newExit = GeometryUtil.ScaledHermite(points[1].PointA, points[1].PointC, points[2].PointA, points[2].PointC, step, TessellationStep);
                     
                     // Lerps the B points between keyframes 0 and 3; at step 0.5 the result is
                     // their midpoint.
@@ -98,7 +98,7 @@ namespace Core {
                     for(int j = 0; j <= pcount1; ++j) {
                         eff.SetPosition(
                             fullcount, 
-                            GeometryUtil.ComputeScaledCubicControls(newEnter, line1, newExit, line2, (float) j / pcount1, TessellationStep)
+                            GeometryUtil.ScaledHermite(newEnter, line1, newExit, line2, (float) j / pcount1, TessellationStep)
                         );
                         ++fullcount;
                     }

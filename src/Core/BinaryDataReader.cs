@@ -33,7 +33,7 @@ namespace Core
 			}
 		}
 
-		public bool IsReady()
+		public bool ReadBool()
 		{
 			return this.Reader.ReadByte() == 1;
 		}

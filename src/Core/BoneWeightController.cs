@@ -30,7 +30,7 @@ namespace Core
 
 		public override Element Element { get { return this.mesh; } }
 
-		public override Vector2 GetPosition()
+		public override Vector2 GetSize()
 		{
 			return this.mesh.TextureSize;
 		}

@@ -123,7 +123,7 @@ namespace Core
             this.ChildIndices.Clear();
             this.SuccessIndex = reader.ReadShort();
             this.FailureIndex = reader.ReadShort();
-            this.Inverted = reader.IsReady();
+            this.Inverted = reader.ReadBool();
             int num = reader.ReadShort();
             for (int i = 0; i < num; i++)
             {

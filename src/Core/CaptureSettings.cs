@@ -20,7 +20,7 @@ namespace Core
 			BackColor = new Color32(0x00, 0x00, 0x00, 0xff);
 			FrameSize = new Vector2(200, 200);
 			FrameDuration = 100;
-			ScaleMode = ResourceKind.NearNebour;
+			ScaleMode = ResourceKind.NearestNeighbor;
 
 			ShowFrame = true;
 			Loop = false;
@@ -44,12 +44,12 @@ namespace Core
 			Layer = reader.ReadInt();
 			FrameDuration = reader.ReadFloat();
 			ScaleMode = reader.Read<ResourceKind>();
-			// Each flag is one IsReady call, read in this exact sequence after ScaleMode.
-			ShowFrame = reader.IsReady();
-			Loop = reader.IsReady();
-			Muted = reader.IsReady();
-			Enabled = reader.IsReady();
-			Paused = reader.IsReady();
+			// Each flag is one ReadBool call, read in this exact sequence after ScaleMode.
+			ShowFrame = reader.ReadBool();
+			Loop = reader.ReadBool();
+			Muted = reader.ReadBool();
+			Enabled = reader.ReadBool();
+			Paused = reader.ReadBool();
 			StartAction = reader.Read<TextEncodingKind>();
 			EndAction = reader.Read<TextEncodingKind>();
 		}

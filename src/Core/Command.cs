@@ -41,7 +41,7 @@ namespace Core
         public virtual void Read(IValueReader f, IDeviceContext u)
         {
             //フラグの設定
-            this.Enabled = f.IsReady();
+            this.Enabled = f.ReadBool();
         }
 
         public abstract Command Clone();

@@ -19,7 +19,7 @@ namespace Core
         private ConditionList variables;
 
         //親のブロック
-        private CommandBlock parent2;
+        private CommandBlock previous;
         private List<Command> commands = new List<Command>();
 
         public ConditionList Variables
@@ -46,15 +46,15 @@ namespace Core
             }
         }
 
-        public CommandBlock Parent2
+        public CommandBlock Previous
         {
             get
             {
-                return parent2;
+                return previous;
             }
             private set
             {
-                parent2 = value;
+                previous = value;
             }
         }
 
@@ -66,11 +66,11 @@ namespace Core
             }
             set
             {
-                // The next block shares this block's parent and points back here through Parent2.
+                // The next block shares this block's parent and points back here through Previous.
                 if (value != null)
                 {
                     value.Parent = this.Parent;
-                    value.Parent2 = this;
+                    value.Previous = this;
                 }
                 next = value;
             }
@@ -266,7 +266,7 @@ namespace Core
                 case PlaybackState.None:
                     break;
             }
-            // Next is set before the next block is read, so its Parent and Parent2 are already
+            // Next is set before the next block is read, so its Parent and Previous are already
             // linked during its Read.
             this.Next = nextBlock;
 

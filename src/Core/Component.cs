@@ -28,7 +28,7 @@ namespace Core
 		}
 		public Color32 Fill { get { return fillColor; } set { fillColor = value; } }
 
-		public override BufferKind Kind { get { return BufferKind.color; } }
+		public override BufferKind Kind { get { return BufferKind.Line; } }
 
 		private Vector2 size = new Vector2( 10, 10 );
 
@@ -169,7 +169,7 @@ namespace Core
 			batch.SetOffset( end );
 		}
 
-		public override BufferKind Kind { get { return BufferKind.glyph; } }
+		public override BufferKind Kind { get { return BufferKind.Control; } }
 
 		public override ElementInstance CreateInstance( SceneNode target )
 		{

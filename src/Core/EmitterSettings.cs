@@ -181,9 +181,9 @@ namespace Core
             this.BurstCount = 0;
             // Despite its name, the Disable emit mode is the one that keeps emitting after a
             // trigger.
-            this.EmitMode = EffectKind.kParticleEmisiionContinuosMode_Disable;
+            this.EmitMode = EffectKind.kParticleEmissionContinuousMode_Disable;
             this.SortMode = SpaceKind.kParticleSpawnPosition_TopDown;
-            this.AngleModeSetting = SurfaceKind.kPartileMotionWorldSpace;
+            this.AngleModeSetting = SurfaceKind.kParticleMotionWorldSpace;
             this.LoopMode = ShapeKind.kParticleMotionWorldLocal_Disable;
             this.EmitShapeSetting = TargetKind.kParticleSpawnDir_Random;
             this.BaseVelocity = Geometry.Vector2.Zero;

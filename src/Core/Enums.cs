@@ -8,14 +8,14 @@ namespace Core
 	{
 		Option1 = 0,
 		Linear = 1,
-		monospace = 2,
+		Monospace = 2,
 	}
 
 	public enum BlendMode
 	{
 		Option1 = 0,
 		Alpha = 1,
-		on = 2,
+		On = 2,
 	}
 
 	public enum LoopMode
@@ -28,16 +28,16 @@ namespace Core
 
 	public enum PlayMode
 	{
-		straight = 0,
-		curve = 1,
+		Straight = 0,
+		Curve = 1,
 	}
 
 	public enum EffectKind
 	{
 		kUnknown = 0,
-		kParticleEmisiionContinuosMode_Disable = 1,
-		kParticleEmisiionContinuosMode_Reset = 2,
-		kParticleEmisiionContinuosMode_Stop = 3,
+		kParticleEmissionContinuousMode_Disable = 1,
+		kParticleEmissionContinuousMode_Reset = 2,
+		kParticleEmissionContinuousMode_Stop = 3,
 	}
 
 	public enum TargetKind
@@ -57,9 +57,9 @@ namespace Core
 	public enum SurfaceKind
 	{
 		kUnknown = 0,
-		kPartileMotionWorldSpace = 1,
-		kPartileMotionLocalSpace = 2,
-		kPartileMotionWorldSpace_Draw = 3,
+		kParticleMotionWorldSpace = 1,
+		kParticleMotionLocalSpace = 2,
+		kParticleMotionWorldSpace_Draw = 3,
 	}
 
 	public enum SpaceKind
@@ -157,8 +157,8 @@ namespace Core
 		Option8 = 7,
 		Option9 = 8,
 		Option10 = 9,
-		comma = 10,
-		minus = 11,
+		Comma = 10,
+		Minus = 11,
 	}
 
 	public enum LayerKind
@@ -184,7 +184,7 @@ namespace Core
 
 	public enum ResourceKind
 	{
-		NearNebour = 0,
+		NearestNeighbor = 0,
 		Option2 = 1,
 		Option3 = 2,
 	}
@@ -201,6 +201,5 @@ namespace Core
 		Step = 2,
 		Wave = 3,
 		None = 4,
-		bls_Linear = Linear,
 	}
 }

@@ -103,9 +103,9 @@ namespace Core
         /// </summary>
         public void Apply(IValueReader reader)
         {
-            IsVisible = reader.IsReady();
+            IsVisible = reader.ReadBool();
             Order = reader.ReadShort();
-            IsEnabled = reader.IsReady();
+            IsEnabled = reader.ReadBool();
             Level = reader.ReadShort();
         }
     }

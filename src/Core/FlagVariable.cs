@@ -98,7 +98,7 @@ namespace Core
         public override void Read(IValueReader f)
         {
             //複数指定かどうか
-            this.MultiSelect = f.IsReady();
+            this.MultiSelect = f.ReadBool();
             // Logs each field as it is read.
             FileFormat.WriteChunkHeader("MultiSelect", this.MultiSelect ? 1 : 0);
 

@@ -48,7 +48,7 @@ namespace  Core
 		public CurveState()
 		{
 			Point = Vector2.Zero;
-			Mode = PlayMode.straight;
+			Mode = PlayMode.Straight;
 			Handles = new float[ 2 ];
 		}
 
@@ -80,7 +80,7 @@ namespace  Core
 			// Point unchanged.
 			switch ( Mode )
 			{
-			case PlayMode.straight:
+			case PlayMode.Straight:
 					{
 						pt.Subtract( k.Point );
 						pt.Scale( c1 );
@@ -89,17 +89,17 @@ namespace  Core
 						Point = pt;
 						break;
 					}
-			case PlayMode.curve:
+			case PlayMode.Curve:
 				{
 					switch ( k.Mode )
 					{
-					case PlayMode.straight:
-					case PlayMode.curve:
+					case PlayMode.Straight:
+					case PlayMode.Curve:
 						Vector2 c3 = Vector2.Zero;
 						// Handles of b count only when b is itself curved; otherwise its tangent
 						// is zero.
-						if ( k.Mode == PlayMode.curve ) { c3 = new Vector2( k.Handles[ 0 ], k.Handles[ 1 ] ); }
-						Point = GeometryUtil.ComputeScaledCubicControls( k.Point,
+						if ( k.Mode == PlayMode.Curve ) { c3 = new Vector2( k.Handles[ 0 ], k.Handles[ 1 ] ); }
+						Point = GeometryUtil.ScaledHermite( k.Point,
 														  c3, pt,
 														  new Vector2( i.Handles[ 0 ], i.Handles[ 1 ] ),
 														  c1, 3.0f );
@@ -154,7 +154,7 @@ namespace  Core
 		/// Hermite blend in t with P0 at t = 0 and P2 at t = 1. P1 and P3 are the tangents there.
 		/// Example: t = 0.5 weighs P0 and P2 at 0.5 each.
 		/// </summary>
-		public static Vector2 ComputeCubicControls( Vector2 P0, Vector2 P1, Vector2 P2, Vector2 P3, float t )
+		public static Vector2 Hermite( Vector2 P0, Vector2 P1, Vector2 P2, Vector2 P3, float t )
 		{
 
 			float t2 = t * t;
@@ -174,9 +174,9 @@ namespace  Core
 		}
 
 		/// <summary>
-		/// Same as ComputeCubicControls with both tangents multiplied by s.
+		/// Same as Hermite with both tangents multiplied by s.
 		/// </summary>
-		public static Vector2 ComputeScaledCubicControls( Vector2 P0, Vector2 P1, Vector2 P2, Vector2 P3, float t, float s )
+		public static Vector2 ScaledHermite( Vector2 P0, Vector2 P1, Vector2 P2, Vector2 P3, float t, float s )
 		{
 
 			float t2 = t * t;
@@ -199,7 +199,7 @@ namespace  Core
 		/// De Casteljau point on the quadratic P0, P1, P2; t = 0.5 with (0,0), (1,2), (2,0) gives
 		/// (1,1).
 		/// </summary>
-		public static Vector2 ReflectPoints( Vector2 P0, Vector2 P1, Vector2 P2, float t )
+		public static Vector2 QuadraticBezier( Vector2 P0, Vector2 P1, Vector2 P2, float t )
 		{
 			Vector2 a = P1;
 			a.Subtract( P0 );
@@ -261,30 +261,30 @@ namespace  Core
 			return true;
 		}
 
-		internal static bool IntersectsPath( Vector2 r1, ITransform zi, Vector2 r2 ) 
+		internal static bool BoxContains( Vector2 size, ITransform transform, Vector2 point ) 
 		{
-			bool res = false;
+			bool inside = false;
 			
 		
-			MatrixPool.Instance.Scoped( delegate( IDrawable inst )
+			MatrixPool.Instance.Scoped( delegate( IDrawable pool )
 			{
-				ITransform pos = inst.GetTransform();
+				ITransform inverse = pool.GetTransform();
 				
-				pos.CopyFrom( zi );
-				pos.Invert();
-				// The point is taken into the local space of zi, then tested against the box
-				// spanned by the origin and r1, in either direction.
-				r2 = pos.Transform( r2 );
+				inverse.CopyFrom( transform );
+				inverse.Invert();
+				// The point is taken into the local space of transform, then tested against the box
+				// spanned by the origin and the size, in either direction.
+				point = inverse.Transform( point );
 				
-				if ( r2.X < Math.Min( r1.X, 0 ) ) return;
-				if ( r2.X > Math.Max( r1.X, 0 ) ) return;
-				if ( r2.Y < Math.Min( r1.Y, 0 ) ) return;
-				if ( r2.Y > Math.Max( r1.Y, 0 ) ) return;
+				if ( point.X < Math.Min( size.X, 0 ) ) return;
+				if ( point.X > Math.Max( size.X, 0 ) ) return;
+				if ( point.Y < Math.Min( size.Y, 0 ) ) return;
+				if ( point.Y > Math.Max( size.Y, 0 ) ) return;
 				
-				res=true;
+				inside=true;
 				} );
 			
-			return res;
+			return inside;
 		}
 
 		internal static double Distance( Vector2 A, Vector2 B )

@@ -144,7 +144,7 @@ namespace Core
 
 		public GridTile() { }
 
-		public override BufferKind Kind { get { return BufferKind.action; } }
+		public override BufferKind Kind { get { return BufferKind.GridTile; } }
 		public override ElementInstance CreateInstance( SceneNode node )
 		{
 			return new GridTileView( node, this );
@@ -287,7 +287,7 @@ namespace Core
 
 		// --- ---
 
-		public override BufferKind Kind { get { return BufferKind.win; } }
+		public override BufferKind Kind { get { return BufferKind.Tree; } }
 
 		public void AddChild( TreeNode child ) // 子追加
 		{
@@ -344,7 +344,7 @@ namespace Core
 		int targetId = -1;
 		internal IBufferWriter Mesh { get { return mesh; } private set { mesh = value; } }
 
-		public override BufferKind Kind { get { return BufferKind.mesh; } }
+		public override BufferKind Kind { get { return BufferKind.GridTile2; } }
 		public Vector2 Scale { get { return scale; } set { scale = value; } }
 		public IntPoint GridSize { get { return gridSize; } set { gridSize = value; } }
 		public Color32 Color { get { return color; } set { color = value; } }
@@ -428,14 +428,14 @@ namespace Core
 				// v becomes (1 - b) * v² + b * v with b = Curve.Y + 1. The ends stay at 0 and 1,
 				// and Curve 0 keeps rows even. Curve.Y 0.5 moves v 0.5 to 0.625.
 				v *= ( 1f - bendY ) * v + bendY;
-				var left = GeometryUtil.ComputeScaledCubicControls( new Vector2( 0, 0 ), Vector2.Zero, new Vector2( 0, Extent.Y ), Vector2.Zero, v, 3f );
-				var right = GeometryUtil.ComputeScaledCubicControls( new Vector2( Extent.X, 0 ), Vector2.Zero, Extent, Vector2.Zero, v, 3f );
+				var left = GeometryUtil.ScaledHermite( new Vector2( 0, 0 ), Vector2.Zero, new Vector2( 0, Extent.Y ), Vector2.Zero, v, 3f );
+				var right = GeometryUtil.ScaledHermite( new Vector2( Extent.X, 0 ), Vector2.Zero, Extent, Vector2.Zero, v, 3f );
 				for( int column = 0; column <= columns; column++ ) // 横
 				{
 					float u = (float)column / (float)columns;
 					float bendX = Curve.X + 1f;
 					u *= ( 1f - bendX ) * u + bendX;
-					var point = GeometryUtil.ComputeScaledCubicControls( left, Vector2.Zero, right, Vector2.Zero, u, 3f );
+					var point = GeometryUtil.ScaledHermite( left, Vector2.Zero, right, Vector2.Zero, u, 3f );
 					// The point is divided by the texture size and shifted by Scale before Load
 					// stores it.
 					point.Divide( size );
@@ -572,7 +572,7 @@ namespace Core
 			for( int i = 0; i < count; i++ )
 			{
 				int id = reader.ReadShort();
-				bool keepAlive = reader.IsReady();
+				bool keepAlive = reader.ReadBool();
 				Direction kind = reader.Read<Direction>();
 				IntPoint cellSize = IntPoint.Zero;
 				if( kind == Direction.Divided )

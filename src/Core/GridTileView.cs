@@ -13,7 +13,7 @@ namespace Core
 
 		public override Element Element { get { return this.tile; } }
 
-		public override Vector2 GetPosition()
+		public override Vector2 GetSize()
 		{
 			return this.tile.Size;
 		}

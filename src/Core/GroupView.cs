@@ -26,7 +26,7 @@ namespace Core
 			this.node.Slots.SetSlot(EffectType.Segment, this.segmentValue);
 		}
 
-		public override Vector2 GetPosition()
+		public override Vector2 GetSize()
 		{
 			return this.group.Track.Extent;
 		}

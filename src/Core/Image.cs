@@ -44,7 +44,7 @@ namespace Core
 		
 		public ImageObject() { }
 		
-		public override BufferKind Kind { get { return BufferKind.image; } }
+		public override BufferKind Kind { get { return BufferKind.Image; } }
 
 		public override ElementInstance CreateInstance( SceneNode node )
 		{
@@ -121,7 +121,7 @@ namespace Core
 		public float Ratio { get { return ratio; } set { ratio = value; } }
 		public float Offset { get { return offset; } set { offset = value; } }
 
-		public override BufferKind Kind { get { return BufferKind.effect; } }
+		public override BufferKind Kind { get { return BufferKind.Symbol; } }
 
 		public override ElementInstance CreateInstance( SceneNode node )
 		{
@@ -150,7 +150,7 @@ namespace Core
 		public Color32 Color { get { return color; } set { color = value; } }
 		public SequenceDriver Track { get { return track; } set { track = value; } }
 
-		public override BufferKind Kind { get { return BufferKind.text; } }
+		public override BufferKind Kind { get { return BufferKind.Group; } }
 
 		public GroupObject()
 		{

@@ -151,7 +151,7 @@ namespace Core
             timeline.Shift(this.node.Transform, elapsed);
         }
 
-        public override Vector2 GetPosition()
+        public override Vector2 GetSize()
         {
             ComponentInstance source = this.image.Source;
             if (source != null)

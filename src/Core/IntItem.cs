@@ -13,7 +13,7 @@ namespace Core
         {
             get
             {
-                return ProfileLevel.Int;
+                return ProfileLevel.Integer;
             }
             // The kind is fixed, so assignments are ignored.
             set

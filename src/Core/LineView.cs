@@ -12,7 +12,7 @@ namespace Core
 
 		public override Element Element { get { return this.line; } }
 
-		public override Vector2 GetPosition()
+		public override Vector2 GetSize()
 		{
 			return this.line.Position;
 		}

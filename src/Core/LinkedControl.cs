@@ -40,7 +40,7 @@ namespace Core
             }
         }
 
-        public override Vector2 GetPosition()
+        public override Vector2 GetSize()
         {
             return this.Node.Position;
         }

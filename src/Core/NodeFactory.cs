@@ -50,7 +50,7 @@ namespace Core
                     break;
 
                 case EffectType.Counter:
-                    node = new IntValue2(0);
+                    node = new CounterValue(0);
                     break;
 
                 case EffectType.Data:

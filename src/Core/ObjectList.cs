@@ -49,7 +49,7 @@ namespace Core
 
         private bool BindMesh(int index, Element element)
         {
-            if (element.Kind == BufferKind.Mesh)
+            if (element.Kind == BufferKind.Object)
             {
                 ObjectNode mesh = (ObjectNode) element;
                 mesh.BuildTree(this);

@@ -138,7 +138,7 @@ namespace Core
 
         public override BufferKind Kind
         {
-            get { return BufferKind.Mesh; }
+            get { return BufferKind.Object; }
         }
 
         public override ElementInstance CreateInstance(SceneNode node)
@@ -408,7 +408,7 @@ namespace Core
             {
                 return null;
             }
-            if (instance.Element.Kind != BufferKind.Bone)
+            if (instance.Element.Kind != BufferKind.Tree)
             {
                 return null;
             }

@@ -10,7 +10,7 @@ namespace Core
         {
             get
             {
-                return BufferKind.CIParticleEmitter;
+                return BufferKind.Particle;
             }
         }
 

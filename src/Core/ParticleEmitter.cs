@@ -17,7 +17,7 @@ namespace Core
             }
         }
 
-        public override Geometry.Vector2 GetPosition()
+        public override Geometry.Vector2 GetSize()
         {
             return this.effect.Position;
         }
@@ -106,13 +106,13 @@ namespace Core
             this.node = node;
             this.effect = effect;
             this.accumulator = 0f;
-            this.emitterSettings = (EmitterSettings)NodeFactory.Instance.Create(EffectType.CIRequiredList);
-            this.pointState = (PointState)NodeFactory.Instance.Create(EffectType.CIGeometryList);
+            this.emitterSettings = (EmitterSettings)NodeFactory.Instance.Create(EffectType.Emitter);
+            this.pointState = (PointState)NodeFactory.Instance.Create(EffectType.Offset);
             // The node's slots are cleared before the emitter settings and point state are stored,
             // so older slot contents are gone.
             this.node.Slots.ClearExtraSlots();
-            this.node.Slots.SetSlot(EffectType.CIRequiredList, this.emitterSettings);
-            this.node.Slots.SetSlot(EffectType.CIGeometryList, this.pointState);
+            this.node.Slots.SetSlot(EffectType.Emitter, this.emitterSettings);
+            this.node.Slots.SetSlot(EffectType.Offset, this.pointState);
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace Core
             this.ReleaseAll();
             this.accumulator = 0f;
             this.emitting = false;
-            this.angleMode = SurfaceKind.kPartileMotionWorldSpace;
+            this.angleMode = SurfaceKind.kParticleMotionWorldSpace;
             this.scaleWithNode = false;
             this.sortMode = SpaceKind.kParticleSpawnPosition_TopDown;
             this.emitShape = TargetKind.kParticleSpawnDir_Random;
@@ -170,7 +170,7 @@ namespace Core
                 }
                 particle = next;
             }
-            Sequencer trigger = this.node.Slots.GetSlot(EffectType.CIRequiredList);
+            Sequencer trigger = this.node.Slots.GetSlot(EffectType.Emitter);
             // Reset mode sets this to false so that only one spawn pass runs per event; see the
             // end of this method.
             bool keepEmitting = true;
@@ -179,15 +179,15 @@ namespace Core
             {
                 switch (this.emitterSettings.EmitMode)
                 {
-                case EffectKind.kParticleEmisiionContinuosMode_Disable:
+                case EffectKind.kParticleEmissionContinuousMode_Disable:
                     this.emitting = true;
                     keepEmitting = true;
                     break;
-                case EffectKind.kParticleEmisiionContinuosMode_Reset:
+                case EffectKind.kParticleEmissionContinuousMode_Reset:
                     this.emitting = true;
                     keepEmitting = false;
                     break;
-                case EffectKind.kParticleEmisiionContinuosMode_Stop:
+                case EffectKind.kParticleEmissionContinuousMode_Stop:
                     this.emitting = false;
                     this.accumulator = 0f;
                     break;
@@ -224,12 +224,12 @@ namespace Core
                 // Reset mode replaces the accumulated time with exactly one frame, so every event
                 // gives the same burst of about SpawnRate particles. For example, SpawnRate 4
                 // gives an interval of frameTime/4 and four spawns.
-                if (this.emitterSettings.EmitMode == EffectKind.kParticleEmisiionContinuosMode_Reset)
+                if (this.emitterSettings.EmitMode == EffectKind.kParticleEmissionContinuousMode_Reset)
                 {
                     this.accumulator = frameTime;
                 }
                 Geometry.Vector2 current = this.node.Slots.Metrics.Point;
-                Geometry.Vector2 previous = this.node.Slots.Origin2;
+                Geometry.Vector2 previous = this.node.Slots.PreviousPoint;
                 float total = this.accumulator;
                 // SpawnRate counts particles per frame. For example, a frameTime of 1/30 and a
                 // rate of 3 give an interval of 1/90.
@@ -420,7 +420,7 @@ namespace Core
                 // This is the node's rotation angle. It is used both for local-space rotation and
                 // for turning the start velocity.
                 float nodeAngle = GeometryUtil.AngleBetween(center, axisX);
-                Geometry.Vector2 origin = node.Instance.GetPosition();
+                Geometry.Vector2 origin = node.Instance.GetSize();
                 this.tint = node.Slots.Blend;
                 if (this.owner.scaleWithNode)
                 {
@@ -432,10 +432,10 @@ namespace Core
                 this.alignToPath = false;
                 switch (this.owner.angleMode)
                 {
-                case SurfaceKind.kPartileMotionLocalSpace:
+                case SurfaceKind.kParticleMotionLocalSpace:
                     this.rotation += nodeAngle;
                     break;
-                case SurfaceKind.kPartileMotionWorldSpace_Draw:
+                case SurfaceKind.kParticleMotionWorldSpace_Draw:
                     this.alignToPath = true;
                     break;
                 }

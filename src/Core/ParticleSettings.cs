@@ -278,7 +278,7 @@ namespace Core
             public CurveTrack()
             {
                 CurvePoint last = new CurvePoint(1f, 1f);
-                last.SetCurveType(SortKind.bls_Linear);
+                last.SetCurveType(SortKind.Linear);
                 List<CurvePoint> points = new List<CurvePoint>();
                 points.Add(new CurvePoint(0f, 0f));
                 points.Add(last);

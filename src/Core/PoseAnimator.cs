@@ -14,7 +14,7 @@ namespace Core
 		private SceneNode node;
 		private ControlObject overrideObject;
 		private ITransform offsetTransform;
-		private IntValue2 patternIndex;
+		private CounterValue patternIndex;
 		private DataNode patternData;
 		private FlagAndIntValue tiling;
 		private PointState offset;
@@ -33,7 +33,7 @@ namespace Core
 			}
 		}
 
-		public override Vector2 GetPosition()
+		public override Vector2 GetSize()
 		{
 			return this.Drawer.Start;
 		}
@@ -47,7 +47,7 @@ namespace Core
 
 			this.offsetTransform = SessionController.Instance.Factory.GetTransform();
 
-			this.patternIndex = (IntValue2)NodeFactory.Instance.Create(EffectType.Pattern);
+			this.patternIndex = (CounterValue)NodeFactory.Instance.Create(EffectType.Pattern);
 			this.patternData = (DataNode)NodeFactory.Instance.Create(EffectType.PatternData);
 			this.tiling = (FlagAndIntValue)NodeFactory.Instance.Create(EffectType.Tiling);
 			this.offset = (PointState)NodeFactory.Instance.Create(EffectType.Offset);

@@ -78,18 +78,6 @@ namespace Core
         GridTile2,
         Particle,
         None,
-        color = Line,
-        glyph = Control,
-        image = Image,
-        effect = Symbol,
-        text = Group,
-        sequence = SlotTable,
-        action = GridTile,
-        Mesh = Object,
-        win = Tree,
-        Bone = Tree,
-        mesh = GridTile2,
-        CIParticleEmitter = Particle,
     }
     public enum SampleFormat
     {
@@ -129,7 +117,7 @@ namespace Core
     }
     public interface IValueReader
     {
-        bool IsReady();
+        bool ReadBool();
         byte ReadByte();
         short ReadShort();
         int ReadInt();
@@ -193,8 +181,6 @@ namespace Core
         FaceCount = Index,
         DrawMode = Mode,
         Progress = Offset,
-        CIGeometryList = Offset,
-        CIRequiredList = Emitter,
         PathPoint0 = Anchor,
         PathPoint1 = Skew,
         PathPoint2 = Pivot,
@@ -203,7 +189,7 @@ namespace Core
     public interface IBlob
     {
         bool IsLoaded { get; }
-        byte[] Data3 { get; }
+        byte[] Data { get; }
         void Release();
         void Reset();
     }
@@ -237,11 +223,11 @@ namespace Core
         IAudioLink Clone();
         void Connect(IValueReader inStream, IDeviceContext pmd);
     }
-    public enum ResultCode2
+    public enum ResultCode
     {
         /// <summary>
         /// Codes start at 0x1F40 (8000) and count up, so Pending is 8001 and Timeout is 8004. A
-        /// default or zeroed ResultCode2 is 0, which matches none of these and in particular is not
+        /// default or zeroed ResultCode is 0, which matches none of these and in particular is not
         /// Success.
         /// </summary>
         Success = 0x1F40,
@@ -265,7 +251,6 @@ namespace Core
         Custom1,
         Custom2,
         Custom3,
-        Int = Integer,
     }
     public interface IInterpolator
     {
@@ -401,7 +386,7 @@ namespace Core
     {
         None, Linear, Point, Notch,
     }
-    public enum Reflection2
+    public enum MaskMode
     { None, Marker, Overlay, Highlight, Corner }
     public enum WrapMode
     {
@@ -415,7 +400,5 @@ namespace Core
     public enum Falloff
     {
         Start, Middle, Exponential, Custom,
-        start = Start,
-        left = Middle,
     }
 }

@@ -28,10 +28,9 @@ namespace Core
 			{
 				ITransform transform = drawable.GetTransform();
 				ResetTransform(transform);
-				// The position vector is used here as the node's size; the path test runs in the
-				// space set up by ResetTransform.
-				Vector2 size = Instance.GetPosition();
-				result = GeometryUtil.IntersectsPath(size, transform, point);
+				// The path test runs in the space set up by ResetTransform.
+				Vector2 size = Instance.GetSize();
+				result = GeometryUtil.BoxContains(size, transform, point);
 			});
 			return result;
 		}
@@ -50,7 +49,7 @@ namespace Core
 			if ( grid == null ) {
 				return false;
 			}
-			Vector2 cell = Instance.GetPosition();
+			Vector2 cell = Instance.GetSize();
 			bool result = false;
 			MatrixPool.Instance.Scoped(delegate(IDrawable drawable)
 			{
@@ -125,7 +124,7 @@ namespace Core
 				if ( mirror != null ) {
 					ITransform shift = drawable.GetTransform();
 					ITransform scale = drawable.GetTransform();
-					Vector2 size = Instance.GetPosition();
+					Vector2 size = Instance.GetSize();
 					// A non-negative Level zeroes the X shift and a non-negative Order zeroes the
 					// Y shift, so only a mirrored axis is shifted back by the size.
 					if ( mirror.Level >= 0 ) {
@@ -164,7 +163,7 @@ namespace Core
 
 			// Each unit corner offset is scaled by this size, so a 100×50 node gets local corners
 			// (0,0), (100,0), (100,50), (0,50) before transforming.
-			Vector2 offset = Instance.GetPosition();
+			Vector2 offset = Instance.GetSize();
 			Vector2[] corners = new Vector2[cornerOffsets.Length];
 			MatrixPool.Instance.Scoped(delegate(IDrawable drawable)
 			{
@@ -195,16 +194,16 @@ namespace Core
 
 			if ( Instance != null ) {
 				Slots.ApplyRenderState(settings);
-				Reflection2 reflection = Slots.Status.Second;
+				MaskMode reflection = Slots.Status.Second;
 				// The marker outline is drawn before Instance.Update, using the state that
 				// ApplyRenderState has just set.
-				if ( reflection == Reflection2.Marker ) {
+				if ( reflection == MaskMode.Marker ) {
 					MatrixPool.Instance.Scoped(DrawMarkerOutline);
 				}
 				Instance.Update();
 				// Status is read again after Update instead of reusing the earlier value, so a
 				// change made during Update is seen here.
-				if ( Slots.Status.Second == Reflection2.Highlight ) {
+				if ( Slots.Status.Second == MaskMode.Highlight ) {
 					SessionController.Instance.Factory.ClearDepth();
 				}
 			}
@@ -213,7 +212,7 @@ namespace Core
 		private void DrawMarkerOutline(IDrawable drawable)
 		{
 			ITransform transform = drawable.GetTransform();
-			Vector2 size = Instance.GetPosition();
+			Vector2 size = Instance.GetSize();
 			ResetTransform(transform);
 			SessionController.Instance.Factory.EndScene(transform, size);
 		}
@@ -413,10 +412,10 @@ namespace Core
 			int elementIndex = properties.ReadShort();
 			Element element = project.Sequencer.Get(elementIndex);
 			Instance = element == null ? null : element.CreateInstance(this);
-			// The two IsReady calls consume consecutive flags. Their order, hidden first and
+			// The two ReadBool calls consume consecutive flags. Their order, hidden first and
 			// effect second, is part of the format.
-			IsHidden = properties.IsReady();
-			bool hasEffect = properties.IsReady();
+			IsHidden = properties.ReadBool();
+			bool hasEffect = properties.ReadBool();
 			Animations.Load(properties, project);
 			if ( hasEffect )
 			{
@@ -585,7 +584,7 @@ namespace Core
 		private Sequencer[] slots;
 		private ITransform scratch;
 
-		internal Vector2 Origin2 { get; private set; }
+		internal Vector2 PreviousPoint { get; private set; }
 
 		public WrapMode EnabledState { get; private set; }
 
@@ -624,14 +623,14 @@ namespace Core
 					slot.Reset();
 				}
 			}
-			// Origin2 remembers the metrics point before slots advance, and ApplyMovement uses it
+			// PreviousPoint remembers the metrics point before slots advance, and ApplyMovement uses it
 			// to derive the direction of motion.
-			Origin2 = Metrics.Point;
+			PreviousPoint = Metrics.Point;
 		}
 
 		internal bool Tick(float delta, float time)
 		{
-			Origin2 = Metrics.Point;
+			PreviousPoint = Metrics.Point;
 			bool changed = false;
 			foreach ( Sequencer slot in slots )
 			{
@@ -657,7 +656,7 @@ namespace Core
 					slot.Play(null);
 				}
 			}
-			Origin2 = Metrics.Point;
+			PreviousPoint = Metrics.Point;
 		}
 
 		public IBlendable this[EffectType type]
@@ -699,7 +698,7 @@ namespace Core
 		{
 			// While not auto-playing, Auto speed mode uses the angle between the previous and
 			// current metrics points; otherwise it uses the stored speed value.
-			float angle = !SessionController.Instance.AutoPlay && Speed.Mode == LoopMode.Auto ? GeometryUtil.AngleBetween(Origin2, Metrics.Point) : Speed.Value;
+			float angle = !SessionController.Instance.AutoPlay && Speed.Mode == LoopMode.Auto ? GeometryUtil.AngleBetween(PreviousPoint, Metrics.Point) : Speed.Value;
 			GeometryUtil.ComposeTransform(BaseTransform, AnchorY.Point, AnchorX.Point, angle, Metrics.Point);
 		}
 
@@ -769,10 +768,10 @@ namespace Core
 			bool volumeChanged = false;
 			switch ( Status.Second )
 			{
-			case Reflection2.None:
+			case MaskMode.None:
 				channels = ChannelMode.None;
 				break;
-			case Reflection2.Marker:
+			case MaskMode.Marker:
 				channels = ChannelMode.Marker;
 				// In Marker mode the Repeat value drives the settings volume.
 				int volume = Repeat.Value;
@@ -782,10 +781,10 @@ namespace Core
 					volumeChanged = true;
 				}
 				break;
-			case Reflection2.Overlay:
+			case MaskMode.Overlay:
 				channels = ChannelMode.Overlay;
 				break;
-			case Reflection2.Highlight:
+			case MaskMode.Highlight:
 				channels = ChannelMode.Overlay;
 				break;
 			}
@@ -841,7 +840,7 @@ namespace Core
 			slots[6] = new Sequencer(Repeat, true);
 			slots[7] = new Sequencer(Motion, true);
 
-			Status.Second = Reflection2.None;
+			Status.Second = MaskMode.None;
 			Status.Third = WrapMode.Inherit;
 			Status.First = Filter.None;
 
@@ -1019,7 +1018,7 @@ namespace Core
 		{
 			get;
 		}
-		public abstract Vector2 GetPosition();
+		public abstract Vector2 GetSize();
 		internal abstract void Update();
 		internal abstract void Animate(float time);
 		internal virtual void Refresh()

@@ -42,7 +42,7 @@ namespace Core
         {
         }
 
-        public override Vector2 GetPosition()
+        public override Vector2 GetSize()
         {
             float width = element.MeasureNumber(number.Value, style);
             // For Start and Middle the offset is the positive width; any other kind negates it so

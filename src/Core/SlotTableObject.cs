@@ -55,7 +55,7 @@ namespace Core
 		public Color32 Color { get; set; }
 		internal float Spacing { get; private set; }
 
-		public override BufferKind Kind { get { return BufferKind.sequence; } }
+		public override BufferKind Kind { get { return BufferKind.SlotTable; } }
 
 		public SlotTableObject()
 		{
@@ -104,7 +104,7 @@ namespace Core
 			color.Modulate( Color );
 			int digitWidth = format.Left;
 			int spaceWidth = format.Top;
-			bool spaced = ( format.Mode == AnimationMode.monospace );
+			bool spaced = ( format.Mode == AnimationMode.Monospace );
 			float total = 0;
 			List<ControlObject> controls = new List<ControlObject>();
 			List<float> widths = new List<float>();
@@ -115,7 +115,7 @@ namespace Core
 				float width;
 				// In monospace mode the first glyph produced (the last one drawn) keeps its own
 				// width; the others use the fixed digit or comma width.
-				if ( spaced && controls.Count > 0 ) width = kind == ParameterKind.comma ? spaceWidth : digitWidth;
+				if ( spaced && controls.Count > 0 ) width = kind == ParameterKind.Comma ? spaceWidth : digitWidth;
 				else width = control.Start.X;
 				total += width;
 				widths.Insert( 0, width );
@@ -124,12 +124,12 @@ namespace Core
 			float cursor = 0;
 			switch ( format.Kind )
 			{
-			case Falloff.left:
-				// left starts at 0, start also keeps 0, and every other alignment starts at -total
+			case Falloff.Middle:
+				// Middle starts at 0, Start also keeps 0, and every other alignment starts at -total
 				// so the number ends at the origin.
 				cursor = 0;
 				break;
-			case Falloff.start:
+			case Falloff.Start:
 				break;
 			default:
 				cursor = -total;
@@ -164,7 +164,7 @@ namespace Core
 				// int.MinValue stays negative after negation, and its digits then come out
 				// negative.
 				i = -i;
-				negative = j.End == BlendMode.on;
+				negative = j.End == BlendMode.On;
 			}
 
 			// Emits at least one digit, so 0 gives "0". Width caps the digit count; when Fill is
@@ -172,13 +172,13 @@ namespace Core
 			// Start on, a comma comes before every third digit.
 			for ( int n = Math.Max( j.Width, 1 ), x = 0; x < n; x++ )
 			{
-				if ( j.Start == BlendMode.on && x > 0 && x % 3 == 0 ) k( ParameterKind.comma );
+				if ( j.Start == BlendMode.On && x > 0 && x % 3 == 0 ) k( ParameterKind.Comma );
 				k( ( ParameterKind )( i % 10 ) );
 				i /= 10;
-				if ( i <= 0 && j.Fill != BlendMode.on ) break;
+				if ( i <= 0 && j.Fill != BlendMode.On ) break;
 			}
 			// The minus is emitted last, so after reversal it is drawn first.
-			if ( negative ) k( ParameterKind.minus );
+			if ( negative ) k( ParameterKind.Minus );
 		}
 		
 		/// <summary>
@@ -188,14 +188,14 @@ namespace Core
 		{
 			int digitWidth = format.Left;
 			int spaceWidth = format.Top;
-			bool spaced = ( format.Mode == AnimationMode.monospace );
+			bool spaced = ( format.Mode == AnimationMode.Monospace );
 			float total = 0;
 			bool first = true;
 			EmitDigits( value, format, delegate( ParameterKind kind )
 			{
 				ControlObject control = GetSlot( kind );
 				if ( control == null ) return;
-				if ( spaced && !first ) total += kind == ParameterKind.comma ? spaceWidth : digitWidth;
+				if ( spaced && !first ) total += kind == ParameterKind.Comma ? spaceWidth : digitWidth;
 				else total += control.Start.X;
 				first = false;
 			} );

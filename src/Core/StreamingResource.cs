@@ -103,7 +103,7 @@ namespace Core
 			Consumer<StateKind> finish = new Consumer<StateKind>(FinishLoading);
 			// A Pending result leaves the state Loaded, so the same blob is parsed again on the
 			// next Update; data handed to ApplyData has no blob and is not passed again.
-			switch (Parse(mBlob == null ? null : mBlob.Data3))
+			switch (Parse(mBlob == null ? null : mBlob.Data))
 			{
 			case ResultKind.Success:
 				finish(StateKind.Ready);

@@ -147,11 +147,11 @@ namespace Core
             FileFormat.WriteChunkHeader("Max", this.Max);
 
             //最小を許すか
-            this.EnableMin = f.IsReady();
+            this.EnableMin = f.ReadBool();
             FileFormat.WriteChunkHeader("EnableMin", this.EnableMin ? 1 : 0);
 
             //最大を許すか
-            this.EnableMax = f.IsReady();
+            this.EnableMax = f.ReadBool();
             FileFormat.WriteChunkHeader("EnableMax", this.EnableMax ? 1 : 0);
 
             //初期値
@@ -159,7 +159,7 @@ namespace Core
             FileFormat.WriteChunkHeader("DefaultValue", this.DefaultValue);
 
             //最小最大ループを許すかどうか
-            this.Loop = f.IsReady();
+            this.Loop = f.ReadBool();
             FileFormat.WriteChunkHeader("Loop", this.Loop ? 1 : 0);
         }
 

@@ -6,7 +6,7 @@ namespace Core
     public class ThreePartValue : IBlendable
     {
         private Filter first;
-        private Reflection2 second;
+        private MaskMode second;
         private WrapMode third;
 
         public Filter First
@@ -21,7 +21,7 @@ namespace Core
             }
         }
 
-        public Reflection2 Second
+        public MaskMode Second
         {
             get
             {
@@ -95,7 +95,7 @@ namespace Core
         public void Apply(IValueReader reader)
         {
             First = reader.Read<Filter>();
-            Second = reader.Read<Reflection2>();
+            Second = reader.Read<MaskMode>();
             Third = reader.Read<WrapMode>();
         }
     }

@@ -14,7 +14,7 @@ namespace Core
 		private Mode mode; // 描画状態
 
 		public override Element Element { get { return symbol; } }
-		public override Vector2 GetPosition() { return SymbolObject.DefaultPoint.Point; }
+		public override Vector2 GetSize() { return SymbolObject.DefaultPoint.Point; }
 
 		internal TimedBehaviour( SceneNode sceneNode, SymbolObject symbolObject )
 		{

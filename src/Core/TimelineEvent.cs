@@ -105,7 +105,7 @@ namespace Core
 
 			Duration = reader.ReadShort();
 
-			IsEnabled = reader.IsReady();
+			IsEnabled = reader.ReadBool();
 
 			Kind = reader.Read<RenderPass>();
 

@@ -46,7 +46,7 @@ namespace Core
                 VariableBase v = null;
                 // The type flag comes first: false means a numeric variable, true means a flag
                 // variable.
-                if (f.IsReady() == false)
+                if (f.ReadBool() == false)
                 {
                     //値か相対
                     v = new NumericVariable();

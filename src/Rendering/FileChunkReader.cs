@@ -38,7 +38,7 @@ namespace Rendering {
 		/// <summary>
 		/// Returns null until the read completes, so callers must check IsLoaded first.
 		/// </summary>
-		public byte[] Data3 {get {return(loaded ? buffer : null);}}
+		public byte[] Data {get {return(loaded ? buffer : null);}}
 		
 		public void Release() {}
 		

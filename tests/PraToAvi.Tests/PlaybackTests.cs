@@ -23,8 +23,8 @@ namespace PraToAvi.Tests
         private static void PositionTrack(PraWriter w)
         {
             w.Track(EffectType.Metrics, 2);
-            w.Key(0, EffectType.Curve).Vec(0, 0).E(PlayMode.straight).I16(0).U8(0);
-            w.Key(10, EffectType.Curve).Vec(100, 50).E(PlayMode.straight).I16(0);
+            w.Key(0, EffectType.Curve).Vec(0, 0).E(PlayMode.Straight).I16(0).U8(0);
+            w.Key(10, EffectType.Curve).Vec(100, 50).E(PlayMode.Straight).I16(0);
             w.U8(2).F32(0).F32(0).E(SortKind.None).F32(1).F32(1).E(SortKind.Linear);
         }
 
@@ -158,7 +158,7 @@ namespace PraToAvi.Tests
             using (Recorded(w, "pattern", 2))
             {
                 PoseAnimator sprite = (PoseAnimator)Node(1).Instance;
-                Assert.Equal("8,8", At(sprite.GetPosition()));
+                Assert.Equal("8,8", At(sprite.GetSize()));
                 // Mirrored tiles flip within the drawn sprite's texture rectangle: twice its origin
                 // plus its size in the 4x4 texture, 2 * 0.25 + 8 / 4.
                 object spacing = typeof(PoseAnimator).GetField("tileSpacing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sprite);

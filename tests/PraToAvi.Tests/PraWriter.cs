@@ -41,7 +41,7 @@ namespace PraToAvi.Tests
         public PraWriter Start(int width, int height, float frameMs, string headerKey = null, string headerValue = null)
         {
             I32(6386288).I32(20090130).I16(0);
-            Rgba(0x20, 0x40, 0x60, 255).Vec(width, height).I32(0).F32(frameMs).E(ResourceKind.NearNebour);
+            Rgba(0x20, 0x40, 0x60, 255).Vec(width, height).I32(0).F32(frameMs).E(ResourceKind.NearestNeighbor);
             Bool(false).Bool(false).Bool(false).Bool(headerKey != null).Bool(false);
             E(TextEncodingKind.None).E(TextEncodingKind.LightEffect_1);
             return headerKey == null ? this : I16(1).Str(headerKey).Str(headerValue);

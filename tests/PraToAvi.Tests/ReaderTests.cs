@@ -27,17 +27,17 @@ namespace PraToAvi.Tests
         public void OnlyTheByteOneIsTrue()
         {
             BinaryDataReader reader = Open(new PraWriter().U8(1).U8(0).U8(2));
-            Assert.True(reader.IsReady());
-            Assert.False(reader.IsReady());
-            Assert.False(reader.IsReady());
+            Assert.True(reader.ReadBool());
+            Assert.False(reader.ReadBool());
+            Assert.False(reader.ReadBool());
         }
 
         [Fact]
         public void AnEnumTakesTheWidthOfItsLargestValue()
         {
-            BinaryDataReader reader = Open(new PraWriter().U8((int)EffectType.Emitter).I16((int)ResultCode2.Timeout).I32((int)ChannelFlags.Bit30).U8(9));
+            BinaryDataReader reader = Open(new PraWriter().U8((int)EffectType.Emitter).I16((int)ResultCode.Timeout).I32((int)ChannelFlags.Bit30).U8(9));
             Assert.Equal(EffectType.Emitter, reader.Read<EffectType>());
-            Assert.Equal(ResultCode2.Timeout, reader.Read<ResultCode2>());
+            Assert.Equal(ResultCode.Timeout, reader.Read<ResultCode>());
             Assert.Equal(ChannelFlags.Bit30, reader.Read<ChannelFlags>());
             Assert.Equal(9, reader.ReadByte());
         }

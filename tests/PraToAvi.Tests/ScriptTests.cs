@@ -24,7 +24,7 @@ namespace PraToAvi.Tests
             if (rootScript != null) rootScript(w);
             w.I16(2);
             w.I16(1).I16(0).Bool(false).Bool(nodeScript != null).I16(1).I16(1).I16(1);
-            w.Track(EffectType.Metrics, 1).Key(0, EffectType.Curve).Vec(7, 7).E(PlayMode.straight).I16(0).U8(0);
+            w.Track(EffectType.Metrics, 1).Key(0, EffectType.Curve).Vec(7, 7).E(PlayMode.Straight).I16(0).U8(0);
             if (nodeScript != null) nodeScript(w);
             w.I16(0);
             return w.Node(2, 0).I16(0).I16(0);

@@ -2,21 +2,21 @@ namespace Core {
     /// <summary>
     /// An integer parameter with no blending: Blend leaves Value unchanged.
     /// </summary>
-    public class IntValue2 : IBlendable {
+    public class CounterValue : IBlendable {
         private int storedValue;
         public int Value {
             get {return storedValue;}
             set {storedValue = value;}
         }
 
-        public IntValue2() {}
-        public IntValue2(int time) {Value = time;}
+        public CounterValue() {}
+        public CounterValue(int value) {Value = value;}
         
         /// <summary>
-        /// Throws InvalidCastException if the argument is not an IntValue2.
+        /// Throws InvalidCastException if the argument is not a CounterValue.
         /// </summary>
         public void Assign(IBlendable arg) {
-            Value = ((IntValue2) arg).Value;
+            Value = ((CounterValue) arg).Value;
         }
         
         public void Merge(IBlendable arg) {
@@ -28,7 +28,7 @@ namespace Core {
         }
         
         public IBlendable Duplicate() {
-            return new IntValue2(Value);
+            return new CounterValue(Value);
         }
         
         public void Blend(IBlendable arg1, IBlendable arg2, float arg3) {
