@@ -10,10 +10,10 @@ namespace Core {
         internal const float TessellationStep = 3.0f;
         private GridTile2 tile;
         private SceneNode node;
-        private CounterValue cost;          // Параметр для стоимости действия
-        private DataNode startTime;      // Параметр для времени начала действия
-        private PointState progress;     // Параметр для прогресса действия
-        private VectorKeyframe[] pathPoints;   // Четыре точки пути для действия
+        private CounterValue cost;          // Counter slot; kept on the node, not read here
+        private DataNode startTime;      // Data slot; kept on the node, not read here
+        private PointState progress;     // Texture offset, applied in Animate
+        private VectorKeyframe[] pathPoints;   // The four keyframed edges of the patch
         private ITransform transform;
         
         public override Element Element {
@@ -55,7 +55,7 @@ namespace Core {
         }
         
         internal override void Refresh() {
-            // Ничего не делаем
+            // Nothing to refresh
         }
         
         /// <summary>

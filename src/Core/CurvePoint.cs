@@ -83,7 +83,7 @@ namespace Core
 			return previous.Value;
 		}
 
-		// 주어진 시간을 지나는 첫 지점과 그 앞 지점 사이를 보간합니다.
+		// Interpolates between the first point past the time and the point before it.
 		public static float Evaluate(float time, List<CurvePoint> points)
 		{
 			CurvePoint previous = points[0];

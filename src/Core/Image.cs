@@ -96,8 +96,8 @@ namespace Core
 
 		private int symbolIndex = -1;
 		private ReadOnlyResource symbol;
-		private float ratio;
-		private float offset;
+		private float start;
+		private float length;
 
 		public int SymbolIndex
 		{
@@ -118,8 +118,8 @@ namespace Core
 				return symbol;
 			}
 		}
-		public float Ratio { get { return ratio; } set { ratio = value; } }
-		public float Offset { get { return offset; } set { offset = value; } }
+		public float Start { get { return start; } set { start = value; } }
+		public float Length { get { return length; } set { length = value; } }
 
 		public override BufferKind Kind { get { return BufferKind.Symbol; } }
 
@@ -135,8 +135,8 @@ namespace Core
 			base.Read( reader, project );
 			// Goes through the property so the cached resource is cleared.
 			SymbolIndex = reader.ReadShort();
-			ratio = reader.ReadFloat();
-			offset = reader.ReadFloat();
+			start = reader.ReadFloat();
+			length = reader.ReadFloat();
 		}
 	}
    

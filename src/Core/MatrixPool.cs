@@ -4,36 +4,36 @@ using Geometry;
 namespace Core
 {
     /// <summary>
-    /// 暂存Direct3D变换矩阵的池
+    /// A pool of scratch Direct3D transforms
     /// </summary>
     internal class MatrixPool : IDrawable
     {
-        // 暂存变换矩阵的上限
+        // Most scratch transforms in use at once
         private const int Capacity = 16;
-        // 暂存的变换矩阵
+        // The scratch transforms
         private ITransform[] transforms;
-        // 使用中的变换矩阵数
+        // Number of scratch transforms in use
         private int depth;
-        // 当前的绘制变换
+        // The current draw transform
         private ITransform current;
-        // 唯一的实例
+        // The only instance
         private static MatrixPool instance = new MatrixPool();
         /// <summary>
-        /// 唯一的实例
+        /// The only instance
         /// </summary>
         public static MatrixPool Instance { get { return instance; } }
         /// <summary>
-        /// 当前的绘制变换
+        /// The current draw transform
         /// </summary>
         public ITransform Current { get { return current; } private set { current = value; } }
         /// <summary>
-        /// 构建
+        /// Builds the pool
         /// </summary>
         private MatrixPool()
         {
             // Runs once, when the static instance is first touched.
             IAudioEngine factory = SessionController.Instance.Factory;
-            //生成暂存的变换矩阵
+            // Creates the scratch transforms
             transforms = new ITransform[Capacity];
             for (int index = 0; index < transforms.Length; index++)
             {
@@ -41,31 +41,31 @@ namespace Core
                 // Scoped releasing them.
                 transforms[index] = factory.GetTransform();
             }
-            // 当前的绘制变换
+            // The current draw transform
             Current = factory.GetTransform();
             Current.LoadIdentity();
         }
         /// <summary>
-        /// 取使用中的变换矩阵数
+        /// Gets the number of scratch transforms in use
         /// </summary>
-        /// <returns>使用中的变换矩阵数</returns>
+        /// <returns>The number of scratch transforms in use</returns>
         public int GetDepth()
         {
             return depth;
         }
         /// <summary>
-        /// 设置使用中的变换矩阵数
+        /// Sets the number of scratch transforms in use
         /// </summary>
-        /// <param name="value">设置值</param>
-        /// <returns>设置值</returns>
+        /// <param name="value">The new number</param>
+        /// <returns>The new number</returns>
         public int SetDepth(int value)
         {
             return depth = value;
         }
         /// <summary>
-        /// 取暂存的变换矩阵
+        /// Takes the next scratch transform
         /// </summary>
-        /// <returns>暂存的变换矩阵</returns>
+        /// <returns>A scratch transform</returns>
         public ITransform GetTransform()
         {
             // Returned transforms keep whatever matrix they last held, so callers must set them
@@ -74,14 +74,14 @@ namespace Core
             return transforms[depth - 1];
         }
         /// <summary>
-        /// 执行处理，结束后恢复使用中的变换矩阵数
+        /// Runs the action, then restores the number of scratch transforms in use
         /// </summary>
-        /// <param name="action">处理</param>
+        /// <param name="action">The action</param>
         public void Scoped(Action<IDrawable> action)
         {
             int saved = GetDepth();
             // If the action throws, the depth is not restored.
-            action((IDrawable)this);
+            action(this);
             SetDepth(saved);
         }
     }

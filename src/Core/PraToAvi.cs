@@ -177,8 +177,8 @@ namespace Core
         Segment = Reference,
         NumberValue = Order,
         NumberStyle = Composite,
-        FaceStart = Duration,
-        FaceCount = Index,
+        Volume = Duration,
+        Pan = Index,
         DrawMode = Mode,
         Progress = Offset,
         PathPoint0 = Anchor,
@@ -211,8 +211,8 @@ namespace Core
     }
     public interface IEffectPass
     {
-        void Apply(Geometry.Vector2 qModelRot);
-        void Render(int iFrame, Geometry.ITransform qModelRot, Geometry.Color32 vecModelPos);
+        void Apply(Geometry.Vector2 size);
+        void Render(int index, Geometry.ITransform transform, Geometry.Color32 color);
         void Dispose();
     }
     public interface IAudioLink
@@ -221,7 +221,7 @@ namespace Core
         /// Clone returns a new link that can be connected to a different reader and context.
         /// </summary>
         IAudioLink Clone();
-        void Connect(IValueReader inStream, IDeviceContext pmd);
+        void Connect(IValueReader reader, IDeviceContext context);
     }
     public enum ResultCode
     {
@@ -255,11 +255,11 @@ namespace Core
     public interface IInterpolator
     {
         /// <summary>
-        /// fX is evaluated against the two curve points given, so their order matters to the
+        /// The time is evaluated against the two curve points given, so their order matters to the
         /// result.
         /// </summary>
-        float Interpolate(float fX, CurvePoint pusFace1, CurvePoint pusFace2);
-        void Apply(IValueReader inStream);
+        float Interpolate(float time, CurvePoint from, CurvePoint to);
+        void Apply(IValueReader reader);
     }
     public enum RenderMode
     {
@@ -280,31 +280,30 @@ namespace Core
     public interface IAudioEngine
     {
         Geometry.ITransform GetTransform();
-        IBlob OpenBlob(Project txt, string name);
+        IBlob OpenBlob(Project project, string name);
         IEffectPass CreateEffectPass(int index);
         IBatch CreateBatch(int index);
-        IAudioCursor CreateCursor(int index, ReadOnlyResource face);
+        IAudioCursor CreateCursor(int index, ReadOnlyResource sound);
         IEffectHost CreateSource(int index);
         /// <summary>
-        /// The parameters are positional and unnamed, so callers must keep the order count, kind,
-        /// then the two trailing ints.
+        /// A mesh writer for the element, with room for the given vertices and indices.
         /// </summary>
-        IBufferWriter CreateWriter(int p0, FlagKind p1, int p2, int p3);
-        TextureBase OpenFile(Project txt, string name, Geometry.IntPoint vecCharScale);
-        ReadOnlyResource ReadText(Project txt, string name);
-        void EndScene(Geometry.ITransform qCamRot, Geometry.Vector2 vecCamPos);
+        IBufferWriter CreateWriter(int index, FlagKind usage, int vertexCount, int indexCount);
+        TextureBase OpenFile(Project project, string name, Geometry.IntPoint cellSize);
+        ReadOnlyResource ReadText(Project project, string name);
+        void EndScene(Geometry.ITransform transform, Geometry.Vector2 size);
         void ClearDepth();
-        void SetName(string sWorkPath);
+        void SetName(string text);
         void Shutdown();
     }
     public interface IAudioCursor
     {
-        void SetPan(int iFrame);
-        void Skip(int iFrame);
-        void SetVolume(int iIndex, float fValue, bool bForce);
-        void SetVolume(int iIndex1, float fValue1, float fValue2, bool bForce);
+        void SetPan(int pan);
+        void SetVolume(int volume);
+        void Play(int index, float start, bool looping);
+        void Play(int index, float start, float length, bool looping);
         void Reset();
-        void Render(Geometry.ITransform facePlatformRot, int faceID, int blendFrame);
+        void Render(Geometry.ITransform transform, int volume, int pan);
         void Dispose();
     }
     public interface IHasResource
@@ -359,14 +358,13 @@ namespace Core
     }
     public interface IBlendable
     {
-        void Assign(IBlendable pOther);
-        void Merge(IBlendable pOther);
+        void Assign(IBlendable other);
+        void Merge(IBlendable other);
         /// <summary>
-        /// Blend takes two sources and one weight, so which source the weight favours is up to each
-        /// implementation.
+        /// Blend sets this value between start (amount 0) and target (amount 1).
         /// </summary>
-        void Blend(IBlendable pOther1, IBlendable pOther2, float arg1);
-        void Apply(IValueReader inStream);
+        void Blend(IBlendable target, IBlendable start, float amount);
+        void Apply(IValueReader reader);
         /// <summary>
         /// Duplicate returns a separate IBlendable, so later Assign or Merge calls on it do not go
         /// through this one.

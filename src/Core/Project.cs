@@ -133,7 +133,7 @@ namespace Core
 			Automation = new VariableScope();
 		}
 
-		// 공유 가능한 데이터는 참조하고 진행 상태만 새로 만듭니다.
+		// Shares the data that can be shared and makes only the playback state anew.
 		private Project(Project other)
 		{
 			mIsClone = true;

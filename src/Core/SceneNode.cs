@@ -6,15 +6,15 @@ using System.Collections.ObjectModel;
 namespace Core
 {
 	/// <summary>
-	/// Узел сцены
+	/// A node of the scene tree
 	/// </summary>
 	public class SceneNode
 	{
 		#region HitTest
 		/// <summary>
-		/// Проверяет, попадает ли точка в область узла
+		/// Tells whether the point lies inside the node's box
 		/// </summary>
-		/// <param name="point">Координаты точки</param>
+		/// <param name="point">The point</param>
 		public bool ContainsPoint(Vector2 point)
 		{
 			if ( Instance == null ) {
@@ -220,7 +220,7 @@ namespace Core
 
 		#region Constructors
 		/// <summary>
-		/// Создаёт узел с заданным именем, родителем и индексом элемента
+		/// Creates a node with the given label, parent and element index
 		/// </summary>
 		public SceneNode(string label,
 		                           SceneNode parentNode,
@@ -470,7 +470,7 @@ namespace Core
 		}
 
 		/// <summary>
-		/// Родительский узел
+		/// The parent node
 		/// </summary>
 		public SceneNode Parent
 		{
@@ -863,7 +863,7 @@ namespace Core
 
 
 	/// <summary>
-	/// Контейнер состояний
+	/// The tracks of one animation, by slot
 	/// </summary>
 	public class AnimationClip
 	{
@@ -883,7 +883,7 @@ namespace Core
 		}
 
 		/// <summary>
-		/// Создает контейнер состояний
+		/// Creates an empty clip
 		/// </summary>
 		public AnimationClip()
 		{

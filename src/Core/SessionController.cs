@@ -135,7 +135,7 @@ namespace Core
 				mPending.Update();
 				if (mPending.IsReady)
 				{
-					// 불러오기가 끝나면 현재 프로젝트를 교체합니다.
+					// Once loaded, the source replaces the current project.
 					if (CurrentProject != null)
 					{
 						CurrentProject.Reset();

@@ -57,7 +57,7 @@ namespace Core
 		{
 			if (IsReady) return;
 
-			// 불러오기 전이거나 실패한 경우에만 다시 요청합니다.
+			// Only a resource not yet loaded, or one that failed, is requested again.
 			if (State != StateKind.Unloaded && State != StateKind.Failed) return;
 
 			IAudioEngine engine = SessionController.Instance.Factory;

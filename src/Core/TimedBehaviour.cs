@@ -2,16 +2,16 @@ using Geometry;
 
 namespace Core
 {
-	// オブジェクトのグラフィックス処理を受け持つクラス
+	// Plays a sound element's sound when the node's play-mode key fires.
 	internal class TimedBehaviour : ElementInstance
 	{
 		private SceneNode node;
 		private SymbolObject symbol;
 		private IAudioCursor cursor;
-		private IntValue faceStart, faceCount; // 面開始, 面数
-		private EnumSetting drawMode;
+		private IntValue volume, pan;
+		private EnumSetting playMode;
 		private bool pending;
-		private Mode mode; // 描画状態
+		private Mode mode;
 
 		public override Element Element { get { return symbol; } }
 		public override Vector2 GetSize() { return SymbolObject.DefaultPoint.Point; }
@@ -20,52 +20,51 @@ namespace Core
 		{
 			node = sceneNode;
 			symbol = symbolObject;
-			faceStart = (IntValue)(NodeFactory.Instance.Create( EffectType.FaceStart ));
-			faceCount = (IntValue)(NodeFactory.Instance.Create( EffectType.FaceCount ));
-			drawMode = (EnumSetting)(NodeFactory.Instance.Create( EffectType.DrawMode ));
+			volume = (IntValue)NodeFactory.Instance.Create( EffectType.Volume );
+			pan = (IntValue)NodeFactory.Instance.Create( EffectType.Pan );
+			playMode = (EnumSetting)NodeFactory.Instance.Create( EffectType.DrawMode );
 			// Existing slots on the node are dropped, and only these three remain.
 			node.Slots.ClearExtraSlots();
-			node.Slots.SetSlot( EffectType.FaceStart, faceStart );
-			node.Slots.SetSlot( EffectType.FaceCount, faceCount );
-			node.Slots.SetSlot( EffectType.DrawMode, drawMode );
+			node.Slots.SetSlot( EffectType.Volume, volume );
+			node.Slots.SetSlot( EffectType.Pan, pan );
+			node.Slots.SetSlot( EffectType.DrawMode, playMode );
 		}
 
 		internal override void Refresh()
 		{
-			// Drops any pending draw-mode change and rewinds the cursor if one was created.
+			// Drops any pending play-mode change and rewinds the cursor if one was created.
 			pending = false;
 			mode = Mode.None;
 			if( cursor != null ) cursor.Reset();
 		}
 
-		private void ApplyVolume( bool flipped )
+		private void Play( bool looping )
 		{
-			// A negative Offset selects the overload without one.
-			if( symbol.Offset >= 0 ) cursor.SetVolume( node.ElementId, symbol.Ratio, symbol.Offset, flipped );
-			else cursor.SetVolume( node.ElementId, symbol.Ratio, flipped );
+			// A negative Length selects the overload without one, which plays to the end.
+			if( symbol.Length >= 0 ) cursor.Play( node.ElementId, symbol.Start, symbol.Length, looping );
+			else cursor.Play( node.ElementId, symbol.Start, looping );
 		}
 
-		// 描画
 		internal override void Update()
 		{
 			// The cursor is created on the first Update.
 			if( cursor == null ) cursor = SessionController.Instance.Factory.CreateCursor( 0, symbol.Symbol );
-			var start = faceStart.Value; var count = faceCount.Value;
-			cursor.Skip( start ); cursor.SetPan( count ); // 面数データ取得
-			// A fired draw-mode change waits while AutoPlay is on, then is applied once: Right
-			// plays unflipped, Left flipped, and Dead rewinds.
+			var volumeLevel = volume.Value; var panLevel = pan.Value;
+			cursor.SetVolume( volumeLevel ); cursor.SetPan( panLevel );
+			// A fired play-mode change waits while AutoPlay is on, then is applied once: Right
+			// plays once, Left loops, and Dead rewinds.
 			if( SessionController.Instance.AutoPlay == false && pending )
 			{
 				switch( mode )
 				{
-				case Mode.Right: ApplyVolume( false ); break;
-				case Mode.Left: ApplyVolume( true ); break;
+				case Mode.Right: Play( false ); break;
+				case Mode.Left: Play( true ); break;
 				case Mode.Dead: cursor.Reset(); break;
 				}
 				pending = false;
 				mode = Mode.None;
 			}
-			cursor.Render( node.Transform, start, count );
+			cursor.Render( node.Transform, volumeLevel, panLevel );
 		}
 
 		internal override void Animate( float elapsed )
@@ -75,7 +74,7 @@ namespace Core
 			{
 				// Remembered here and applied in Update.
 				pending = true;
-				mode = drawMode.Value; // 描画状態取得
+				mode = playMode.Value;
 			}
 		}
 	}

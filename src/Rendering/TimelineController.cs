@@ -31,26 +31,26 @@ namespace Rendering {
         /// <summary>
         /// Scales the integer by 0.001, so 500 gives a pan of 0.5.
         /// </summary>
-        public void SetPan(int corner) {
-            player.Pan = 0.001f * corner;
+        public void SetPan(int pan) {
+            player.Pan = 0.001f * pan;
         }
         
         /// <summary>
         /// Sets the volume with the same 0.001 scale, so 1000 gives 1.0.
         /// </summary>
-        public void Skip(int corner) {
-            player.Volume = 0.001f * corner;
+        public void SetVolume(int volume) {
+            player.Volume = 0.001f * volume;
         }
 
         
         /// <summary>
         /// Both overloads ignore their first argument and pass the rest to Start.
         /// </summary>
-        public void SetVolume(int arg1, float arg2, bool arg3) {
-            player.Start(arg2, arg3);
+        public void Play(int index, float start, bool looping) {
+            player.Start(start, looping);
         }
-        public void SetVolume(int arg1, float arg2, float arg3, bool arg4) {
-            player.Start(arg2, arg3, arg4);
+        public void Play(int index, float start, float length, bool looping) {
+            player.Start(start, length, looping);
         }
         
         public void Reset() {

@@ -125,7 +125,7 @@ namespace PraToAvi.Tests
                 Program.MainForm = dialog;
                 TimelineController sound = (TimelineController)SessionController.Instance.Factory.CreateCursor(0, new NullResource(Path.Combine(Folder, "beep.wav")));
                 Assert.True(sound.IsFinished);
-                sound.SetVolume(0, 0f, false);
+                sound.Play(0, 0f, false);
                 Assert.False(sound.IsFinished);
                 sound.Reset();
                 Assert.True(sound.IsFinished);
