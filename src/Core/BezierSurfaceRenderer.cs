@@ -14,7 +14,7 @@ namespace Core {
         private DataNode startTime;      // Data slot; kept on the node, not read here
         private PointState progress;     // Texture offset, applied in Animate
         private VectorKeyframe[] pathPoints;   // The four keyframed edges of the patch
-        private ITransform transform;
+        private ITransform uvTransform;
         
         public override Element Element {
             get {return tile;}
@@ -24,34 +24,34 @@ namespace Core {
             return tile.Extent;
         }
         
-        internal BezierSurfaceRenderer(SceneNode player, GridTile2 type) {
-            node = player;
-            tile = type;
-            transform = SessionController.Instance.Factory.GetTransform();
-            transform.LoadIdentity();
+        internal BezierSurfaceRenderer(SceneNode node, GridTile2 tile) {
+            this.node = node;
+            this.tile = tile;
+            uvTransform = SessionController.Instance.Factory.GetTransform();
+            uvTransform.LoadIdentity();
 
-            NodeFactory dg = NodeFactory.Instance;
+            NodeFactory factory = NodeFactory.Instance;
             
-            cost = (CounterValue) dg.Create(EffectType.Cost);
-            startTime = (DataNode) dg.Create(EffectType.StartTime);
-            progress = (PointState) dg.Create(EffectType.Progress);
+            cost = (CounterValue) factory.Create(EffectType.Cost);
+            startTime = (DataNode) factory.Create(EffectType.StartTime);
+            progress = (PointState) factory.Create(EffectType.Progress);
             pathPoints = new VectorKeyframe[4];
-            pathPoints[0] = (VectorKeyframe) dg.Create(EffectType.PathPoint0);
-            pathPoints[1] = (VectorKeyframe) dg.Create(EffectType.PathPoint1);
-            pathPoints[2] = (VectorKeyframe) dg.Create(EffectType.PathPoint2);
-            pathPoints[3] = (VectorKeyframe) dg.Create(EffectType.PathPoint3);
+            pathPoints[0] = (VectorKeyframe) factory.Create(EffectType.PathPoint0);
+            pathPoints[1] = (VectorKeyframe) factory.Create(EffectType.PathPoint1);
+            pathPoints[2] = (VectorKeyframe) factory.Create(EffectType.PathPoint2);
+            pathPoints[3] = (VectorKeyframe) factory.Create(EffectType.PathPoint3);
 
-            NodeSlots pmap = node.Slots;
+            NodeSlots slots = node.Slots;
             // Clears old extra slots first, so that only this renderer's seven parameters stay on
             // the node.
-            pmap.ClearExtraSlots();
-            pmap.SetSlot(EffectType.Cost, cost);
-            pmap.SetSlot(EffectType.StartTime, startTime);
-            pmap.SetSlot(EffectType.Progress, progress);
-            pmap.SetSlot(EffectType.PathPoint0, pathPoints[0]);
-            pmap.SetSlot(EffectType.PathPoint1, pathPoints[1]);
-            pmap.SetSlot(EffectType.PathPoint2, pathPoints[2]);
-            pmap.SetSlot(EffectType.PathPoint3, pathPoints[3]);
+            slots.ClearExtraSlots();
+            slots.SetSlot(EffectType.Cost, cost);
+            slots.SetSlot(EffectType.StartTime, startTime);
+            slots.SetSlot(EffectType.Progress, progress);
+            slots.SetSlot(EffectType.PathPoint0, pathPoints[0]);
+            slots.SetSlot(EffectType.PathPoint1, pathPoints[1]);
+            slots.SetSlot(EffectType.PathPoint2, pathPoints[2]);
+            slots.SetSlot(EffectType.PathPoint3, pathPoints[3]);
         }
         
         internal override void Refresh() {
@@ -62,53 +62,53 @@ namespace Core {
         /// Writes (Rows+1)*(Columns+1) vertices in row-major order. For example, a 2x3 grid gives
         /// 12 vertices, indexed 0 to 11.
         /// </summary>
-        private void BuildSurface(ITransform res, Color32 arg2) {
+        private void BuildSurface(ITransform transform, Color32 color) {
             
-            IBufferWriter eff = tile.Mesh;
+            IBufferWriter mesh = tile.Mesh;
             
-            if(eff != null) {
-                eff.Lock(node.ElementId);
+            if(mesh != null) {
+                mesh.Lock(node.ElementId);
                 
                 VectorKeyframe[] points = pathPoints;
-                int pcount1 = tile.GridSize.X;
-                int pcount2 = tile.GridSize.Y;
-                int fullcount = 0;
+                int columns = tile.GridSize.X;
+                int rows = tile.GridSize.Y;
+                int vertex = 0;
                 
-                for(int i = 0; i <= pcount2; ++i) {
+                for(int i = 0; i <= rows; ++i) {
                     // Rows is the divisor, so a grid with zero rows gives NaN parameters; the same
                     // holds for Columns below.
-                    float step = (float) i / pcount2;
-                    // The left and right control curves come from the A/C points of keyframes 0 to
-                    // 3 and 1 to 2 at this row's parameter.
-                    Vector2 newEnter = GeometryUtil.ScaledHermite(points[0].PointA, points[0].PointC, points[3].PointA, points[3].PointC, step, TessellationStep);
-                    Vector2 newExit = GeometryUtil.ScaledHermite(points[1].PointA, points[1].PointC, points[2].PointA, points[2].PointC, step, TessellationStep);
+                    float step = (float) i / rows;
+                    // The row's two ends lie on the curves through the A/C points of keyframes 0 to 3
+                    // and 1 to 2 at this row's parameter.
+                    Vector2 rowStart = GeometryUtil.ScaledHermite(points[0].PointA, points[0].PointC, points[3].PointA, points[3].PointC, step, TessellationStep);
+                    Vector2 rowEnd = GeometryUtil.ScaledHermite(points[1].PointA, points[1].PointC, points[2].PointA, points[2].PointC, step, TessellationStep);
                     
                     // Lerps the B points between keyframes 0 and 3; at step 0.5 the result is
                     // their midpoint.
-                    Vector2 line1 = points[3].PointB;
-                    line1.Subtract(points[0].PointB);
-                    line1.Scale(step);
-                    line1.Add(points[0].PointB);
+                    Vector2 startTangent = points[3].PointB;
+                    startTangent.Subtract(points[0].PointB);
+                    startTangent.Scale(step);
+                    startTangent.Add(points[0].PointB);
                     
-                    Vector2 line2 = points[2].PointB;
-                    line2.Subtract(points[1].PointB);
-                    line2.Scale(step);
-                    line2.Add(points[1].PointB);
+                    Vector2 endTangent = points[2].PointB;
+                    endTangent.Subtract(points[1].PointB);
+                    endTangent.Scale(step);
+                    endTangent.Add(points[1].PointB);
                     
-                    for(int j = 0; j <= pcount1; ++j) {
-                        eff.SetPosition(
-                            fullcount, 
-                            GeometryUtil.ScaledHermite(newEnter, line1, newExit, line2, (float) j / pcount1, TessellationStep)
+                    for(int j = 0; j <= columns; ++j) {
+                        mesh.SetPosition(
+                            vertex, 
+                            GeometryUtil.ScaledHermite(rowStart, startTangent, rowEnd, endTangent, (float) j / columns, TessellationStep)
                         );
-                        ++fullcount;
+                        ++vertex;
                     }
                 }
                 
-                eff.Unlock();
+                mesh.Unlock();
             }
 
             // Draws even when the tile has no mesh, using whatever vertex data it already holds.
-            tile.Draw(node.ElementId, res, arg2, transform);
+            tile.Draw(node.ElementId, transform, color, uvTransform);
         }
         
         internal override void Update() {
@@ -116,11 +116,11 @@ namespace Core {
         }
 
         /// <summary>
-        /// Moves the transform by the current progress point; arg1 is not used.
+        /// Moves the texture by the current progress point; elapsed is not used.
         /// </summary>
-        internal override void Animate(float arg1) {
-            PointState remItem = (PointState) node.Slots[EffectType.Progress];
-            transform.Offset(remItem.Point);
+        internal override void Animate(float elapsed) {
+            PointState offset = (PointState) node.Slots[EffectType.Progress];
+            uvTransform.Offset(offset.Point);
         }
     }
 }

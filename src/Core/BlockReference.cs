@@ -35,7 +35,7 @@ namespace Core
 		public override void Read(IValueReader collectionPackage, IDeviceContext temp)
 		{
 			int index = collectionPackage.ReadShort();
-			this.Value = temp.Spatial.Get(index);
+			this.Value = temp.Calls.Get(index);
 		}
 
 		public override Command Clone()

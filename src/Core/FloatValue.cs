@@ -2,11 +2,11 @@ namespace Core
 {
 	public class FloatValue : IBlendable
 	{
-		private float	harf;
+		private float	value;
 		public float Value
 		{
-			get { return this.harf; }
-			set { this.harf = value; }
+			get { return this.value; }
+			set { this.value = value; }
 		}
 
 		public FloatValue():this(0f)

@@ -4,11 +4,11 @@ namespace Core
 {
 	public class IntPointValue : IBlendable
 	{
-		private IntPoint posHead;
+		private IntPoint value;
 		public IntPoint Value
 		{
-			get { return this.posHead; }
-			set { this.posHead = value; }
+			get { return this.value; }
+			set { this.value = value; }
 		}
 
 		public IntPointValue():this(IntPoint.Zero)
@@ -25,8 +25,8 @@ namespace Core
 		}
 		public void Assign(IBlendable b)
 		{
-			IntPointValue kx = (IntPointValue)b;
-			this.Value = kx.Value;
+			IntPointValue source = (IntPointValue)b;
+			this.Value = source.Value;
 		}
 
 		public void Merge(IBlendable value)

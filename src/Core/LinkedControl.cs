@@ -5,18 +5,18 @@ namespace Core
     ///////////////////////////////////
     internal class LinkedControl : ElementInstance
     {
-        private SceneNode imageInfo;
-        private TreeNode dheBase;
+        private SceneNode scene;
+        private TreeNode node;
 
         public SceneNode Scene
         {
             get
             {
-                return imageInfo;
+                return scene;
             }
             private set
             {
-                imageInfo = value;
+                scene = value;
             }
         }
 
@@ -24,11 +24,11 @@ namespace Core
         {
             get
             {
-                return dheBase;
+                return node;
             }
             set
             {
-                this.dheBase = value;
+                this.node = value;
             }
         }
 
@@ -48,10 +48,10 @@ namespace Core
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        internal LinkedControl(SceneNode ii, TreeNode h)
+        internal LinkedControl(SceneNode scene, TreeNode node)
         {
-            this.Scene = ii;
-            this.Node = h;
+            this.Scene = scene;
+            this.Node = node;
             // Constructing a link empties the slots of the scene it is given, so any slots set up
             // beforehand are lost.
             this.Scene.Slots.ClearExtraSlots();

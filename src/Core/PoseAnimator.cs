@@ -65,19 +65,19 @@ namespace Core
 			this.overrideObject = null;
 		}
 
-		private void DrawTiles(ITransform material, Color32 color)
+		private void DrawTiles(ITransform transform, Color32 color)
 		{
 			PoseRenderState state = new PoseRenderState();
-			state.material = material;
-			state.transform = color;
+			state.transform = transform;
+			state.color = color;
 			state.owner = this;
-			state.targetNode = this.Drawer;
+			state.drawer = this.Drawer;
 			state.slotIndex = this.node.ElementId;
 
 			// A single 1x1 tile is drawn directly without taking pooled transforms.
 			if (this.tiling.Order == 1 && this.tiling.Level == 1)
 			{
-				state.targetNode.DrawLinePair(state.slotIndex, state.material, this.offsetTransform, state.transform);
+				state.drawer.DrawLinePair(state.slotIndex, state.transform, this.offsetTransform, state.color);
 				return;
 			}
 
@@ -120,11 +120,11 @@ namespace Core
 
 		private sealed class PoseRenderState
 		{
-			public ControlObject targetNode;
+			public ControlObject drawer;
 			public int slotIndex;
 			public PoseAnimator owner;
-			public ITransform material;
-			public Color32 transform;
+			public ITransform transform;
+			public Color32 color;
 
 			/// <summary>
 			/// Runs inside a pooled scope, so the transforms it gets are only valid during this
@@ -184,8 +184,8 @@ namespace Core
 					for (int column = 0; column < columns; column++)
 					{
 						cell.Translate(column * stepX, row * stepY);
-						cell.Multiply(material);
-						targetNode.DrawLinePair(slotIndex, cell, owner.tileTransforms[rowMirror | columnMirror], transform);
+						cell.Multiply(transform);
+						drawer.DrawLinePair(slotIndex, cell, owner.tileTransforms[rowMirror | columnMirror], color);
 						// Toggling with mirrorX alternates plain and mirrored columns; it stays 0
 						// when mirroring is off.
 						columnMirror ^= mirrorX;

@@ -205,8 +205,8 @@ namespace Core
     public interface IDeviceContext
     {
         SceneNode Primary { get; }
-        VariableList Listener { get; }
-        CallList Spatial { get; }
+        VariableList Variables { get; }
+        CallList Calls { get; }
         Project Owner { get; }
     }
     public interface IEffectPass

@@ -6,13 +6,13 @@ namespace Core
     public class SceneGraph : IDeviceContext
     {
         private SceneNode scene;
-        private CallList objectIndex;
+        private CallList calls;
         private Project root;
-        private CommandBlock propertyIndex;
-        private VariableList linkIndex;
+        private CommandBlock script;
+        private VariableList variables;
         SceneNode IDeviceContext.Primary { get { return Scene; } }
-        VariableList IDeviceContext.Listener { get { return LinkIndex; } }
-        CallList IDeviceContext.Spatial { get { return ObjectIndex; } }
+        VariableList IDeviceContext.Variables { get { return Variables; } }
+        CallList IDeviceContext.Calls { get { return Calls; } }
         Project IDeviceContext.Owner { get { return Root; } }
 
         public SceneNode Scene
@@ -21,10 +21,10 @@ namespace Core
             set { this.scene = value; }
         }
 
-        public CallList ObjectIndex
+        public CallList Calls
         {
-            get { return this.objectIndex; }
-            private set { this.objectIndex = value; }
+            get { return this.calls; }
+            private set { this.calls = value; }
         }
 
         public Project Root
@@ -33,58 +33,58 @@ namespace Core
             private set { this.root = value; }
         }
 
-        public CommandBlock PropertyIndex
+        public CommandBlock Script
         {
-            get { return this.propertyIndex; }
-            private set { this.propertyIndex = value; }
+            get { return this.script; }
+            private set { this.script = value; }
         }
 
-        public VariableList LinkIndex
+        public VariableList Variables
         {
-            get { return this.linkIndex; }
-            private set { this.linkIndex = value; }
+            get { return this.variables; }
+            private set { this.variables = value; }
         }
 
         public SceneGraph(SceneNode scene, Project root)
         {
             this.Scene = scene;
             this.Root = root;
-            this.ObjectIndex = new CallList();
-            this.PropertyIndex = new CommandBlock();
-            this.LinkIndex = new VariableList();
+            this.Calls = new CallList();
+            this.Script = new CommandBlock();
+            this.Variables = new VariableList();
         }
 
-        private SceneGraph(SceneNode scene, Project root, CommandBlock propertyIndex, VariableList linkIndex, CallList objectIndex)
+        private SceneGraph(SceneNode scene, Project root, CommandBlock script, VariableList variables, CallList calls)
         {
             this.Scene = scene;
             this.Root = root;
-            this.PropertyIndex = propertyIndex;
-            this.LinkIndex = linkIndex;
-            this.ObjectIndex = objectIndex;
+            this.Script = script;
+            this.Variables = variables;
+            this.Calls = calls;
         }
 
         public void SetRoot(Project root)
         {
             this.Root = root;
-            this.PropertyIndex.Execute(this);
+            this.Script.Execute(this);
         }
 
         public SceneGraph CreateChild(SceneNode scene, Project root)
         {
-            SceneGraph child = new SceneGraph(scene, root, (CommandBlock) this.PropertyIndex.Clone(), this.LinkIndex.Clone(), this.ObjectIndex);
+            SceneGraph child = new SceneGraph(scene, root, (CommandBlock) this.Script.Clone(), this.Variables.Clone(), this.Calls);
             Projection<VariableBase, VariableBase> remap = delegate (VariableBase variable) {
                 if (variable == null)
                 {
                     return null;
                 }
-                int index = this.LinkIndex.IndexOf(variable);
+                int index = this.Variables.IndexOf(variable);
                 if (index != -1)
                 {
-                    return child.LinkIndex.Get(index);
+                    return child.Variables.Get(index);
                 }
                 return variable;
             };
-            child.PropertyIndex.AllCommands(delegate (Command command) {
+            child.Script.AllCommands(delegate (Command command) {
                 CommandGroup group = command as CommandGroup;
                 if (group == null)
                 {
@@ -117,9 +117,9 @@ namespace Core
 
         public void Deserialize(IValueReader reader)
         {
-            this.LinkIndex.ReadVariables(reader);
-            this.ObjectIndex.ReadCalls(reader, this);
-            this.PropertyIndex.Read(reader, this);
+            this.Variables.ReadVariables(reader);
+            this.Calls.ReadCalls(reader, this);
+            this.Script.Read(reader, this);
         }
     }
 }

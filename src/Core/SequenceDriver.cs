@@ -114,21 +114,21 @@ namespace Core {
         /// Queued callbacks become children of the new glyph run, so each callback attaches only to
         /// the next emitted run.
         /// </summary>
-        internal void Emit(IPoseTarget br, Color32 coord) {
-            GlyphRun npt = new GlyphRun(br, coord);
-            pendingVisitors.ForEach(delegate(IVisitor qet) { npt.AddChild(qet); });
+        internal void Emit(IPoseTarget glyph, Color32 color) {
+            GlyphRun run = new GlyphRun(glyph, color);
+            pendingVisitors.ForEach(delegate(IVisitor visitor) { run.AddChild(visitor); });
             pendingVisitors.Clear();
-            CurrentSegment().LastBox().AddGlyph(npt);
+            CurrentSegment().LastBox().AddGlyph(run);
         }
 
-        internal void QueueCallback(IVisitor qet) {
-            pendingVisitors.Add(qet);
+        internal void QueueCallback(IVisitor visitor) {
+            pendingVisitors.Add(visitor);
         }
 
         internal LineLayout AddSegment() {
-            LineLayout rt = new LineLayout();
-            segments.Add(rt);
-            return rt;
+            LineLayout segment = new LineLayout();
+            segments.Add(segment);
+            return segment;
         }
 
         public void Reset() {
@@ -151,12 +151,12 @@ namespace Core {
             segments.Clear();
             pendingVisitors.Clear();
             Stepper.Stop();
-            modifiers.ForEach(delegate(TrackModifier di) {di.Execute(this);});
+            modifiers.ForEach(delegate(TrackModifier modifier) {modifier.Execute(this);});
             Stepper.Reset();
             Extent = Vector2.Zero;
-            segments.ForEach(delegate(LineLayout rt) {
-                rt.Measure();
-                Extent = new Vector2(Math.Max(Extent.X, rt.Size.X), Math.Max(Extent.Y, rt.Size.Y));
+            segments.ForEach(delegate(LineLayout segment) {
+                segment.Measure();
+                Extent = new Vector2(Math.Max(Extent.X, segment.Size.X), Math.Max(Extent.Y, segment.Size.Y));
             });
         }
 
@@ -164,34 +164,34 @@ namespace Core {
         /// Out-of-range segment indexes are clamped to the first or last segment; with no segments
         /// this returns null.
         /// </summary>
-        internal GlyphRun GetSegmentAt(int curRoute, int curNode) {
+        internal GlyphRun GetSegmentAt(int segmentIndex, int glyphIndex) {
             if (segments.Count == 0) {
                 return null;
             }
 
-            if(curRoute < 0) {
-                curRoute = 0;
+            if(segmentIndex < 0) {
+                segmentIndex = 0;
             }
-            if (curRoute >= segments.Count) {
-                curRoute = segments.Count - 1;
+            if (segmentIndex >= segments.Count) {
+                segmentIndex = segments.Count - 1;
             }
             
-            return segments[curRoute].GlyphAt(curNode);
+            return segments[segmentIndex].GlyphAt(glyphIndex);
         }
 
-        public void EmitAt(int time, ITransform res, Color32 scr, int curRoute, int curNode) {
+        public void EmitAt(int index, ITransform transform, Color32 color, int segmentIndex, int limit) {
             if(segments.Count == 0) {
                 return;
             }
             
-            if(curRoute < 0) {
-                curRoute = 0;
+            if(segmentIndex < 0) {
+                segmentIndex = 0;
             }
-            if(curRoute >= segments.Count) {
-                curRoute = segments.Count - 1;
+            if(segmentIndex >= segments.Count) {
+                segmentIndex = segments.Count - 1;
             }
             
-            segments[curRoute].Layout(time, res, scr, curNode);
+            segments[segmentIndex].Layout(index, transform, color, limit);
         }
         
         public void Dispose() {
@@ -202,17 +202,17 @@ namespace Core {
         /// <summary>
         /// The Extent read here is overwritten by Rebuild at the end.
         /// </summary>
-        internal void Load(IValueReader br) {
+        internal void Load(IValueReader reader) {
             Reset();
-            Origin = ReaderExtensions.ReadColor(br);
-            Extent = ReaderExtensions.ReadVector2(br);
+            Origin = ReaderExtensions.ReadColor(reader);
+            Extent = ReaderExtensions.ReadVector2(reader);
             
-            int size = br.ReadShort();
+            int size = reader.ReadShort();
             for(int i = 0; i < size; ++i) {
-                Mixdown di = (Mixdown) br.ReadByte();
+                Mixdown kind = (Mixdown) reader.ReadByte();
                 TrackModifier node = null;
 
-                switch(di) {
+                switch(kind) {
                     case Mixdown.Style: {
                         node = new TextStyle();
                         break;
@@ -231,7 +231,7 @@ namespace Core {
                     }
                 }
                 
-                node.Read(br);
+                node.Read(reader);
                 AddModifier(node);
             }
             

@@ -5,11 +5,11 @@ namespace Core
 	/// </summary>
 	public class StringValue : IBlendable
 	{
-		private string	values;
+		private string	value;
 		public string Value
 		{
-			get { return this.values; }
-			set { this.values = value; }
+			get { return this.value; }
+			set { this.value = value; }
 		}
 
 		public StringValue():this("")

@@ -16,7 +16,7 @@ namespace Core
         public static T Resolve<T>(IValueReader f, IDeviceContext u) where T : VariableBase
         {
             int id = f.ReadShort();
-            VariableBase variable = u.Listener.Get(id);
+            VariableBase variable = u.Variables.Get(id);
             if (variable == null && u.Owner != null) variable = u.Owner.Automation.Variables.Get(id);
             if (variable == null) variable = GlobalScope.Variables.Get(id);
             return variable as T;

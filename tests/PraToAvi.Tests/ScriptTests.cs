@@ -49,7 +49,7 @@ namespace PraToAvi.Tests
                 SceneLayer timeline = SessionController.Instance.CurrentProject.Timeline;
                 Assert.Equal(1, timeline.CurrentFrame);
                 Assert.Equal(7f, timeline.Get(1).Slots.Metrics.Point.X);
-                Assert.Equal(1, ((FlagVariable)timeline.RootNode.Effect.LinkIndex.Get(1)).Value);
+                Assert.Equal(1, ((FlagVariable)timeline.RootNode.Effect.Variables.Get(1)).Value);
             }
         }
 
@@ -78,7 +78,7 @@ namespace PraToAvi.Tests
 
         private static int Flags(Project project, int node, int id)
         {
-            return ((FlagVariable)project.Timeline.Get(node).Effect.LinkIndex.Get(id)).Value;
+            return ((FlagVariable)project.Timeline.Get(node).Effect.Variables.Get(id)).Value;
         }
 
         [Fact]
@@ -139,7 +139,7 @@ namespace PraToAvi.Tests
             Assert.False(project.Timeline.RootNode.IsBlocked);
             Assert.Equal(5, Flags(project, 1, 1));
             Assert.Equal(0, Flags(project, 1, 5));
-            VariableList variables = project.Timeline.Get(1).Effect.LinkIndex;
+            VariableList variables = project.Timeline.Get(1).Effect.Variables;
             Assert.Equal(30, ((NumericVariable)variables.Get(2)).Value);
             Assert.Equal(2, ((NumericVariable)variables.Get(3)).Value);
         }
