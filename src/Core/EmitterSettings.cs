@@ -110,19 +110,6 @@ namespace Core
             }
         }
 
-        public float SpreadAngle
-        {
-            get
-            {
-                return this.spreadAngle;
-            }
-
-            set
-            {
-                this.spreadAngle = value;
-            }
-        }
-
         public float SpeedVariance
         {
             get
@@ -133,6 +120,19 @@ namespace Core
             set
             {
                 this.speedVariance = value;
+            }
+        }
+
+        public float SpreadAngle
+        {
+            get
+            {
+                return this.spreadAngle;
+            }
+
+            set
+            {
+                this.spreadAngle = value;
             }
         }
 
@@ -149,19 +149,6 @@ namespace Core
             }
         }
 
-        public float TargetSpread
-        {
-            get
-            {
-                return this.targetSpread;
-            }
-
-            set
-            {
-                this.targetSpread = value;
-            }
-        }
-
         public float TargetSpeedVariance
         {
             get
@@ -172,6 +159,19 @@ namespace Core
             set
             {
                 this.targetSpeedVariance = value;
+            }
+        }
+
+        public float TargetSpread
+        {
+            get
+            {
+                return this.targetSpread;
+            }
+
+            set
+            {
+                this.targetSpread = value;
             }
         }
 
@@ -187,13 +187,12 @@ namespace Core
             this.LoopMode = ShapeKind.kParticleMotionWorldLocal_Disable;
             this.EmitShapeSetting = TargetKind.kParticleSpawnDir_Random;
             this.BaseVelocity = Geometry.Vector2.Zero;
-            // SpreadAngle is passed as the variance argument of the velocity randomizer, so with
-            // this default of 1 the start speed is not scaled.
-            this.SpreadAngle = 1f;
-            this.SpeedVariance = 0f;
+            // With a speed variance of 1 the start speed is not scaled.
+            this.SpeedVariance = 1f;
+            this.SpreadAngle = 0f;
             this.TargetVelocity = Geometry.Vector2.Zero;
-            this.TargetSpread = 1f;
-            this.TargetSpeedVariance = 0f;
+            this.TargetSpeedVariance = 1f;
+            this.TargetSpread = 0f;
         }
 
         public EmitterSettings(EmitterSettings source)
@@ -232,11 +231,11 @@ namespace Core
                 this.EmitShapeSetting = other.EmitShapeSetting;
             }
             this.BaseVelocity = other.BaseVelocity;
-            this.SpreadAngle = other.SpreadAngle;
             this.SpeedVariance = other.SpeedVariance;
+            this.SpreadAngle = other.SpreadAngle;
             this.TargetVelocity = other.TargetVelocity;
-            this.TargetSpread = other.TargetSpread;
             this.TargetSpeedVariance = other.TargetSpeedVariance;
+            this.TargetSpread = other.TargetSpread;
         }
 
         public void Assign(IBlendable source)
@@ -251,11 +250,11 @@ namespace Core
             this.SpawnRate = other.SpawnRate;
             this.EmitShapeSetting = other.EmitShapeSetting;
             this.BaseVelocity = other.BaseVelocity;
-            this.SpreadAngle = other.SpreadAngle;
             this.SpeedVariance = other.SpeedVariance;
+            this.SpreadAngle = other.SpreadAngle;
             this.TargetVelocity = other.TargetVelocity;
-            this.TargetSpread = other.TargetSpread;
             this.TargetSpeedVariance = other.TargetSpeedVariance;
+            this.TargetSpread = other.TargetSpread;
         }
 
         public void Blend(IBlendable from, IBlendable to, float weight)
@@ -275,11 +274,11 @@ namespace Core
             this.LoopMode = reader.Read<ShapeKind>();
             this.EmitShapeSetting = reader.Read<TargetKind>();
             this.BaseVelocity = ReaderExtensions.ReadVector2(reader);
-            this.SpreadAngle = reader.ReadFloat();
             this.SpeedVariance = reader.ReadFloat();
+            this.SpreadAngle = reader.ReadFloat();
             this.TargetVelocity = ReaderExtensions.ReadVector2(reader);
-            this.TargetSpread = reader.ReadFloat();
             this.TargetSpeedVariance = reader.ReadFloat();
+            this.TargetSpread = reader.ReadFloat();
         }
 
         public IBlendable Duplicate()
@@ -303,14 +302,14 @@ namespace Core
 
         private Geometry.Vector2 baseVelocity;
 
-        private float spreadAngle;
-
         private float speedVariance;
+
+        private float spreadAngle;
 
         private Geometry.Vector2 targetVelocity;
 
-        private float targetSpread;
-
         private float targetSpeedVariance;
+
+        private float targetSpread;
     }
 }

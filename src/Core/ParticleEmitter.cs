@@ -482,13 +482,11 @@ namespace Core
                 };
                 EmitterSettings emitterSettings = this.owner.emitterSettings;
                 angleOffset = nodeAngle;
-                // The argument order is opposite to the parameter names: SpeedVariance goes in as
-                // the spread and SpreadAngle as the variance.
-                this.startPosition = randomizeVelocity(emitterSettings.BaseVelocity, emitterSettings.SpeedVariance, emitterSettings.SpreadAngle);
+                this.startPosition = randomizeVelocity(emitterSettings.BaseVelocity, emitterSettings.SpreadAngle, emitterSettings.SpeedVariance);
                 // Only the start vector follows the node's rotation; the target vector is in world
                 // orientation.
                 angleOffset = 0f;
-                this.endPosition = randomizeVelocity(emitterSettings.TargetVelocity, emitterSettings.TargetSpeedVariance, emitterSettings.TargetSpread);
+                this.endPosition = randomizeVelocity(emitterSettings.TargetVelocity, emitterSettings.TargetSpread, emitterSettings.TargetSpeedVariance);
                 this.age = 0f;
                 // Age starts at 0 and Advance adds elapsedTime, so the first visual matches the
                 // particle's offset in the frame.
