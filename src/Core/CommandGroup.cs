@@ -51,7 +51,7 @@ namespace Core
         }
 
         public CommandGroup(CommandGroup ls)
-            : base((Command)ls)
+            : base(ls)
         {
             this.Condition = ls.Condition;
             this.Commands = new List<CommandItem>();

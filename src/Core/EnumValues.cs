@@ -2,17 +2,17 @@ using System;
 
 namespace Core
 {
-	internal class EnumValues<t> where t : struct
+	internal class EnumValues<T> where T : struct
 	{
-		private static t[] values;
-		public static t[] GetValues() {
+		private static T[] values;
+		public static T[] GetValues() {
 			// Built once per enum type from its public static fields. Later calls return the same
 			// array.
 			if( values == null )
 			{
-				var list = new System.Collections.Generic.List<t>();
-				Array.ForEach( typeof( t ).GetFields( System.Reflection.BindingFlags.Public |
-						System.Reflection.BindingFlags.Static ), ( field ) => { list.Add( (t)field.GetValue( null ) ); } );
+				var list = new System.Collections.Generic.List<T>();
+				Array.ForEach( typeof( T ).GetFields( System.Reflection.BindingFlags.Public |
+						System.Reflection.BindingFlags.Static ), ( field ) => { list.Add( (T)field.GetValue( null ) ); } );
 				values = list.ToArray();
 			} return values;
 		}

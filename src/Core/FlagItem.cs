@@ -54,7 +54,7 @@ namespace Core
         }
 
         public FlagItem(FlagItem ls)
-            : base((CommandItem)ls)
+            : base(ls)
         {
             // Shallow copy: the clone refers to the same FlagVariable instance.
             Flags = ls.Flags;

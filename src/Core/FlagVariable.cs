@@ -118,7 +118,7 @@ namespace Core
             copy.MultiSelect = this.MultiSelect;
             copy.DefaultValue = this.DefaultValue;
             copy.Value = this.Value;
-            return (VariableBase)copy;
+            return copy;
         }
     }
 }

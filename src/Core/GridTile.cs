@@ -590,16 +590,16 @@ namespace Core
 	public class ReaderExtensions
 	{
 		/// <summary>Enumの最大値取得</summary>
-		/// <typeparam name="t">Enum型</typeparam>
+		/// <typeparam name="T">Enum型</typeparam>
 		/// <returns>Enumの最大値</returns>
-		internal static int MaxEnumValue<t>() where t:struct
+		internal static int MaxEnumValue<T>() where T:struct
 		{
 			// Starts at 0, so an enum with no positive value yields 0.
 			int max = 0;
-			t[] values = EnumValues<t>.GetValues();
+			T[] values = EnumValues<T>.GetValues();
 			foreach( var value in values )
 			{
-				// Unboxing to int requires t to be an enum whose underlying type is int.
+				// Unboxing to int requires T to be an enum whose underlying type is int.
 				int number = (int)System.Enum.Parse( value.GetType(), value.ToString() );
 				max = System.Math.Max( max, number );
 			}

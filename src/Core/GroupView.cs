@@ -20,7 +20,7 @@ namespace Core
 			this.node = node;
 			this.group = group;
 			this.target = new Target();
-			this.target.Project = ((Element)group).Context;
+			this.target.Project = group.Context;
 			this.segmentValue = (IntAndRefValue)NodeFactory.Instance.Create(EffectType.Segment);
 			this.node.Slots.ClearExtraSlots();
 			this.node.Slots.SetSlot(EffectType.Segment, this.segmentValue);

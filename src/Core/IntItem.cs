@@ -64,7 +64,7 @@ namespace Core
         }
 
         public IntItem(IntItem ls)
-            : base((CommandItem)ls)
+            : base(ls)
         {
             // Shallow copy: the same FlagVariable instance is shared.
             Variable = ls.Variable;

@@ -55,7 +55,7 @@ namespace Core
         }
 
         public NumericItem(NumericItem ls)
-            : base((CommandItem)ls)
+            : base(ls)
         {
             // Shallow copy: the same NumericVariable instance is shared.
             Variable = ls.Variable;

@@ -44,7 +44,7 @@ namespace Core
                 element.Read(reader, this.project);
                 SetAt(element.Index, element);
             }
-            AllMatch(new BinaryFunction<int, Element, bool>(this.BindMesh));
+            AllMatch(this.BindMesh);
         }
 
         private bool BindMesh(int index, Element element)

@@ -475,7 +475,7 @@ namespace Core
                 {
                     velocity.Scale((variance - 1f) * (float)random.NextDouble() + 1f);
                     double angle = spread * 2f * (float)random.NextDouble() - spread;
-                    angle = angle * 3.1415926535897931 / 180.0 + (double)angleOffset;
+                    angle = angle * Math.PI / 180.0 + (double)angleOffset;
                     float sin = (float)Math.Sin(angle);
                     float cos = (float)Math.Cos(angle);
                     return new Geometry.Vector2(velocity.X * cos - velocity.Y * sin, velocity.X * sin + velocity.Y * cos);
@@ -539,7 +539,7 @@ namespace Core
                     // Degrees are reduced mod 360 and then converted to radians. The aligned
                     // branch already gives a value from AngleBetween.
                     angle = (angle + this.rotation) % 360f;
-                    angle = angle / 180f * 3.1415927f;
+                    angle = angle / 180f * (float)Math.PI;
                 }
                 GeometryUtil.ComposeTransform(this.Matrix, pivot, size, angle, position);
             }

@@ -98,7 +98,7 @@ namespace Core
 				int index = this.patternIndex.Value;
 				this.overrideObject = index == -1
 					? null
-					: ((Element)this.baseObject).Context.Sequencer.Get(index) as ControlObject;
+					: this.baseObject.Context.Sequencer.Get(index) as ControlObject;
 			}
 
 			this.offsetTransform.Offset(this.offset.Point);

@@ -100,16 +100,15 @@ namespace Core
 				return;
 			}
 
-			Consumer<StateKind> finish = new Consumer<StateKind>(FinishLoading);
 			// A Pending result leaves the state Loaded, so the same blob is parsed again on the
 			// next Update; data handed to ApplyData has no blob and is not passed again.
 			switch (Parse(mBlob == null ? null : mBlob.Data))
 			{
 			case ResultKind.Success:
-				finish(StateKind.Ready);
+				FinishLoading(StateKind.Ready);
 				break;
 			case ResultKind.Failed:
-				finish(StateKind.Failed);
+				FinishLoading(StateKind.Failed);
 				break;
 			}
 		}

@@ -436,7 +436,7 @@ namespace Core {
                 if(prec.Variable == null) {
                     return true;
                 }
-                selectedList.Append((prec.Variable as VariableBase).Name);
+                selectedList.Append(prec.Variable.Name);
                 selectedList.Append(" : ");
                 selectedList.Append(prec.Variable.Value);
             }

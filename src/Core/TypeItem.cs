@@ -54,7 +54,7 @@ namespace Core
         }
 
         public TypeItem(TypeItem ls)
-            : base((CommandItem)ls)
+            : base(ls)
         {
             TypeName = ls.TypeName;
         }

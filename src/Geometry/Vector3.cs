@@ -10,11 +10,11 @@ namespace Geometry
 
         public static readonly Vector3 Zero = new Vector3(0f, 0f, 0f);
 
-        public Vector3(float o, float r, float i)
+        public Vector3(float x, float y, float z)
         {
-            this.X = o;
-            this.Y = r;
-            this.Z = i;
+            this.X = x;
+            this.Y = y;
+            this.Z = z;
         }
 
         /// <summary>
