@@ -55,7 +55,7 @@ namespace Core
 			{
 				ITransform transform = drawable.GetTransform();
 				// Works in a pooled transform copy so the node's own local transform is not
-				// changed by Reset.
+				// changed by Invert.
 				transform.CopyFrom(Transform);
 				transform.Invert();
 				Vector2 local = transform.Transform(point);
@@ -102,7 +102,7 @@ namespace Core
 				// negative, because % keeps the sign.
 				pixel.X = pixel.X % grid.Size.X;
 				pixel.Y = pixel.Y % grid.Size.Y;
-				result = grid.IsLoaded(pixel);
+				result = grid.HitTest(pixel);
 			});
 			return result;
 		}

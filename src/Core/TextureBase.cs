@@ -8,11 +8,11 @@ namespace Core
     public abstract class TextureBase : StreamingResource
     {
         /// <summary>
-        /// リソースがすでにロードされているかを調べる
+        /// テクスチャの画素が当たりかどうかを調べる
         /// </summary>
-        /// <param name="theOwner">しようするオブジェクト</param>
+        /// <param name="pixel">調べる画素</param>
         /// <returns>調べた結果</returns>
-        public abstract bool IsLoaded(Geometry.IntPoint theOwner);
+        public abstract bool HitTest(Geometry.IntPoint pixel);
 
         /// <summary>
         /// 要素の標準サイズを取得する

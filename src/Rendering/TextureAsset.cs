@@ -45,14 +45,13 @@ namespace Rendering
 		}
 
 		/// <summary>
-		/// リソースがすでにロードされているかを調べる
+		/// テクスチャの画素が当たりかどうかを調べる
 		/// </summary>
-		/// <param name="theOwner">しようするオブジェクト</param>
+		/// <param name="pixel">調べる画素</param>
 		/// <returns>調べた結果</returns>
-		public override bool IsLoaded(IntPoint theOwner)
+		public override bool HitTest(IntPoint pixel)
 		{
-			// Parse loads synchronously, so the texture is reported as loaded regardless of the
-			// owner passed in.
+			// The texture keeps no per-pixel mask, so every pixel counts as a hit.
 			return true;
 		}
 
