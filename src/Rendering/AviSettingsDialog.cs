@@ -26,11 +26,11 @@ namespace Rendering
 		/// <summary>
 		/// 設定ダイアログ
 		/// </summary>
-		/// <param name="umgr">描画に使うレンダラー</param>
-		public AviSettingsDialog(D3DRenderer umgr)
+		/// <param name="renderer">描画に使うレンダラー</param>
+		public AviSettingsDialog(D3DRenderer renderer)
 		{
 			//	初期化
-			renderer = umgr;
+			this.renderer = renderer;
 			InitializeComponent();
 
 			//	録画周りの初期化
@@ -40,8 +40,8 @@ namespace Rendering
 			// InitializeComponent.
 			platform = new RenderingPlatform(renderer.GraphicsDevice, this);
 			session = new SessionController(platform, null, new RenderStateSetter());
-			Session = new AudioMixer();
-			makemov = new AviWriter();
+			Mixer = new AudioMixer();
+			aviWriter = new AviWriter();
 		}
 
 		protected override void Dispose(bool disposing)
@@ -58,23 +58,22 @@ namespace Rendering
 		/// <summary>
 		/// 録画に使う音声ミキサー
 		/// </summary>
-		public AudioMixer Session
+		public AudioMixer Mixer
 		{
 			get { return mixer; }
 			private set { mixer = value; }
 		}
 
-		#region 録画したフレーム数
+		#region 背景色
 		/// <summary>
-		/// 録画したフレーム数
+		/// 背景色 (ARGB)
 		/// </summary>
-		public int FrameRate {
+		public int BackColorArgb {
 			get
 			{
 				if (session != null)
 				{
-					// Despite its name this returns the session's back colour as ARGB, which is
-					// passed to Render each frame.
+					// Passed to Render each frame.
 					return session.CurrentColor.ArgbValue;
 				}
 				return 0;
@@ -113,7 +112,7 @@ namespace Rendering
 			設定 = new System.Windows.Forms.GroupBox();
 			cbAudio = new System.Windows.Forms.CheckBox();
 			cbVideo = new System.Windows.Forms.CheckBox();
-			ErrorCanselButton = new System.Windows.Forms.Button();
+			btRecCancel = new System.Windows.Forms.Button();
 			nudFrameRate = new System.Windows.Forms.NumericUpDown();
 			((System.ComponentModel.ISupportInitialize)(this.nudRecFrame)).BeginInit();
 			this.選択.SuspendLayout();
@@ -320,14 +319,14 @@ namespace Rendering
 			// 
 			// btRecCancel
 			// 
-			this.ErrorCanselButton.Enabled = false;
-			this.ErrorCanselButton.Location = new System.Drawing.Point(23, 256);
-			this.ErrorCanselButton.Name = "btRecCancel";
-			this.ErrorCanselButton.Size = new System.Drawing.Size(75, 23);
-			this.ErrorCanselButton.TabIndex = 18;
-			this.ErrorCanselButton.Text = "キャンセル";
-			this.ErrorCanselButton.UseVisualStyleBackColor = true;
-			this.ErrorCanselButton.Click += new System.EventHandler(this.btRecCancel_Click);
+			this.btRecCancel.Enabled = false;
+			this.btRecCancel.Location = new System.Drawing.Point(23, 256);
+			this.btRecCancel.Name = "btRecCancel";
+			this.btRecCancel.Size = new System.Drawing.Size(75, 23);
+			this.btRecCancel.TabIndex = 18;
+			this.btRecCancel.Text = "キャンセル";
+			this.btRecCancel.UseVisualStyleBackColor = true;
+			this.btRecCancel.Click += new System.EventHandler(this.btRecCancel_Click);
 			// 
 			// nudFrameRate
 			// 
@@ -356,7 +355,7 @@ namespace Rendering
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(385, 291);
-			this.Controls.Add(this.ErrorCanselButton);
+			this.Controls.Add(this.btRecCancel);
 			this.Controls.Add(this.設定);
 			this.Controls.Add(this.選択);
 			this.Controls.Add(this.btEnd);
@@ -381,17 +380,17 @@ namespace Rendering
 		/// <summary>
 		/// 各パーツの有効状態を切り替える。
 		/// </summary>
-		/// <param name="OP">有効にするか</param>
-		private void SetControlsEnabled(bool OP)
+		/// <param name="enabled">有効にするか</param>
+		private void SetControlsEnabled(bool enabled)
 		{
 			foreach (System.Windows.Forms.Control control in this.Controls)
 			{
-				control.Enabled = OP;
+				control.Enabled = enabled;
 			}
 
 			// The cancel button is the inverse of every other control, so it stays usable while
 			// recording.
-			this.ErrorCanselButton.Enabled = !OP;
+			this.btRecCancel.Enabled = !enabled;
 
 		}
 
@@ -403,9 +402,9 @@ namespace Rendering
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
-			string Path = tbFilePath.Text;
+			string inPath = tbFilePath.Text;
 			// Placeholder names keep the caption readable before paths are set.
-			sb.Append(String.IsNullOrEmpty(Path) ? "???.pra" : System.IO.Path.GetFileName(Path));
+			sb.Append(String.IsNullOrEmpty(inPath) ? "???.pra" : System.IO.Path.GetFileName(inPath));
 
 			sb.Append("->");
 			string outPath = tbOutPath.Text;
@@ -438,7 +437,7 @@ namespace Rendering
 		private System.Windows.Forms.NumericUpDown nudRecFrame;
 		private System.Windows.Forms.GroupBox 選択;
 		private System.Windows.Forms.GroupBox 設定;
-		private System.Windows.Forms.Button ErrorCanselButton;
+		private System.Windows.Forms.Button btRecCancel;
 		private CheckBox cbAudio;
 		private CheckBox cbVideo;
 		private NumericUpDown nudFrameRate;
@@ -449,7 +448,7 @@ namespace Rendering
 		private bool hasError;
 		private int recordedFrames;
 		private AudioMixer mixer;
-		private AviWriter makemov = new AviWriter();
+		private AviWriter aviWriter = new AviWriter();
 
 		#endregion
 
@@ -473,7 +472,7 @@ namespace Rendering
             }
             try
             {
-                Session.ReleaseChannels();
+                Mixer.ReleaseChannels();
                 // Relative paths inside the project are resolved against its folder, so the
                 // working directory must change before opening.
                 System.Environment.CurrentDirectory = Path.GetDirectoryName(path);
@@ -483,7 +482,7 @@ namespace Rendering
                 {
                     session.Update(0);
                 }
-                session.CurrentProject.Instruments.AllMatch(new Geometry.BinaryFunction<int, PageEntry, bool>(AddAnimationName));
+                session.CurrentProject.Instruments.AllMatch(AddAnimationName);
                 cbSelectAnim.SelectedIndex = 0;
             }
             catch (Exception)
@@ -513,7 +512,7 @@ namespace Rendering
 			session.Update(elapsed);
 			session.Stop();
 			// Audio is mixed for the same interval so both streams stay in step.
-			Session.Mix(elapsed);
+			Mixer.Mix(elapsed);
 		}
         #endregion
 
@@ -536,10 +535,10 @@ namespace Rendering
 				platform.Shutdown();
 				platform = null;
 			}
-			Session.ReleaseChannels();
+			Mixer.ReleaseChannels();
 			// Close is safe to call when nothing is open because every step checks its state
 			// first.
-			makemov.Close();
+			aviWriter.Close();
 		}
 
 		private void btSelectFile_Click(object sender, EventArgs e)
@@ -612,9 +611,9 @@ namespace Rendering
 				return;
 			}
 			cbSelectAnim.SelectedItem = RecordAnimName;
-			if (makemov.IsOpen)
+			if (aviWriter.IsOpen)
 			{
-				makemov.Close();
+				aviWriter.Close();
 			}
 			session.CurrentProject.Queue((String)cbSelectAnim.SelectedItem);
 			session.CurrentProject.Timeline.Position = 0;
@@ -628,15 +627,15 @@ namespace Rendering
 				if (cbVideo.Checked && cbAudio.Checked)
 				{
 					// Audio is fixed at 44100 Hz, stereo, 16-bit in every mode.
-					makemov.Open(tbOutPath.Text, rate, size2, 44100, 2, 16);
+					aviWriter.Open(tbOutPath.Text, rate, size2, 44100, 2, 16);
 				}
 				else if (cbVideo.Checked)
 				{
-					makemov.Open(tbOutPath.Text, rate, size2);
+					aviWriter.Open(tbOutPath.Text, rate, size2);
 				}
 				else if (cbAudio.Checked)
 				{
-					makemov.Open(tbOutPath.Text, 44100, 2, 16);
+					aviWriter.Open(tbOutPath.Text, 44100, 2, 16);
 				}
 				else
 				{
@@ -646,7 +645,7 @@ namespace Rendering
 
 				// A false result means the stream setup was abandoned; the file stays open until
 				// the next Close.
-				if (false == makemov.PrepareStreams())
+				if (!aviWriter.PrepareStreams())
 				{//録画開始できず
 					return;
 				}
@@ -657,7 +656,7 @@ namespace Rendering
 				return;
 			}
 
-			Session.OutputSink = makemov.AudioStream;
+			Mixer.OutputSink = aviWriter.AudioStream;
 
 			recordedFrames = 0;
 			hasError = false;
@@ -665,19 +664,12 @@ namespace Rendering
 			//　処理中にアプリケーション変更した時用　念のため。
             System.Environment.CurrentDirectory = Path.GetDirectoryName(tbFilePath.Text);
 
-			try
-			{
-				// Controls are disabled before the worker starts so settings cannot change
-				// mid-recording.
-				SetControlsEnabled(false);
+			// Controls are disabled before the worker starts so settings cannot change
+			// mid-recording.
+			SetControlsEnabled(false);
 
-				//録画開始
-				backgroundWorker.RunWorkerAsync();
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			//録画開始
+			backgroundWorker.RunWorkerAsync();
 		}
 
 		private void btEnd_Click(object sender, System.EventArgs e)
@@ -688,7 +680,7 @@ namespace Rendering
 		private void btRecCancel_Click(object sender, EventArgs e)
 		{
 			// Disabled at once to avoid repeated cancels while the worker winds down.
-			this.ErrorCanselButton.Enabled = false;
+			this.btRecCancel.Enabled = false;
 			if (backgroundWorker.IsBusy)
 			{
 				backgroundWorker.CancelAsync();
@@ -706,14 +698,14 @@ namespace Rendering
 			{
 				return;
 			}
-			string[] path2 = (String[])e.Data.GetData(DataFormats.FileDrop);
-			if (path2.Length <= 0)
+			string[] paths = (String[])e.Data.GetData(DataFormats.FileDrop);
+			if (paths.Length <= 0)
 			{
 				return;
 			}
 			tbFilePath.Text = String.Empty;
 			// Clear then set so that dropping the same file again still reloads it.
-			tbFilePath.Text = path2[0];
+			tbFilePath.Text = paths[0];
 		}
 
 		private void tbFilePath_DragEnter(object sender, DragEventArgs e)
@@ -766,7 +758,6 @@ namespace Rendering
                 Thread.Sleep(50);
                 Application.DoEvents();
             }
-            return;
         }
 
         private void backgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -786,7 +777,7 @@ namespace Rendering
             try
             {
                 //フレームを描画して録画する
-                renderer.Render(FrameRate, makemov, new D3DRenderer.RenderCallback(RecordFrame));
+                renderer.Render(BackColorArgb, aviWriter, RecordFrame);
                 ++recordedFrames;
                 // The frame count is checked again after rendering so cancellation starts as soon
                 // as the last frame is written.
@@ -803,16 +794,16 @@ namespace Rendering
             }
 
             // Elapsed seconds come from frames divided by the frame rate.
-            System.TimeSpan naaa = new System.TimeSpan(0, 0, 0, recordedFrames / (int)nudFrameRate.Value);
+            System.TimeSpan elapsed = new System.TimeSpan(0, 0, 0, recordedFrames / (int)nudFrameRate.Value);
 
-            this.Text = String.Concat(MakeCaption(), " Frame : ", recordedFrames, " : ", naaa.ToString());
+            this.Text = String.Concat(MakeCaption(), " Frame : ", recordedFrames, " : ", elapsed.ToString());
         }
 
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             //AVIとストリームを片付ける
-            Session.Flush();
-            makemov.Close();
+            Mixer.Flush();
+            aviWriter.Close();
             //ここまで
 
             SetControlsEnabled(true);

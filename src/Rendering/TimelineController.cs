@@ -22,9 +22,9 @@ namespace Rendering {
 		}
 
         
-        public TimelineController(ReadOnlyResource cs) {
-            player = Program.MainForm.Session.AddChannel();
-            player.Open(cs.Name);
+        public TimelineController(ReadOnlyResource sound) {
+            player = Program.MainForm.Mixer.AddChannel();
+            player.Open(sound.Name);
         }
 
         
@@ -60,7 +60,7 @@ namespace Rendering {
         /// <summary>
         /// Rendering does nothing; disposal stops the player and closes its file.
         /// </summary>
-        public void Render(ITransform res, int arg1, int arg2) {
+        public void Render(ITransform transform, int volume, int pan) {
         }
         
         public void Dispose() {
