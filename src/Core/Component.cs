@@ -89,7 +89,7 @@ namespace Core
 			set
 			{
 				start = value;
-				batch.Add( start );
+				batch.SetSize( start );
 			}
 		}
 		public Vector2 End
@@ -165,7 +165,7 @@ namespace Core
 			// Target resolves the index before the batch is fed, so the batch starts with the
 			// texture current at this point.
 			batch.SetTexture( Target );
-			batch.Add( start );
+			batch.SetSize( start );
 			batch.SetOffset( end );
 		}
 

@@ -93,7 +93,7 @@ namespace Core
 					// 描く必要あり
 					cell.IsEnabled = true;
 					cell.Batch.SetTexture( Target );
-					cell.Batch.Add( new Vector2( extents[ column ].X, extents[ row ].Y ) );
+					cell.Batch.SetSize( new Vector2( extents[ column ].X, extents[ row ].Y ) );
 					cell.Batch.SetOffset( new Vector2( offsets[ column ].X, offsets[ row ].Y ) );
 				}
 			}
@@ -535,8 +535,8 @@ namespace Core
 			IAudioEngine engine = SessionController.Instance.Factory;
 			switch( kind )
 			{
-			case Direction.Divided: resource = engine.OpenFile( project, fileName, cellSize ); break;
-			case Direction.Bitmap: resource = engine.ReadText( project, fileName ); resource.ApplyData( null ); break;
+			case Direction.Divided: resource = engine.OpenTexture( project, fileName, cellSize ); break;
+			case Direction.Bitmap: resource = engine.OpenSound( project, fileName ); resource.ApplyData( null ); break;
 			case Direction.Xml: resource = new ComponentInstance( fileName ); break;
 			}
 			resource.KeepAlive = keepAlive;

@@ -37,8 +37,8 @@ namespace Core
 
 	public interface IBatch
 	{
-		void Add(Vector2 point);
-		void SetOffset(Vector2 point);
+		void SetSize(Vector2 size);
+		void SetOffset(Vector2 offset);
 		void SetTexture(TextureBase source);
 		void Draw(int layer, ITransform transform, Color32 color);
 		void Draw(int layer, ITransform transform, Color32 color, ITransform textureTransform);

@@ -34,7 +34,7 @@ namespace Core
             }
             this.batch = SessionController.Instance.Factory.CreateBatch(base.Index);
             this.batch.SetTexture(this.Material);
-            this.batch.Add(this.position);
+            this.batch.SetSize(this.position);
             this.batch.SetOffset(this.offset);
         }
 
@@ -97,7 +97,7 @@ namespace Core
             set
             {
                 this.position = value;
-                this.batch.Add(this.position);
+                this.batch.SetSize(this.position);
             }
         }
 

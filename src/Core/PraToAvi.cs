@@ -289,11 +289,11 @@ namespace Core
         /// A mesh writer for the element, with room for the given vertices and indices.
         /// </summary>
         IBufferWriter CreateWriter(int index, FlagKind usage, int vertexCount, int indexCount);
-        TextureBase OpenFile(Project project, string name, Geometry.IntPoint cellSize);
-        ReadOnlyResource ReadText(Project project, string name);
+        TextureBase OpenTexture(Project project, string name, Geometry.IntPoint cellSize);
+        ReadOnlyResource OpenSound(Project project, string name);
         void EndScene(Geometry.ITransform transform, Geometry.Vector2 size);
         void ClearDepth();
-        void SetName(string text);
+        void Print(string text);
         void Shutdown();
     }
     public interface IAudioCursor

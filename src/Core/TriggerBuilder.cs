@@ -417,7 +417,7 @@ namespace Core {
         private static bool PrintType(IDeviceContext msg, CommandGroup rule) {
             TypeItem unitTypeElement = rule.Commands[0] as TypeItem;
             
-            SessionController.Instance.Factory.SetName(unitTypeElement.TypeName);
+            SessionController.Instance.Factory.Print(unitTypeElement.TypeName);
             
             return true;
         }
@@ -451,7 +451,7 @@ namespace Core {
                 selectedList.Append(intVar.Value);
             }
 
-            SessionController.Instance.Factory.SetName(selectedList.ToString());
+            SessionController.Instance.Factory.Print(selectedList.ToString());
             
             return true;
         }

@@ -66,7 +66,7 @@ namespace Rendering
 			mStream.StartRatio = start;
 			mStream.Looping = looping;
 
-			// 길이가 음수이면 끝까지 재생합니다.
+			// A negative length plays to the end.
 			if (length < 0.0f)
 			{
 				mStream.HasRange = false;

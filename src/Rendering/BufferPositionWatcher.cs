@@ -31,16 +31,14 @@ namespace Rendering
 		{
             mPrimaryBuffer = primaryBuffer;
 
-			BufferPositionWatcher thisref = this;
-
             AutoResetEvent[] autoResetEvents = new AutoResetEvent[2] 
                 {new AutoResetEvent(true), new AutoResetEvent(true)};
 
-            thisref.mAutoResetEvents = autoResetEvents;
+            mAutoResetEvents = autoResetEvents;
 
             BufferPositionNotify[] bufferPositionNotifyArray = new BufferPositionNotify[mAutoResetEvents.Length];
 
-            // 버퍼 크기의 절반과 버퍼 끝에 도달하고 포지션 노티파이를 초기화
+            // Sets up the position notifications at half the buffer and at its end
             bufferPositionNotifyArray[0].Offset = bufferSize / 2 - 1;
             bufferPositionNotifyArray[0].EventNotifyHandle = mAutoResetEvents[0].SafeWaitHandle.DangerousGetHandle();
             bufferPositionNotifyArray[1].Offset = bufferSize - 1;
@@ -74,10 +72,10 @@ namespace Rendering
 			mIsRunning = false;
 		}
 
-		// 강제 종료
+		// Forced stop
 		public void Release()
 		{
-			// 쓰레드 종료 파라메터 무시, 강제 종료
+			// Forced stop, whatever the thread is doing
 			// The stop flag ends a listener that is waiting rather than running.
 			mStopRequested = true;
             if (mReceiverThread != null)
@@ -98,18 +96,18 @@ namespace Rendering
 
 		private void CallbackListener()
 		{
-			// 이벤트를 비활성화합니다.
+			// Resets the events.
 			mAutoResetEvents[0].Reset();
 			mAutoResetEvents[1].Reset();
 
 			bool[] loop = new bool[2] { true, true };
 			while (true)
 			{
-				// mAutoResetEvents의 요소가 여러 개 일 경우 그 중에 하나라도
-				// 신호를 받게되면 두 번째 인수를 확인합니다.
+				// Waits until any of mAutoResetEvents is signalled, or the timeout in the second
+				// argument passes.
                 int id = WaitHandle.WaitAny(mAutoResetEvents, 50, true);
 
-                // 강제 종료 지정 여부를 확인합니다.
+                // Checks whether a stop was requested.
                 if (mStopRequested)
                 {
                     break;
@@ -122,15 +120,15 @@ namespace Rendering
 				{
 				case 0:
 				case 1:
-					// 부족해지면 버퍼 전부 언더플로 합니다. 언더플로 했으니 무한 루프를 즉시 끕니다.
+					// If the other half ran dry, the whole buffer has underflowed, so the loop ends at once.
 					if (loop[id ^ 1] == false)
 					{
 						mStopRequested = true;
 					}
 					else if (FillCallback != null)
 					{
-						// 버퍼를 채워주기 위해 FillCallback을 호출합니다.
-						// 언더플로되거나 스트리밍이 끝나면 루프를 종료합니다.
+						// FillCallback refills the buffer; the loop ends on an underflow or at the end
+						// of the stream.
 						loop[id] = mFillCallback(id, mPrimaryBuffer);
 					}
 					break;
@@ -152,7 +150,7 @@ namespace Rendering
 		private Microsoft.DirectX.DirectSound.Buffer mPrimaryBuffer;
         private BufferCallback mFillCallback;
         
-        // 스레드
+        // The listener thread
         private Thread mReceiverThread;
         private bool mIsRunning;
         private bool mStopRequested;

@@ -37,7 +37,7 @@ namespace Rendering
         /// <param name="o">オフセット</param>
         /// <param name="b2">値</param>
         /// <returns>書き込んだバイト数</returns>
-        public static int WriteOffset(byte[] b, int o, byte b2)
+        public static int WriteByteSample(byte[] b, int o, byte b2)
         {
             // Moves unsigned 8-bit samples (0..255, centred on 128) to signed ones in the high
             // byte, e.g. 0 gives -32768 and 200 gives 18432.

@@ -5,7 +5,7 @@ using Core;
 namespace Rendering {
     /**
      * 
-     * Асинхронно считывает звуковой буфер из файла.
+     * Reads a whole file asynchronously into a buffer.
      * 
      */
     internal class FileChunkReader : IBlob {
@@ -17,7 +17,6 @@ namespace Rendering {
         /// Reads the whole file in one asynchronous call into a buffer the size of the file.
         /// </summary>
         internal FileChunkReader(string fileName) {
-			_ = SessionController.Instance.CurrentProject;
             stream = File.Open(fileName, FileMode.Open, FileAccess.Read);
             buffer = new byte[stream.Length];
 			stream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(OnReadCompleted), null);

@@ -23,7 +23,7 @@ namespace Rendering
         {
             // One shared quad of unit size draws every glyph; Glyph casts it to SpriteQuad.
             Sprite = SessionController.Instance.Factory.CreateBatch(0);
-            Sprite.Add(Vector2.One);
+            Sprite.SetSize(Vector2.One);
             Sprite.SetOffset(Vector2.One);
         }
         /// <summary>

@@ -82,9 +82,7 @@ namespace Rendering
         public GlyphAtlas(FontRenderer owner)
         {
             renderer = owner;
-            // The bitmap size must match AtlasSize and the 256 used in SaveTexture and
-            // RenderGlyph.
-            bitmap = new Bitmap(256, 256);
+            bitmap = new Bitmap(AtlasSize, AtlasSize);
             graphics = System.Drawing.Graphics.FromImage(bitmap);
             ClearCanvas();
             cursor.Set(0, 0);
@@ -130,7 +128,7 @@ namespace Rendering
             Texture texture = new Texture(RenderingPlatform.Direct3DDevice, bitmap, Usage.None, Pool.Managed);
             textures.Add(texture);
             // 此贴图的完整长度
-            Vector2 fullSize = new Vector2(256, 256);
+            Vector2 fullSize = new Vector2(AtlasSize, AtlasSize);
             // 请将此贴图设置在尚未设置贴图的生成文字上
             foreach (Dictionary<char, Glyph> table in glyphs.Values)
             {
@@ -188,7 +186,7 @@ namespace Rendering
             if (cursor.Y + size.Height > bitmap.Height)
             {
                 // When full, the current page is saved and drawing restarts at the origin of a
-                // cleared bitmap. A glyph larger than 256 is still drawn and clipped.
+                // cleared bitmap. A glyph larger than AtlasSize is still drawn and clipped.
                 Flush();
             }
             // 绘制文字
@@ -196,7 +194,7 @@ namespace Rendering
             // 字符在贴图中的位置和大小
             Vector2 position = cursor;
             // The position is normalised to texture coordinates, e.g. x=128 becomes 0.5.
-            position.Scale(1.0f / (float)256);
+            position.Scale(1.0f / AtlasSize);
             Vector2 glyphSize = new Vector2(size.Width, size.Height);
             Glyph glyph = new Glyph(renderer, null, position, glyphSize);
             // 下笔

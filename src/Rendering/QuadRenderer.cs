@@ -15,10 +15,10 @@ namespace Rendering
     {
         //四角を作るのに使う頂点バッファ
         private VertexBuffer vb;
-        private Material ds_;
-        private Vector2 target;
+        private Material material;
+        private Vector2 size;
 
-        public Vector2 Target { get { return target; } }
+        public Vector2 Size { get { return size; } }
 
         public QuadRenderer()
         {
@@ -27,57 +27,55 @@ namespace Rendering
             this.vb = new VertexBuffer(typeof(CustomVertex.PositionOnly), 4, RenderingPlatform.Direct3DDevice, Usage.None, VertexFormats.Position, Pool.Managed);
         }
 
-        public void Apply(Vector2 tm)
+        public void Apply(Vector2 size)
         {
-            this.target = tm;
+            this.size = size;
 
             //頂点
-            Vector2 texSize = new Vector2();
+            Vector2 corner = new Vector2();
 
-            CustomVertex.PositionOnly[] p = new CustomVertex.PositionOnly[4];
+            CustomVertex.PositionOnly[] vertices = new CustomVertex.PositionOnly[4];
 
             for (int i = 0; i < 4; i++)
             {
-                // Each corner is the target size scaled by the unit corner offset, with z = 0.
-                texSize.Set(tm);
-                texSize.Multiply(QuadCorners.Corners[i]);
-                p[i] = new CustomVertex.PositionOnly(
-                    texSize.X, texSize.Y, 0
+                // Each corner is the size scaled by the unit corner offset, with z = 0.
+                corner.Set(size);
+                corner.Multiply(QuadCorners.Corners[i]);
+                vertices[i] = new CustomVertex.PositionOnly(
+                    corner.X, corner.Y, 0
                     );
             }
 
             //デプスが0
 
-            GraphicsStream stm = this.vb.Lock(0, 0, LockFlags.None);
-            stm.Write(p);
+            GraphicsStream stream = this.vb.Lock(0, 0, LockFlags.None);
+            stream.Write(vertices);
             this.vb.Unlock();
 
         }
 
-        public void Render(int p, ITransform tm, Color32 col)
+        public void Render(int index, ITransform transform, Color32 color)
         {
-            Device g_d3dDev = RenderingPlatform.Direct3DDevice;
+            Device device = RenderingPlatform.Direct3DDevice;
 
             // Clears the texture so the quad is coloured only by the material.
-            g_d3dDev.SetTexture(0, null);
+            device.SetTexture(0, null);
 
             //座標を設定
-            g_d3dDev.Transform.World = ((TransformMatrix)tm).Matrix;
+            device.Transform.World = ((TransformMatrix)transform).Matrix;
             // The same colour is used for diffuse and ambient so the quad shows that flat colour
             // under lighting.
-            ds_.Diffuse = (ds_.Ambient = System.Drawing.Color.FromArgb((int)col.ArgbValue));
-            g_d3dDev.Material = this.ds_;
+            material.Diffuse = (material.Ambient = System.Drawing.Color.FromArgb(color.ArgbValue));
+            device.Material = this.material;
 
             //頂点バッファ登録
-            g_d3dDev.SetStreamSource(0, this.vb, 0);
+            device.SetStreamSource(0, this.vb, 0);
 
             //頂点モードを頂点座標モードにセット
-            g_d3dDev.VertexFormat = VertexFormats.Position;
+            device.VertexFormat = VertexFormats.Position;
 
             //1パスしかないからここでレンダー
-            g_d3dDev.DrawPrimitives(PrimitiveType.TriangleFan, 0, 2);
-
-            return;
+            device.DrawPrimitives(PrimitiveType.TriangleFan, 0, 2);
 
         }
 

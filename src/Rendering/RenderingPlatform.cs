@@ -44,56 +44,57 @@ namespace Rendering
 		/// <summary>
 		/// テクスチャを作成する。
 		/// </summary>
-		/// <param name="theOwner">テクスチャを使用するオブジェクト</param>
-		/// <param name="n">テクスチャが使われるディレクトリ</param>
-		/// <param name="theSize">テクスチャのサイズ</param>
+		/// <param name="project">テクスチャを使用するプロジェクト</param>
+		/// <param name="name">テクスチャのファイル名</param>
+		/// <param name="cellSize">テクスチャのセルのサイズ</param>
 		/// <returns>作成した描画要素</returns>
-		public TextureBase OpenFile(Project theOwner, String n, IntPoint theSize)
+		public TextureBase OpenTexture(Project project, String name, IntPoint cellSize)
 		{
-			return new TextureAsset(n);
+			return new TextureAsset(name);
 		}
 
 		/// <summary>
-		/// テキストを作成する
+		/// サウンドを作成する
 		/// </summary>
-		/// <param name="theOwner">テクスチャを使用するオブジェクト</param>
-		/// <param name="n">テクスチャが使われるディレクトリ</param>
-		/// <returns>作成した描画要素</returns>
-		public ReadOnlyResource ReadText(Project theOwner, String n)
+		/// <param name="project">サウンドを使用するプロジェクト</param>
+		/// <param name="name">サウンドのファイル名</param>
+		/// <returns>作成したサウンド</returns>
+		public ReadOnlyResource OpenSound(Project project, String name)
 		{
-			return new NullResource(n);
+			return new NullResource(name);
 		}
 
-		public IEffectPass CreateEffectPass(int n)
+		public IEffectPass CreateEffectPass(int index)
 		{
 			return new QuadRenderer();
 		}
 
-		public IBatch CreateBatch(int n)
+		public IBatch CreateBatch(int index)
 		{
 			return new SpriteQuad();
 		}
 
-		public IAudioCursor CreateCursor(int n, ReadOnlyResource image)
+		public IAudioCursor CreateCursor(int index, ReadOnlyResource sound)
 		{
-			return new TimelineController(image);
+			return new TimelineController(sound);
 		}
 
-		public IEffectHost CreateSource(int n)
+		public IEffectHost CreateSource(int index)
 		{
 			return new FontRenderer();
 		}
 
-		public IBufferWriter CreateWriter(int n, FlagKind p, int line, int dis)
+		public IBufferWriter CreateWriter(int index, FlagKind usage, int vertexCount, int indexCount)
 		{
-			return new VertexBatch(p, line, dis);
+			return new VertexBatch(usage, vertexCount, indexCount);
 		}
 
 		/// <summary>
 		/// 描画の終了処理
 		/// </summary>
-		/// <param name="renderer">使用する変換</param>
-		public void EndScene(ITransform renderer, Vector2 c)
+		/// <param name="transform">使用する変換</param>
+		/// <param name="size">大きさ</param>
+		public void EndScene(ITransform transform, Vector2 size)
 		{
 			// Clearing happens only if the previous frame set the flag, so the first EndScene does
 			// not clear the depth buffer.
@@ -118,15 +119,14 @@ namespace Rendering
 		{
 		}
 
-		public IBlob OpenBlob(Project owner, string path)
+		public IBlob OpenBlob(Project project, string path)
 		{
-			bool b = File.Exists(path);
 			// Missing file yields null rather than an exception; callers must check.
-			if (!b) return null;
+			if (!File.Exists(path)) return null;
 			return new FileChunkReader(path);
 		}
 
-		public void SetName(string name)
+		public void Print(string text)
 		{
 		}
 

@@ -74,7 +74,7 @@ namespace Rendering
         /// 设置绘制区域的大小
         /// </summary>
         /// <param name="size">绘制区域的大小</param>
-        public void Add(Vector2 size)
+        public void SetSize(Vector2 size)
         {
             // Only flags the vertices; the buffer is rebuilt lazily on the next Draw.
             drawSize = size;

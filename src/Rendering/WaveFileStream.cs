@@ -34,7 +34,7 @@ namespace Rendering
 		}
 
 		/// <summary>
-		/// 스트리밍 위치를 지정합니다. 바이트 단위입니다.
+		/// The stream position, in bytes.
 		/// </summary>
 		public long Position
 		{
@@ -55,7 +55,7 @@ namespace Rendering
 		{
 			long endPosition = HasRange ? DataOffset + this.EndOffset : DataEnd;
 			
-			// 읽을 수 있는 바이트 수가 충분하지 않으면 일부만 읽음.
+			// Reads only part when fewer bytes are left than requested.
 			long remainLength = mStream.Position + requestedSamples;
 			// The read is clamped so it never crosses the range end or the data chunk end; at the
 			// end it returns 0 bytes.
@@ -105,14 +105,14 @@ namespace Rendering
 				break;
 			}
 
-			// 해독한 데이터 송출
+			// Hands on the decoded frame
 			callback(mSrcBuffer);
 			return true;
 		}
 
 		public delegate bool FillStep();
 
-		/// <param name="buffer">블록 크기만큼 미리 할당된 버퍼입니다.</param>
+		/// <param name="buffer">A buffer of one block, allocated beforehand.</param>
 		public bool FillBuffer(byte[] buffer)
 		{
 			int offset = 0;
@@ -126,9 +126,9 @@ namespace Rendering
 				case 8: ///< read unsigned 8PCM only
 					sampleLeft = ReadByte();
 					if (sampleLeft < 0) return false;
-					// 8-bit samples are unsigned and go through ByteCodec.WriteOffset. Its return
+					// 8-bit samples are unsigned and go through ByteCodec.WriteByteSample. Its return
 					// value moves the write offset forward.
-					offset += ByteCodec.WriteOffset(buffer, offset, (byte)sampleLeft);
+					offset += ByteCodec.WriteByteSample(buffer, offset, (byte)sampleLeft);
 					break;
 				case 16:
 					if (ReadSamples(buffer, offset, 2) < 2) return false;
@@ -146,13 +146,13 @@ namespace Rendering
 			WaveFormat wf = Format;
 			switch (wf.Channels)
 			{
-			case 1: ///< 모노럴
+			case 1: ///< mono
 				// This assumes the first sample filled bytes 0 and 1, which holds for 16-bit
 				// input.
 				buffer[2] = buffer[0]; /// Right <- Left
 				buffer[3] = buffer[1];
 				break;
-			case 2: ///< 스테레오
+			case 2: ///< stereo
 				if (!readNextSample()) return false;
 				break;
 			}
@@ -185,18 +185,11 @@ namespace Rendering
 		}
 
 		/// <summary>
-		/// 해독할 WAV 형식의 파일을 엽니다.
+		/// Opens the WAV file to decode.
 		/// </summary>
 		public void OpenFile(String path)
 		{
-			try
-			{
-				mStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			mStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
 
 			// ParseFile leaves the stream positioned at the start of the data, or at the range
 			// start if a range is set.

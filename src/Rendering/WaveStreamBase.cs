@@ -122,7 +122,7 @@ namespace Rendering
 			return (int)(BytesPerFrame * mFormat.SamplesPerSecond);
 		}
 
-		// 재생 구간을 프레임 단위로 맞춥니다.
+		// Aligns the play range to whole frames.
 		private void UpdateRange()
 		{
 			float bytesPerSecond = BytesPerSecond();
