@@ -39,7 +39,7 @@ namespace Core
                 return;
             }
             SceneLayer timeline = this.project.Timeline;
-            if (timeline.CurrentFrame == -1)
+            if (timeline.CurrentClip == -1)
             {
                 return;
             }
@@ -72,7 +72,7 @@ namespace Core
             {
                 return;
             }
-            if (this.project.Timeline.CurrentFrame == -1)
+            if (this.project.Timeline.CurrentClip == -1)
             {
                 return;
             }

@@ -15,15 +15,8 @@ namespace Graphics
             Application.SetCompatibleTextRenderingDefault(false);
             PictureBox surface = new PictureBox();
             D3DRenderer renderer = new D3DRenderer(surface);
-            try
-            {
-                MainForm = new AviSettingsDialog(renderer);
-                MainForm.ShowDialog();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            MainForm = new AviSettingsDialog(renderer);
+            MainForm.ShowDialog();
             renderer.Dispose();
         }
     }

@@ -113,7 +113,7 @@ namespace PraToAvi.Tests
                 Color32 color = Node(1).Slots.Blend;
                 Assert.Equal(new byte[] { 10, 20, 30, 40 }, new[] { color.Red, color.Green, color.Blue, color.Alpha });
                 // The root's branch key fired at frame 3 and queued the second animation.
-                Assert.Equal(1, SessionController.Instance.CurrentProject.Timeline.CurrentFrame);
+                Assert.Equal(1, SessionController.Instance.CurrentProject.Timeline.CurrentClip);
                 // The sub-project's own clip advanced with its node.
                 ImageView image = (ImageView)Node(3).Instance;
                 Assert.Equal("50,25", At(image.CurrentProject.Timeline.Get(1).Slots.Metrics.Point));

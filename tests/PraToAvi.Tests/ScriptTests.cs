@@ -47,7 +47,7 @@ namespace PraToAvi.Tests
             {
                 Assert.Equal("録画が終了しました。", recorder.Record(Path.Combine(Folder, "script.avi"), 4, audio: false));
                 SceneLayer timeline = SessionController.Instance.CurrentProject.Timeline;
-                Assert.Equal(1, timeline.CurrentFrame);
+                Assert.Equal(1, timeline.CurrentClip);
                 Assert.Equal(7f, timeline.Get(1).Slots.Metrics.Point.X);
                 Assert.Equal(1, ((FlagVariable)timeline.RootNode.Effect.Variables.Get(1)).Value);
             }
