@@ -91,18 +91,18 @@ namespace App.Capture
 
 		public void WriteHeader()
 		{
-			var waveHeader = new PackedHeader();
+			var waveHeader = new WaveFormatEx();
 
-			waveHeader.Flags = 1;
-			waveHeader.Version = (short)_channelCount;
-			waveHeader.Length = SampleRate;
-			waveHeader.Height = (short)_bit;
-			waveHeader.Depth = 0;
-			waveHeader.Width = (short)BlockAlign;
-			waveHeader.Offset = waveHeader.Length*waveHeader.Width;
+			waveHeader.FormatTag = 1;
+			waveHeader.Channels = (short)_channelCount;
+			waveHeader.SamplesPerSecond = SampleRate;
+			waveHeader.BitsPerSample = (short)_bit;
+			waveHeader.ExtraSize = 0;
+			waveHeader.BlockAlign = (short)BlockAlign;
+			waveHeader.AverageBytesPerSecond = waveHeader.SamplesPerSecond*waveHeader.BlockAlign;
 
 
-			var waveHeaderSize = Marshal.SizeOf((object)waveHeader);
+			var waveHeaderSize = Marshal.SizeOf(waveHeader);
 
 			_writeStream.SetFormat(0, ref waveHeader, waveHeaderSize);
 

@@ -18,10 +18,10 @@ namespace App.Capture
 		public static extern int AVIFileCreateStream(int pfile, out int pavi, ref StreamFormat psi);
 
 		[DllImport("avifil32.dll")]
-		public static extern int AVIStreamSetFormat(int pavi, int pos, ref PackedRecord format, int size);
+		public static extern int AVIStreamSetFormat(int pavi, int pos, ref BitmapInfoHeader format, int size);
 
 		[DllImport("avifil32.dll")]
-		public static extern int AVIStreamSetFormat(int pavi, int pos, ref PackedHeader format, int size);
+		public static extern int AVIStreamSetFormat(int pavi, int pos, ref WaveFormatEx format, int size);
 
 		[DllImport("avifil32.dll")]
 		public static extern int AVIStreamWrite(int pavi, int start, int samples, IntPtr buffer, int size, int flags, IntPtr samplesWritten, IntPtr bytesWritten);

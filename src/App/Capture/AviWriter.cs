@@ -12,41 +12,41 @@ namespace App.Capture
 		internal VideoRecorder VideoStream { get { return videoStream; } private set { videoStream = value; } }
 		internal AudioRecorder AudioStream { get { return audioStream; } private set { audioStream = value; } }
 
-		public void Open(string atfn)
+		public void Open(string path)
 		{
 			// Each Open is paired with an AVIFileExit call in Close.
 			AviNative.AVIFileInit();
 			try
 			{
 				// The old file is deleted first so the new AVI does not inherit its contents.
-				System.IO.File.Delete(atfn);
+				System.IO.File.Delete(path);
 			}
 			catch (Exception)
 			{
-				System.Windows.Forms.MessageBox.Show("ファイルの作成に失敗しました。 " + atfn + "は他のアプケーションで使われている可能性があります。");
+				System.Windows.Forms.MessageBox.Show("ファイルの作成に失敗しました。 " + path + "は他のアプケーションで使われている可能性があります。");
 				throw;
 			}
 
 			// Mode 4097 is the create-and-write mode passed to AVIFileOpenW; handler 0 uses the
 			// default.
-			OpenAviFile(ref fileHandle, atfn, 4097, 0);
+			OpenAviFile(ref fileHandle, path, 4097, 0);
 		}
 
-		public void Open(string atfn, uint frameRate, System.Drawing.Size size, uint sampleRate, int channels, int bitsPerSample)
+		public void Open(string path, uint frameRate, System.Drawing.Size size, uint sampleRate, int channels, int bitsPerSample)
 		{
-			Open(atfn);
+			Open(path);
 			VideoStream = new VideoRecorder(fileHandle, size.Width, size.Height, frameRate);
 			AudioStream = new AudioRecorder(fileHandle, sampleRate, channels, bitsPerSample);
 		}
 
-		public void Open(string atfn, uint sampleRate, int channels, int bitsPerSample)
+		public void Open(string path, uint sampleRate, int channels, int bitsPerSample)
 		{
-			Open(atfn);
+			Open(path);
 			AudioStream = new AudioRecorder(fileHandle, sampleRate, channels, bitsPerSample);
 		}
-		public void Open(string atfn, uint frameRate, System.Drawing.Size size)
+		public void Open(string path, uint frameRate, System.Drawing.Size size)
 		{
-			Open(atfn);
+			Open(path);
 			VideoStream = new VideoRecorder(fileHandle, size.Width, size.Height, frameRate);
 		}
 
@@ -110,20 +110,20 @@ namespace App.Capture
 		#region native
 
 		[DllImport("avifil32.dll")]
-		private static extern int AVIFileRelease(int pos);
+		private static extern int AVIFileRelease(int file);
 
 		[DllImport("avifil32.dll")]
-		private static extern int AVIFileOpenW(ref int pos, [MarshalAs(UnmanagedType.LPWStr)] string strFile, int uMode, int hN);
+		private static extern int AVIFileOpenW(ref int file, [MarshalAs(UnmanagedType.LPWStr)] string path, int mode, int handler);
 
 		#endregion	//native
 
 		#region プライベート
 
-		private static void OpenAviFile(ref int res, [MarshalAs(UnmanagedType.LPWStr)] string path, int mode, int handler)
+		private static void OpenAviFile(ref int file, string path, int mode, int handler)
 		{
-			int resutl = AVIFileOpenW(ref res, path, mode, handler);
+			int result = AVIFileOpenW(ref file, path, mode, handler);
 			// Any nonzero HRESULT is treated as failure.
-			if (0 != resutl) throw new ApplicationException("AVIFileOpenW");
+			if (0 != result) throw new ApplicationException("AVIFileOpenW");
 		}
 
 		private int fileHandle;

@@ -34,12 +34,12 @@ namespace App.Capture
 			private set;
 		}
 
-		public void SetFormat(int position, ref PackedRecord format, int size)
+		public void SetFormat(int position, ref BitmapInfoHeader format, int size)
 		{
 			AviNative.Check(AviNative.AVIStreamSetFormat(Handle, position, ref format, size), "AVIStreamSetFormat");
 		}
 
-		public void SetFormat(int position, ref PackedHeader format, int size)
+		public void SetFormat(int position, ref WaveFormatEx format, int size)
 		{
 			AviNative.Check(AviNative.AVIStreamSetFormat(Handle, position, ref format, size), "AVIStreamSetFormat");
 		}

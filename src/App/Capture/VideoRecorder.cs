@@ -17,7 +17,7 @@ namespace App.Capture
 			Stride = (uint)data.Stride;
 			Bitmap.UnlockBits(data);
 
-			DataSize = rate;
+			Rate = rate;
 
 			var info = new StreamFormat();
 			info.Initialize();
@@ -54,7 +54,7 @@ namespace App.Capture
 			private set;
 		}
 
-		public uint DataSize
+		public uint Rate
 		{
 			get;
 			private set;
@@ -100,22 +100,22 @@ namespace App.Capture
 
 		public void WriteHeader()
 		{
-			var bitmapHeader = new PackedRecord();
+			var bitmapHeader = new BitmapInfoHeader();
 
-			bitmapHeader.Id = 40;
-			bitmapHeader.X = Width;
-			bitmapHeader.Y = Height;
-			bitmapHeader.Left = 1;
-			bitmapHeader.Top = 24;
-			bitmapHeader.Right = 0;
+			bitmapHeader.Size = 40;
+			bitmapHeader.Width = Width;
+			bitmapHeader.Height = Height;
+			bitmapHeader.Planes = 1;
+			bitmapHeader.BitCount = 24;
+			bitmapHeader.Compression = 0;
 			// Image size in bytes includes row padding: stride times height.
-			bitmapHeader.Bottom = Stride*(uint)Height;
-			bitmapHeader.Stride = 0;
-			bitmapHeader.Pitch = 0;
-			bitmapHeader.Size = 0;
-			bitmapHeader.Checksum = 0;
+			bitmapHeader.SizeImage = Stride*(uint)Height;
+			bitmapHeader.XPelsPerMeter = 0;
+			bitmapHeader.YPelsPerMeter = 0;
+			bitmapHeader.ColorsUsed = 0;
+			bitmapHeader.ColorsImportant = 0;
 
-			var bitmapHeaderSize = Marshal.SizeOf((object)bitmapHeader);
+			var bitmapHeaderSize = Marshal.SizeOf(bitmapHeader);
 
 			_writeStream.SetFormat(0, ref bitmapHeader, bitmapHeaderSize);
 		}
