@@ -15,11 +15,11 @@ namespace Core
             this.Clear();
 
             int n = f.ReadShort();
-            FileFormat.WriteChunkHeader("Call Count", n);
+            FileFormat.Trace("Call Count", n);
             for (int i = 0; i < n; i++)
             {
                 int id = f.ReadShort();
-                FileFormat.WriteChunkHeader("Call ID", id);
+                FileFormat.Trace("Call ID", id);
 
                 BlockEntry cs = new BlockEntry();
                 // Only the entry's block is read from the stream.

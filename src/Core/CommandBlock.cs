@@ -219,7 +219,7 @@ namespace Core
             int dpi;
 
             dpi = f.ReadShort();
-            FileFormat.WriteChunkHeader("CmdCount", dpi);
+            FileFormat.Trace("CmdCount", dpi);
 
             for (int j = 0; j < dpi; j++)
             {
@@ -228,7 +228,7 @@ namespace Core
                 //種類取り出し
                 PlaybackState dpj = (PlaybackState)f.ReadByte();
                 // Logs the command type as it is read.
-                FileFormat.WriteChunkHeader(dpj.ToString(), 0);
+                FileFormat.Trace(dpj.ToString(), 0);
 
                 switch (dpj)
                 {

@@ -68,13 +68,13 @@ namespace Core
 			int size = collectionPackage.ReadShort();
 
 
-			FileFormat.WriteChunkHeader("CondCount", size);
+			FileFormat.Trace("CondCount", size);
 
 			for (int i = 0; i < size; i++)
 			{
 				ConditionType kind = (ConditionType)collectionPackage.ReadByte();
 
-				FileFormat.WriteChunkHeader(kind.ToString(), 0);
+				FileFormat.Trace(kind.ToString(), 0);
 
 				ActionNode cond = TriggerBuilder.CreateNode(kind, temp);
 

@@ -18,7 +18,10 @@ namespace Core
 		{
 		}
 
-		internal static void WriteChunkHeader(string name, int size)
+		/// <summary>
+		/// Called with each count or id as it is read; it records nothing.
+		/// </summary>
+		internal static void Trace(string name, int value)
 		{
 		}
 	}

@@ -100,15 +100,15 @@ namespace Core
             //複数指定かどうか
             this.MultiSelect = f.ReadBool();
             // Logs each field as it is read.
-            FileFormat.WriteChunkHeader("MultiSelect", this.MultiSelect ? 1 : 0);
+            FileFormat.Trace("MultiSelect", this.MultiSelect ? 1 : 0);
 
             //初期値
             this.DefaultValue = f.ReadInt();
-            FileFormat.WriteChunkHeader("DefaultValue", this.DefaultValue);
+            FileFormat.Trace("DefaultValue", this.DefaultValue);
 
             //現在値
             this.Value = f.ReadInt();
-            FileFormat.WriteChunkHeader("Value", this.Value);
+            FileFormat.Trace("Value", this.Value);
         }
 
         public override VariableBase Clone()

@@ -568,7 +568,7 @@ namespace Core
 			// Stored per entry: short id, keep-alive flag, kind, two shorts of cell size only for
 			// Divided, then the file name. A repeated id keeps the first entry.
 			int count = reader.ReadShort();
-			FileFormat.WriteChunkHeader( "ResourceCount", count );
+			FileFormat.Trace( "ResourceCount", count );
 			for( int i = 0; i < count; i++ )
 			{
 				int id = reader.ReadShort();

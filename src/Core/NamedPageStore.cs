@@ -82,7 +82,7 @@ namespace Core
 
 			var count = reader.ReadShort();
 
-			FileFormat.WriteChunkHeader("AnimCount", count);
+			FileFormat.Trace("AnimCount", count);
 
 			for(int i = 0; i < count; i++)
 			{

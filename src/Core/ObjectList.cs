@@ -36,7 +36,7 @@ namespace Core
         {
             Clear();
             int count = reader.ReadShort();
-            FileFormat.WriteChunkHeader("ObjectCount", count);
+            FileFormat.Trace("ObjectCount", count);
             for (int i = 0; i < count; i++)
             {
                 BufferKind kind = reader.Read<BufferKind>();

@@ -407,7 +407,7 @@ namespace Core
 			// The read order here must match the stream layout exactly: id, optional label,
 			// element index, hidden flag, effect flag, animations, optional effect data, then
 			// children.
-			FileFormat.WriteChunkHeader("ElemID", ElementId);
+			FileFormat.Trace("ElemID", ElementId);
 			Label = project.Song.ShowFrame ? properties.ReadString() : string.Empty;
 			int elementIndex = properties.ReadShort();
 			Element element = project.Sequencer.Get(elementIndex);
@@ -425,7 +425,7 @@ namespace Core
 				Effect = null;
 			}
 			int nodesCount = properties.ReadShort();
-			FileFormat.WriteChunkHeader("ChildCount", nodesCount);
+			FileFormat.Trace("ChildCount", nodesCount);
 			for ( int i = 0;
 			           i < nodesCount;
 			           i++ )
@@ -894,7 +894,7 @@ namespace Core
 		public void Load(IValueReader properties, Project project)
 		{
 			int count = properties.ReadShort();
-			FileFormat.WriteChunkHeader("StateCount", count);
+			FileFormat.Trace("StateCount", count);
 			for ( int i = 0;
 			           i < count;
 			           i++ )
@@ -917,13 +917,13 @@ namespace Core
 			// Clears before loading so that reloading does not keep clips from a previous load.
 			Clear();
 			int count = properties.ReadShort();
-			FileFormat.WriteChunkHeader("AnimCount", count);
+			FileFormat.Trace("AnimCount", count);
 			for ( int i = 0;
 			           i < count;
 			           i++ )
 			{
 				int animIndex = properties.ReadShort();
-				FileFormat.WriteChunkHeader("AnimID", animIndex);
+				FileFormat.Trace("AnimID", animIndex);
 				AnimationClip stateAnim = new AnimationClip();
 				stateAnim.Load(properties, project);
 				SetAt(animIndex, stateAnim);

@@ -140,27 +140,27 @@ namespace Core
         {
             //最小値 分けない方が短いとおもう・・・
             this.Min = f.ReadInt();
-            FileFormat.WriteChunkHeader("Min", this.Min);
+            FileFormat.Trace("Min", this.Min);
 
             //最大値
             this.Max = f.ReadInt();
-            FileFormat.WriteChunkHeader("Max", this.Max);
+            FileFormat.Trace("Max", this.Max);
 
             //最小を許すか
             this.EnableMin = f.ReadBool();
-            FileFormat.WriteChunkHeader("EnableMin", this.EnableMin ? 1 : 0);
+            FileFormat.Trace("EnableMin", this.EnableMin ? 1 : 0);
 
             //最大を許すか
             this.EnableMax = f.ReadBool();
-            FileFormat.WriteChunkHeader("EnableMax", this.EnableMax ? 1 : 0);
+            FileFormat.Trace("EnableMax", this.EnableMax ? 1 : 0);
 
             //初期値
             this.DefaultValue = f.ReadInt();
-            FileFormat.WriteChunkHeader("DefaultValue", this.DefaultValue);
+            FileFormat.Trace("DefaultValue", this.DefaultValue);
 
             //最小最大ループを許すかどうか
             this.Loop = f.ReadBool();
-            FileFormat.WriteChunkHeader("Loop", this.Loop ? 1 : 0);
+            FileFormat.Trace("Loop", this.Loop ? 1 : 0);
         }
 
         public override VariableBase Clone()

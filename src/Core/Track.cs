@@ -53,7 +53,7 @@ namespace Core
 
 			var count = reader.ReadShort();
 
-			FileFormat.WriteChunkHeader("KeyCount", count);
+			FileFormat.Trace("KeyCount", count);
 			for(int i = 0; i < count; i++)
 			{
 				var key = new TimelineEvent();

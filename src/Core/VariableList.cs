@@ -39,7 +39,7 @@ namespace Core
         public void ReadVariables(IValueReader f)
         {
             int n = f.ReadShort();
-            FileFormat.WriteChunkHeader("VariableCount", n);
+            FileFormat.Trace("VariableCount", n);
             for (int i = 0; i < n; i++)
             {
                 //フラグが変数
@@ -60,7 +60,7 @@ namespace Core
                 // The id is read before the variable's body, and a repeated id overwrites the
                 // earlier entry.
                 int id = f.ReadShort();
-                FileFormat.WriteChunkHeader("Variable ID", id);
+                FileFormat.Trace("Variable ID", id);
                 v.Read(f);
 
                 //これが重要 初期化
