@@ -55,7 +55,7 @@ namespace Rendering
 
 		public void SetIndices( short[] list )
 		{
-			// Without Default usage no indices are written and IndexCount stays 0, so Copy draws
+			// Without Default usage no indices are written and IndexCount stays 0, so Draw draws
 			// no triangles.
 			if( Usage != FlagKind.Default ) return; // 書き込み不可
 			IndexBuffer.SetData( list, 0, LockFlags.None );
