@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.DirectX.Direct3D;
 using Core;
 using Geometry;
 
